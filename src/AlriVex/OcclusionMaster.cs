@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+    public class OcclusionMaster : MonoBehaviour
+    {
+        public Renderer[] renderers;
+    }
+}

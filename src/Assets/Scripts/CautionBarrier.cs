@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+    public class CautionBarrier : Door
+    {
+        public CautionBarrier()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+public class WorldActionable : MonoBehaviour
+{
+}
+}

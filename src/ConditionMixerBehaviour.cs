@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+
+public class ConditionMixerBehaviour : MonoBehaviour
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Rewired;
+
+namespace AlriVex
+{
+    public class PlayerDynamic : MonoBehaviour
+    {
+    }
+}

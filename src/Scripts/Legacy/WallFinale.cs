@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+    public class WallFinale : Prop
+    {
+
+        public override void ResetProp()
+        {
+            ResetToDefaultPosition();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+	public class StateRecorder : MonoBehaviour 
+	{
+		public bool recordState;
+
+		private void OnEnable()
+		{
+			if(recordState)
+			Detector.AddEventFiredCallback(EventCallback);	
+		}
+		private void OnDisable()
+		{
+			
+		}
+		public void EventCallback(string eventName)
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+	public class TextureWriter 
+	{
+		public TextureWriter ()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+    public class DoorPortal3D : Prop3D
+    {
+
+    }
+}

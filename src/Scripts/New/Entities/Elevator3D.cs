@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+    public class Elevator3D : Prop3D
+    {
+
+
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+	public interface FixedSim
+	{ void UpdateSim(); void UpdateInput(); }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace AlriVex
+{
+	public enum SplineWalkerMode
+	{
+		Once,
+		Loop,
+		PingPong
+	}
+}

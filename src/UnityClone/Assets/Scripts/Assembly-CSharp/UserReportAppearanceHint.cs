@@ -1,0 +1,10 @@
+namespace Unity.Cloud.UserReporting
+{
+	public enum UserReportAppearanceHint
+	{
+		Normal,
+		Landscape,
+		Portrait,
+		Large
+	}
+}

@@ -1,0 +1,10 @@
+namespace Unity.Cloud.UserReporting
+{
+	public enum UserReportEventLevel
+	{
+		Info,
+		Success,
+		Warning,
+		Error
+	}
+}

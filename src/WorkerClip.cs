@@ -1,0 +1,34 @@
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+
+namespace AlriVex
+{
+	public class WorkerClip : PlayableAsset
+	{
+		public ExposedReference<Conditional> condition;
+		public bool _is;
+		public ClipRegion _at;
+		public DirectorWrapMode _do;
+
+		public WorkerBehaviour template = new WorkerBehaviour();
+
+		public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
+		{
+			var playable = ScriptPlayable<WorkerBehaviour>.Create(graph, template, 0);
+			WorkerBehaviour clone = playable.GetBehaviour();
+
+			
+			Conditional cond = condition.Resolve(graph.GetResolver());
+			if(cond)
+			{
+				clone.condition = cond;
+			}
+			clone.testAgainst = _is;
+			clone._do = _do;
+			clone.clipRegion = _at;
+			
+			return playable;
+		}
+	}
+}
