@@ -6,7 +6,7 @@ using AlriVex;
 public class DirectorHandlerBehaviour : PlayableBehaviour
 {
 	public PlayableDirector director;
-	public AlriVex.Condition condition;
+	public AlriVex.ConditionalValue condition;
 	public bool testAgainst;
 
 	private bool inBehaviour;

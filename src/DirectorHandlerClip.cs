@@ -5,7 +5,7 @@ using UnityEngine.Timeline;
 public class DirectorHandlerClip : PlayableAsset
 {
 	public ExposedReference<PlayableDirector> director;
-	public ExposedReference<AlriVex.Condition> condition;
+	public ExposedReference<AlriVex.ConditionalValue> condition;
 	public bool isTrue;
 
 	public DirectorHandlerBehaviour template = new DirectorHandlerBehaviour();

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 public class TimelineManager : MonoBehaviour 
 {
 	PlayableDirector director;
-	List<Conditional> conditions = new List<Conditional>();
+	List<ConditionalValue> conditions = new List<ConditionalValue>();
 	List<bool> testAgainsts = new List<bool>();
 	
 	void Start () 
@@ -81,7 +81,7 @@ public class TimelineManager : MonoBehaviour
 		director.Evaluate();
 	}
 
-	public void Hold(Conditional con, bool value)
+	public void Hold(ConditionalValue con, bool value)
 	{
 		if(!conditions.Contains(con))
 		{

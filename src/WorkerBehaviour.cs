@@ -10,7 +10,7 @@ namespace AlriVex
 		public ClipRegion clipRegion;
 		public bool testAgainst;
 		public DirectorWrapMode _do;
-		public Conditional condition;
+		public ConditionalValue condition;
 
 		private TimelineManager m_TrackBinding;
 

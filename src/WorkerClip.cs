@@ -6,7 +6,7 @@ namespace AlriVex
 {
 	public class WorkerClip : PlayableAsset
 	{
-		public ExposedReference<Conditional> condition;
+		public ExposedReference<ConditionalValue> condition;
 		public bool _is;
 		public ClipRegion _at;
 		public DirectorWrapMode _do;
@@ -19,7 +19,7 @@ namespace AlriVex
 			WorkerBehaviour clone = playable.GetBehaviour();
 
 			
-			Conditional cond = condition.Resolve(graph.GetResolver());
+			ConditionalValue cond = condition.Resolve(graph.GetResolver());
 			if(cond)
 			{
 				clone.condition = cond;

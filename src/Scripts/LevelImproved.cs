@@ -513,7 +513,7 @@ namespace AlriVex
 			}
 		}
 
-		public void Load(bool loadImmediate, bool spawn)
+		public void Load(bool loadImmediate = true, bool spawn = false)
 		{
 			if (loadImmediate)
 			{
@@ -1024,7 +1024,7 @@ namespace AlriVex
 			}
 		}
 
-		public void ResetProps(bool fullReset)
+		public void ResetProps(bool fullReset = false)
 		{
 			bool pIsInCurrentSign = false;
 
@@ -1313,7 +1313,7 @@ namespace AlriVex
 						DOCollisionLookup.Add(dynObject.myCollider[i].gameObject.GetInstanceID(), dynObject);
 					}
 
-					if (dynObject.updateMode == DynamicObject.UpdateMode.collideAndUpdate)
+					if (dynObject.updateMode == DynamicObject.UpdateMode.updateAndMove)
 					{
 						DOCollisionList.Add(dynObject);
 						DOUpdateList.Add(dynObject);
@@ -1378,7 +1378,7 @@ namespace AlriVex
 						DOCollisionLookup.Remove(dynObject.myCollider[i].gameObject.GetInstanceID());
 					}
 
-					if (dynObject.updateMode == DynamicObject.UpdateMode.collideAndUpdate)
+					if (dynObject.updateMode == DynamicObject.UpdateMode.updateAndMove)
 					{
 						DOCollisionList.Remove(dynObject);
 						DOUpdateList.Remove(dynObject);

@@ -275,7 +275,7 @@ namespace AlriVex
 				instance.playerSkin_Current.ClearAnimation();
 		}
 
-		public static void DisableMovement(bool value)
+		public static void DisableMovement(bool value = true)
 		{
 			instance.disableMovement = value;
 
@@ -337,7 +337,7 @@ namespace AlriVex
 				return instance.playerSkin_Current;
 			else return null;
 		}
-		public static void SetPlayerSkin(Player_SkinType skinType, bool hideVisual)
+		public static void SetPlayerSkin(Player_SkinType skinType, bool hideVisual = false)
 		{
 			Player_Skin skin = Resource.TakePlayerSkin(skinType);
 
@@ -745,10 +745,10 @@ namespace AlriVex
 							hitD.staticObject[ri] = PhysicsObjectManager.GetStaticObject(tempHits[ri].collider.gameObject.GetInstanceID());
 
 							//"ignore collisions"
-							if(hitD.dynamicObject[ri] != null && !((hitD.dynamicObject[ri].collisionUp & CollisionDir.Player) == CollisionDir.Player)) 
+							if(hitD.dynamicObject[ri] != null && !((hitD.dynamicObject[ri].collisionUp & PhysicsCat.player) == PhysicsCat.player)) 
 								continue;
 
-							if(hitD.staticObject[ri] != null && !((hitD.staticObject[ri].collisionUp & CollisionDir.Player) == CollisionDir.Player)) 
+							if(hitD.staticObject[ri] != null && !((hitD.staticObject[ri].collisionUp & PhysicsCat.player) == PhysicsCat.player)) 
 								continue;
 
 							hitD.hits[ri] = tempHits[ri];
@@ -801,10 +801,10 @@ namespace AlriVex
 						hitU.staticObject[0] = PhysicsObjectManager.GetStaticObject(hitU.instanceID);
 
 						//"ignore collisions"
-						if(hitU.dynamicObject[0] != null && !((hitU.dynamicObject[0].collisionDown & CollisionDir.Player) == CollisionDir.Player)) 
+						if(hitU.dynamicObject[0] != null && !((hitU.dynamicObject[0].collisionDown & PhysicsCat.player) == PhysicsCat.player)) 
 							continue;
 
-						if(hitU.staticObject[0] != null && !((hitU.staticObject[0].collisionDown & CollisionDir.Player) == CollisionDir.Player)) 
+						if(hitU.staticObject[0] != null && !((hitU.staticObject[0].collisionDown & PhysicsCat.player) == PhysicsCat.player)) 
 							continue;
 
 						hitU.hits[0] = tempHits[0];
@@ -841,8 +841,8 @@ namespace AlriVex
 
 						//"ignore collisions"
 						if(hitL.dynamicObject[0] == null && hitL.staticObject[0] == null ||
-						  ((hitL.dynamicObject[0] != null && (hitL.dynamicObject[0].collisionRight & CollisionDir.Player) == CollisionDir.Player) ||
-						  (hitL.staticObject[0] != null && (hitL.staticObject[0].collisionRight & CollisionDir.Player) == CollisionDir.Player)))
+						  ((hitL.dynamicObject[0] != null && (hitL.dynamicObject[0].collisionRight & PhysicsCat.player) == PhysicsCat.player) ||
+						  (hitL.staticObject[0] != null && (hitL.staticObject[0].collisionRight & PhysicsCat.player) == PhysicsCat.player)))
 						{
 							hitL.hits[0] = tempHits[0];
 							hitL.UpdateDistances(0, widthRadius);
@@ -870,10 +870,10 @@ namespace AlriVex
 						hitR.staticObject[0] = PhysicsObjectManager.GetStaticObject(hitR.instanceID);
 
 						//"ignore collisions"
-						if(hitR.dynamicObject[0] != null && !((hitR.dynamicObject[0].collisionLeft & CollisionDir.Player) == CollisionDir.Player)) 
+						if(hitR.dynamicObject[0] != null && !((hitR.dynamicObject[0].collisionLeft & PhysicsCat.player) == PhysicsCat.player)) 
 							continue;
 
-						if(hitR.staticObject[0] != null && !((hitR.staticObject[0].collisionLeft & CollisionDir.Player) == CollisionDir.Player)) 
+						if(hitR.staticObject[0] != null && !((hitR.staticObject[0].collisionLeft & PhysicsCat.player) == PhysicsCat.player)) 
 							continue;
 
 						hitR.hits[0] = tempHits[0];

@@ -223,6 +223,11 @@ namespace AlriVex
             return false;
         }
 
+        public static bool BoxBWithinBoxA(this Rect boxA, Rect boxB)
+        {
+            return BoxBWithinBoxA(boxA, boxB, 0);
+        }
+
         public static bool BoxBWithinBoxA(Vector2 posA, Vector2 sizeA, Vector2 posB, Vector2 sizeB)
         {
             sizeA.x *= 0.5f;

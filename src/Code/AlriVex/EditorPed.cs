@@ -235,7 +235,7 @@ namespace AlriVex
         }
 		public void UnloadLevel()
 		{
-			if (level.status == LevelImproved.Status.unitialized) return;
+			if (level.status == LevelImproved.Status.unloaded) return;
 
 			selectedProps = new Prop[0];
 			selectedSignGroup = null;

@@ -467,13 +467,13 @@ namespace AlriVex
 								{
 									if (selectedProps[j] == prop)
 									{
-										selectedProps = Utilities.RemoveElement<Prop>(selectedProps, selectedProps[j]);
+										selectedProps = Utilities.RemoveElement(selectedProps, selectedProps[j]);
 									}
 								}
 							}
 							else
 							{
-								selectedProps = Utilities.AddElementToArray<Prop>(selectedProps, prop);
+								selectedProps = Utilities.AddElementToArray(selectedProps, prop);
 							}
 						}
 						else

@@ -153,12 +153,12 @@ namespace AlriVex
             //Set sprite, and door to open
             if (open != doorUnlocked)
             {
-                if (mode == PortalMode.standalone)
+                if (mode == PortalMode.normal)
                     SetDoorSprite(open);
                 doorUnlocked = open;
             }
 
-            if (mode == PortalMode.standalone)
+            if (mode == PortalMode.normal)
             {
                 //Checks what the other used is to refresh in case on connect broke
                 if (Link)
@@ -185,7 +185,7 @@ namespace AlriVex
         {
             if (percent >= 1.0f)
             {
-                Portal otherDoor = (mode == PortalMode.standalone) ?
+                Portal otherDoor = (mode == PortalMode.normal) ?
                     Link.GetOtherDoor(this) : Spline.GetOtherDoor(this);
 
                 if (Link)
@@ -194,13 +194,13 @@ namespace AlriVex
                     
                 }
 
-                if (mode == PortalMode.standalone)
+                if (mode == PortalMode.normal)
                 {
                     SetUsed(true);
                 }
 
                 //When a vertical jump is made, the rotational hands do their shuffle
-                if (mode == PortalMode.standalone)
+                if (mode == PortalMode.normal)
                 {
                     SignGroup otherSign = levelImproved.GetSignGroup(otherDoor.info.parent.Value);
 
@@ -222,7 +222,7 @@ namespace AlriVex
                     }
                 }
 
-                LevelImproved.SetActiveLevel(otherDoor.levelImproved, otherDoor.info.parent.Value);
+                LevelImproved.SetActiveLevel(otherDoor.levelImproved, otherDoor.info.parent.Value, true);
               
             }
 
@@ -243,7 +243,7 @@ namespace AlriVex
 
 
 
-            if (mode == PortalMode.standalone)
+            if (mode == PortalMode.normal)
             {
                 SetUsed(true);
             }

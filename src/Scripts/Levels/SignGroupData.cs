@@ -316,7 +316,7 @@ namespace AlriVex
 		}
 
 		//COLOR_EFFECTS
-		public void UpdateColor(bool completeNow)
+		public void UpdateColor(bool completeNow = false)
 		{
 			if(completeNow)
 			{

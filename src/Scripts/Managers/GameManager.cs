@@ -135,8 +135,8 @@ namespace AlriVex
                         SpawnPlayer();
                         CameraFollow.instance.EnableGO();
 
-                        CameraFollow.SetPosition(LevelImproved.current.GetCameraPosition_Spawn);
-                        CameraFollow.SetRotation(LevelImproved.current.GetCameraRotation_Spawn);
+                        CameraFollow.SetPosition(LevelImproved.current.GetCameraPosition_Spawn, false);
+                        CameraFollow.SetRotation(LevelImproved.current.GetCameraRotation_Spawn, false);
 
                     }
                     else if (instance.currentGameState == GameState.optionsMenu) {

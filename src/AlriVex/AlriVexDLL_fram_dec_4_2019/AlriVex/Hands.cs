@@ -79,7 +79,7 @@ namespace AlriVex
 			}
 		}
 
-		public static void RequestInteract(InteractType interact, Prop prop, float proximity, Callback callback, bool sound)
+		public static void RequestInteract(InteractType interact, Prop prop, float proximity, Callback callback, bool sound = true)
 		{
 			requestedInteractions[requestCount].interactType = interact;
 			requestedInteractions[requestCount].prop = prop;

@@ -210,7 +210,7 @@ namespace AlriVex
             // make sure new game isn't too hard
             if (area == 129 && level == "LobbySpawn")
             {
-                playerSkin = (int)Player_SkinType.Melee;
+                playerSkin = (int)Player_SkinType.PlayerSkin_MaleMarker;
             }
 
             Utilities.DebugLog("ContentManager Awake Done");

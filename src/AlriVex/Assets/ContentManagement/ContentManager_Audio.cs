@@ -137,7 +137,7 @@ namespace AlriVex
             }
         }
 
-        public static void SetEvent(string name, bool state)
+        public static void SetEvent(string name, bool state = true)
         {
             if (!instance)
             {

@@ -394,7 +394,7 @@ namespace AlriVex
                 snappedPos -= cellOffset;
                 MovableObjectGrid grid = MovableObjectGrid.GetGrid(snappedPos);
                 
-                if (grid && grid.GetCellType(snappedPos) == Blocking.none)
+                if (grid && grid.GetCellType(snappedPos) == MovableObjectGrid.CellType.empty)
                 {
                     snappedPos = grid.GetCellPos(snappedPos);
                     Debug.DrawRay(snappedPos + new Vector3(1.0f, 0.0f, 1.0f), Vector3.up, Color.green);

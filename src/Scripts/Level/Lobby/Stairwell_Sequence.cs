@@ -39,7 +39,7 @@ namespace AlriVex {
 				level = LevelImproved.GetLevel (levelToLoad);
 				yield return null;
 			}
-			if (level.status == ContentScene.Status.unloaded) {
+			if (level.status == LevelImproved.Status.unloaded) {
 				level.Load (true, false);
 			}
 			ContentManager_Audio.SetEvent ("FailsafeDoor", true);

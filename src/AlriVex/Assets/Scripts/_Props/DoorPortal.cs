@@ -99,14 +99,14 @@ namespace AlriVex
             if (open != doorUnlocked)
             {
                 staticObject.ignoreHCollision = open;
-                if (mode == PortalMode.nonLinear)
+                if (mode == PortalMode.normal)
                 {
                     SetDoorSprite(open);
                 }
                 doorUnlocked = open;
             }
 
-            if (mode == PortalMode.nonLinear)
+            if (mode == PortalMode.normal)
             {
                 if (Link)
                 {
@@ -147,14 +147,14 @@ namespace AlriVex
         {
             if(percent >= 1)
             {
-                Portal otherDoor = mode == PortalMode.nonLinear ? Link.GetOtherDoor(this) : Spline.GetOtherDoor(this);
+                Portal otherDoor = mode == PortalMode.normal ? Link.GetOtherDoor(this) : Spline.GetOtherDoor(this);
                 
                 if(Link)
                 {
                     Link.used.Value = true;
                 }
 
-                if(mode == PortalMode.nonLinear)
+                if(mode == PortalMode.normal)
                 {
                     SetUsed(true);
 
@@ -197,7 +197,7 @@ namespace AlriVex
             if (inTransit || !doorUnlocked)
                 return;
 
-            if(mode == PortalMode.nonLinear)
+            if(mode == PortalMode.normal)
                 SetUsed(true);
 
             Portal otherDoor;

@@ -170,7 +170,7 @@ public class PuzzleMode : MonoBehaviour
             for (int j = 0; j < loadedSGs[i].PortalCount; j++)
             {
                 Portal p = loadedSGs[i].GetPortal(j);
-                if (p.mode == Portal.Mode.normal)
+                if (p.mode == Portal.PortalMode.normal)
                 {
                     p.UpdateConnectionState();
                 }
@@ -303,7 +303,7 @@ public class PuzzleMode : MonoBehaviour
             for (int i = 0; i < portals.Count; i++)
             {
                 Portal p = portals[i];
-                if(p.mode == Portal.Mode.normal && !SignGroupsContainPoint(p.Node.position))
+                if(p.mode == Portal.PortalMode.normal && !SignGroupsContainPoint(p.Node.position))
                 {
                     float distance = Vector3.Distance(p.Node.position, MousePos);
                     if (distance < NODE_SELECT_DISTANCE)
@@ -357,7 +357,7 @@ public class PuzzleMode : MonoBehaviour
                 for (int j = 0; j < loadedSGs[i].PortalCount; j++)
                 {
                     Portal p = loadedSGs[i].GetPortal(j);
-                    if (selectedPortal.CanConnect(p) && p.mode == Portal.Mode.normal && p != selectedPortal)
+                    if (selectedPortal.CanConnect(p) && p.mode == Portal.PortalMode.normal && p != selectedPortal)
                     {
                         if(Vector3.Distance(p.Node.position+NODE_DROP_OFFSET, MousePos) < NODE_DROP_DISTANCE)
                         {
@@ -604,7 +604,7 @@ public class PuzzleMode : MonoBehaviour
         for (int i = 0; i < portals.Count; i++)
         {
             Portal p = portals[i];
-            if(p.mode == Portal.Mode.normal && !SignGroupsContainPoint(p.Node.position))
+            if(p.mode == Portal.PortalMode.normal && !SignGroupsContainPoint(p.Node.position))
             {
                 if (!this.selectedPortal || ((this.selectedPortal.GetOpenDirection + p.GetOpenDirection) == Vector3.zero))
                 {

@@ -220,7 +220,7 @@ namespace AlriVex
       }
     }
 
-    public void Use3DProp_NotAttached(Transform trans, bool useWorldRot)
+    public void Use3DProp_NotAttached(Transform trans, bool useWorldRot = true)
     {
       Vector3 position = this.GetPosition(trans.position);
       Quaternion localRotation = trans.localRotation;
@@ -849,7 +849,7 @@ namespace AlriVex
         int num3 = Mathf.RoundToInt((float)(startCell.index / this.shapeWidth));
         zero.x += (float)num2;
         zero.y += (float)num3;
-        Prop prop = this.levelImproved.CreateProp(EntityType.SignFiller, this.info.guid);
+        Prop prop = (Prop)this.levelImproved.CreateProp(EntityType.SignFiller, this.info.guid);
         prop.positionDefault = new Property<Vector3>(zero);
         prop.rotationDefault = new Property<Vector3>(Vector3.zero);
         prop.UpdateTransform();
@@ -890,7 +890,7 @@ namespace AlriVex
         int num3 = Mathf.RoundToInt((float)(startIndex / this.shapeWidth));
         zero.x += (float)num2;
         zero.y += (float)num3;
-        Prop prop = this.levelImproved.CreateProp(EntityType.SignFiller, this.info.guid);
+        Prop prop = (Prop)this.levelImproved.CreateProp(EntityType.SignFiller, this.info.guid);
         prop.positionDefault = new Property<Vector3>(zero);
         prop.rotationDefault = new Property<Vector3>(Vector3.zero);
         prop.UpdateTransform();
@@ -1215,7 +1215,7 @@ namespace AlriVex
       {
         rotationDefault = new Vector3(0f, 0f, -90f);
       }
-      Prop prop = this.levelImproved.CreateProp(EntityType.SignInnerCorner, this.info.guid);
+      Prop prop = (Prop)this.levelImproved.CreateProp(EntityType.SignInnerCorner, this.info.guid);
       prop.positionDefault = new Property<Vector3>(position);
       prop.rotationDefault = new Property<Vector3>(rotationDefault);
       prop.UpdateTransform();
@@ -1244,7 +1244,7 @@ namespace AlriVex
         position.x += 1f;
         rotationDefault = new Vector3(0f, 0f, 0f);
       }
-      Prop prop = this.levelImproved.CreateProp(EntityType.SignCorner, this.info.guid);
+      Prop prop = (Prop)this.levelImproved.CreateProp(EntityType.SignCorner, this.info.guid);
       prop.positionDefault = new Property<Vector3>(position);
       prop.rotationDefault = new Property<Vector3>(rotationDefault);
       prop.UpdateTransform();
@@ -1273,7 +1273,7 @@ namespace AlriVex
         position.x += 1f;
         rotationDefault = new Vector3(0f, 0f, 0f);
       }
-      Prop prop = this.levelImproved.CreateProp(EntityType.SignEdge, this.info.guid);
+      Prop prop = (Prop)this.levelImproved.CreateProp(EntityType.SignEdge, this.info.guid);
       prop.positionDefault = new Property<Vector3>(position);
       prop.rotationDefault = new Property<Vector3>(rotationDefault);
       prop.UpdateTransform();

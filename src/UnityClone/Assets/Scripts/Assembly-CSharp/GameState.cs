@@ -11,6 +11,7 @@ namespace AlriVex
 		optionsMenu,
 		consoleMenu,
 		credits,
-		previous
+		previous,
+		SceneTransition
 	}
 }

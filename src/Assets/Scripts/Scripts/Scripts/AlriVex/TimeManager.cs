@@ -24,7 +24,7 @@ namespace AlriVex
         private static List<UpdateActionFloat> OnAfterUpdateFrame = new List<UpdateActionFloat>();
 		public static int fixedFrameCount = 0;
 
-        public static void AddToUpdate(UpdateActionFloat method, bool runFirst)
+        public static void AddToUpdate(UpdateActionFloat method, bool runFirst = false)
         {
             if (method != null && !OnUpdateFrame.Contains(method)) {
                 if (runFirst) {

@@ -89,7 +89,7 @@ namespace AlriVex
 
         public void Button_PortalMode ()
         {
-            dp.SetPortalMode(dp.GetPortalMode() == Portal.PortalMode.Open ? Portal.PortalMode.Closed : Portal.PortalMode.Open);
+            dp.SetPortalMode(dp.GetPortalMode() == Portal.PortalMode.normal ? Portal.PortalMode.preConnnected : Portal.PortalMode.normal);
             portalMode.text = dp.GetPortalMode().ToString();
         }
 
@@ -116,13 +116,13 @@ namespace AlriVex
 
         public void Button_PortalMode()
         {
-            vp.SetPortalMode(vp.GetPortalMode() == Portal.PortalMode.Open ? Portal.PortalMode.Closed : Portal.PortalMode.Open);
+            vp.SetPortalMode(vp.GetPortalMode() == Portal.PortalMode.normal ? Portal.PortalMode.preConnnected : Portal.PortalMode.normal);
             portalMode.text = vp.GetPortalMode().ToString();
         }
 
         public void Button_ChangeDirection()
         {
-            vp.doorFunction = vp.doorFunction == VerticalPortal.DoorFunction.right ? VerticalPortal.DoorFunction.left : VerticalPortal.DoorFunction.right;
+            vp.doorFunction = vp.doorFunction == VerticalPortal.DoorFunction.entrance ? VerticalPortal.DoorFunction.exit : VerticalPortal.DoorFunction.entrance;
             vp.UpdateDoorDirection();
         }
     }

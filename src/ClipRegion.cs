@@ -1,0 +1,9 @@
+namespace AlriVex
+{
+	public enum ClipRegion
+	{
+		start,
+		end,
+		any
+	}
+}

@@ -1,0 +1,8 @@
+namespace AlriVex {
+	public enum DetectionMode {
+		start,
+		evnt,
+		enter,
+		exit
+	}
+}

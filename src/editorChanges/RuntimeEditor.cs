@@ -1,0 +1,4 @@
+// Imported by PropertyModel and PropertyConverters; none of its types are left in use.
+namespace RuntimeEditor
+{
+}
