@@ -12,8 +12,34 @@ namespace Game.Tests
     // Boots the game the way the start does, in a fresh engine, with a clean user folder.
     public static class Boot
     {
-        public static readonly string Data = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static readonly string User = Path.Combine(Path.GetTempPath(), "alrivex-tests-user");
+        public static readonly string Data = Path.Combine(Path.GetTempPath(), "alrivex-tests", "data");
+        public static readonly string User = Path.Combine(Path.GetTempPath(), "alrivex-tests", "user");
+
+        // The shipped data plus the test levels (Data/Levels2000 beside the tests), once per run.
+        static Boot()
+        {
+            if (Directory.Exists(Data)) Directory.Delete(Data, true);
+            Copy(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), Data);
+            Copy(Path.Combine(AppContext.BaseDirectory, "Data"), Data);
+        }
+
+        static void Copy(string from, string to)
+        {
+            if (!Directory.Exists(from)) return;
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+
+        // A user save that starts the lobby area in the given level with the given skin.
+        public static string UserSave(string level, Player_SkinType skin, int version = Scenes.BuildVersion)
+        {
+            return "|T:SavefileInfo:G:-1:PA:-1:|\r\nversion\r\n1\r\n|T:ContentManager:G:-1:PA:-1:|\r\nA\r\n129\r\nL\r\n" + level +
+                "\r\nD\r\n0\r\nS\r\n0\r\nP\r\n" + (int)skin + "\r\nH\r\n0\r\nHC\r\n-1\r\nV\r\n" + version + "\r\n";
+        }
 
         public static void Start(string userSave = null, int frames = 120)
         {
@@ -24,6 +50,8 @@ namespace Game.Tests
             Scenes.Start(Data, User);
             Host.Frames(frames);
         }
+
+        public static void Start(string level, Player_SkinType skin, int frames = 120) { Start(UserSave(level, skin), frames); }
 
         public static string Run(string line) { return string.Join("\n", Program.Command(line)); }
     }
@@ -40,6 +68,44 @@ namespace Game.Tests
             Assert.Equal("LobbySpawn", LevelImproved.current.filename);
             Assert.Equal(LevelImproved.current.spawn.ToSpawn_Position, PlayerMotorBest.GetPosition3());
             Assert.Equal(LevelImproved.current.spawn.ToSpawn_SignGUID, LevelImproved.currentSignGroup.info.guid);
+        }
+
+        [Fact]
+        public void ConsoleAnswersItsCommands()
+        {
+            Boot.Start();
+            Assert.Contains("Echo", Boot.Run("Help"));
+            Assert.Equal("hi", Boot.Run("Echo hi"));
+            Assert.Equal("LobbySpawn", Boot.Run("CurrentLevel"));
+            Assert.StartsWith("Command invalid : Wrong number of arguments", Boot.Run("Echo"));
+            Assert.StartsWith("Argument type is invalid", Boot.Run("FrameRateCap_Set x"));
+            Boot.Run("FrameRateCap_Set 60");
+            Assert.Equal("60", Boot.Run("FrameRateCap_Display"));
+            Assert.Equal(GameState.playing, GameManager.GetGameState());
+        }
+
+        [Fact]
+        public void SaveGameWritesTheUserSaveAndASecondStartReadsIt()
+        {
+            Boot.Start();
+            ContentManager.SetSlotValue(2, 5);
+            Boot.Run("SaveGame");
+            string saved = File.ReadAllText(Path.Combine(Boot.User, "ThePedestrian.save"));
+            Assert.StartsWith("|T:SavefileInfo:", saved);
+            Assert.Contains("L\r\nLobbySpawn\r\n", saved);
+
+            Host.Reset();
+            Scenes.Start(Boot.Data, Boot.User);
+            Host.Frames(60);
+            Assert.Equal(5, ContentManager.GetSlotValue(2));
+            Assert.Equal(-1, ContentManager.GetSlotValue(3));
+        }
+
+        [Fact]
+        public void ASaveOfAnotherVersionFallsBackToTheDefault()
+        {
+            Boot.Start(Boot.UserSave("NoSuchLevel", Player_SkinType.PlayerSkin_Male, Scenes.BuildVersion + 1));
+            Assert.Equal("LobbySpawn", LevelImproved.current.filename);
         }
     }
 }

@@ -92,11 +92,12 @@ namespace UnityEngine
             if (mb.enabled && !mb.m_Destroyed && mb.gameObject.activeInHierarchy) Call(mb, "OnEnable", null);
         }
 
+        // The object and the descendants whose own active flags are set.
         static void Subtree(GameObject go, List<GameObject> list)
         {
-            if (!go.m_ActiveSelf) return;
             list.Add(go);
-            foreach (Transform child in go.m_Transform.m_Children.ToArray()) Subtree(child.gameObject, list);
+            foreach (Transform child in go.m_Transform.m_Children.ToArray())
+                if (child.gameObject.m_ActiveSelf) Subtree(child.gameObject, list);
         }
 
         internal static void ActivationChanged(GameObject go, bool was)
