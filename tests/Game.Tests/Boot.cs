@@ -12,8 +12,9 @@ namespace Game.Tests
     // Boots the game the way the start does, in a fresh engine, with a clean user folder.
     public static class Boot
     {
-        public static readonly string Data = Path.Combine(Path.GetTempPath(), "alrivex-tests", "data");
-        public static readonly string User = Path.Combine(Path.GetTempPath(), "alrivex-tests", "user");
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "alrivex-tests-" + Environment.ProcessId);
+        public static readonly string Data = Path.Combine(Root, "data");
+        public static readonly string User = Path.Combine(Root, "user");
 
         // The shipped data plus the test levels (Data/Levels2000 beside the tests), once per run.
         static Boot()
