@@ -50,6 +50,7 @@ namespace Example
                     Input(rest, true);
                     Host.Frame();
                     Input(rest, false);
+                    Host.Frame();
                     return new string[0];
                 case "mouse":
                     Host.SetMouse(new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0f));

@@ -72,7 +72,7 @@ namespace Example
             return group;
         }
 
-        static void Master()
+        public static void Master()
         {
             InitializeGameManager init = Add<InitializeGameManager>("InitializeGameManager", null);
             ContentManager content = Add<ContentManager>("ContentManager", null);
@@ -108,9 +108,11 @@ namespace Example
             game.gameObject.AddComponent<TimeManager>();
             game.gameObject.AddComponent<InputManager>();
             game.gameObject.AddComponent<PhysicsObjectManager>();
-            game.deathSplatter = Add<Splatter>("Splatter", game.transform).gameObject;
+            // prefab assets the scene refers to, kept inert under an inactive holder
+            Transform prefabs = new GameObject("Prefabs").transform;
+            prefabs.gameObject.SetActive(false);
+            game.deathSplatter = Add<Splatter>("Splatter", prefabs).gameObject;
             game.deathSplatter.AddComponent<Animator>();
-            game.deathSplatter.SetActive(false);
             game.spriteTintMat = new Material(Shader.Find("Sprites/Default"));
             game.linkMat = new Material(Shader.Find("Sprites/Default"));
             game.linkBreakMat = new Material(Shader.Find("Sprites/Default"));
@@ -122,6 +124,8 @@ namespace Example
             Camera cam = follow.gameObject.AddComponent<Camera>();
             follow.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
             follow.myCollider = follow.gameObject.AddComponent<SphereCollider>();
+            follow.tag = "MainCamera";
+            follow.gameObject.AddComponent<Rigidbody>();
             follow.target = follow.transform;
             follow.newTarget = new GameObject("CameraTarget").transform;
             follow.curve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
@@ -144,13 +148,16 @@ namespace Example
             PlayerMotorBest player = Add<PlayerMotorBest>("Player", null);
             BoxCollider2D trigger = player.gameObject.AddComponent<BoxCollider2D>();
             trigger.isTrigger = true;
-            trigger.size = new Vector2(0.6f, 1.8f);
+            trigger.size = new Vector2(0.52f, 1.64f);
             player.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            // the body a laser's beam hits (play-mode queries skip triggers); the motor's and the props' rays skip its layer
+            player.gameObject.AddComponent<BoxCollider2D>().size = trigger.size;
             player.tag = "Player";
             player.gameObject.layer = LayerMask.NameToLayer("Player/Trigger");
             player.disableMovement = true;
-            player.widthRadius = 0.3f;
-            player.heightRadius = 0.9f;
+            // the size the motor's Crush restores a squeezed player to (MAX_WIDTH, MAX_HEIGHT)
+            player.widthRadius = 0.26f;
+            player.heightRadius = 0.82f;
             player.skinThreshold = 0.02f;
             player.jumpForce = 15f;
             player.jumpBuffer = 0.1f;
@@ -173,7 +180,8 @@ namespace Example
             Add<ContentManager_Audio>("ContentManager_Audio", null);
 
             Options options = Add<Options>("Options", null);
-            options.renderCamera = cam;
+            options.renderCamera = options.gameObject.AddComponent<Camera>();
+            options.renderCamera.enabled = false;
             options.eventSystem = events;
             options.inputModule = module;
             options.volume_MenuItem = Slider("Volume", options.transform);
@@ -184,6 +192,30 @@ namespace Example
             options.fullscreen_MenuItem = Switch("Fullscreen", options.transform);
             options.vsync_MenuItem = Switch("VSync", options.transform);
             options.firstSelected = options.volume_MenuItem.gameObject;
+            options.volume_MenuItem.ValueInt = 10;
+            options.volume_MenuItem.changed.AddListener(options.SetMasterVolume);
+            options.sensitivity_MenuItem.ValueInt = 5;
+            options.sensitivity_MenuItem.changed.AddListener(options.SetCursorSensitivity);
+            options.quality_MenuItem.min = 1;
+            options.quality_MenuItem.max = 3;
+            options.quality_MenuItem.changed.AddListener(options.SetGraphicsLevel);
+            options.resolution_MenuItem.changed.AddListener(options.SetScreenResolution);
+            options.fullscreen_MenuItem.changed.AddListener(options.SetFullscreen);
+            options.vsync_MenuItem.ValueBool = true;
+            options.vsync_MenuItem.changed.AddListener(options.SetVSync);
+            options.hudCanvas = Add<Canvas>("HUD", null);
+            options.userReportCanvas = Add<Canvas>("UserReport", null);
+            options.fpsMenu = Add<FPSMenu>("FPSMenu", options.hudCanvas.transform);
+            options.fpsMenu.FPSText = options.fpsMenu.gameObject.AddComponent<Text>();
+
+            // The screen in the world the options menu shows on; the camera looks at it from in front.
+            WorldDisplay display = Add<WorldDisplay>("WorldDisplay", null);
+            display.transform.position = new Vector3(0, 0, 20);
+            display.videoMode = WorldDisplay.VideoMode.stopped;
+            display.cameraPosition = Add<Transform>("CameraPosition", display.transform);
+            display.cameraPosition.localPosition = new Vector3(0, 0, -5);
+            display.optionsScreen = Add<Transform>("OptionsScreen", display.transform);
+            display.blackScreen = Add<Transform>("BlackScreen", display.transform);
         }
 
         static Button_Slider Slider(string name, Transform parent)
@@ -203,7 +235,7 @@ namespace Example
         }
 
         // The area scene: a LevelImproved for each level file, with its savable.
-        static void Lobby()
+        public static void Lobby()
         {
             Transform root = new GameObject("Levels").transform;
             float x = 0f;
@@ -243,12 +275,11 @@ namespace Example
             return answers.ToArray();
         }
 
+        // The demo opens and closes the console with C held.
         static void Toggle()
         {
             Host.SetKey(KeyCode.C, true);
-            Host.SetAction("Console Menu", 1f);
-            Host.Frame();
-            Host.SetAction("Console Menu", 0f);
+            Program.Command("press Console Menu");
             Host.SetKey(KeyCode.C, false);
         }
     }

@@ -74,15 +74,41 @@ namespace Game.Tests
         [Fact]
         public void ConsoleAnswersItsCommands()
         {
-            Boot.Start();
+            Boot.Start("Boot_Props", Player_SkinType.PlayerSkin_Male);
             Assert.Contains("Echo", Boot.Run("Help"));
             Assert.Equal("hi", Boot.Run("Echo hi"));
-            Assert.Equal("LobbySpawn", Boot.Run("CurrentLevel"));
+            Assert.Equal("Boot_Props", Boot.Run("CurrentLevel"));
             Assert.StartsWith("Command invalid : Wrong number of arguments", Boot.Run("Echo"));
             Assert.StartsWith("Argument type is invalid", Boot.Run("FrameRateCap_Set x"));
             Boot.Run("FrameRateCap_Set 60");
             Assert.Equal("60", Boot.Run("FrameRateCap_Display"));
             Assert.Equal(GameState.playing, GameManager.GetGameState());
+
+            // the demo opens it only with C held; Tab completes the typed command
+            Boot.Run("press Console Menu");
+            Assert.Equal(GameState.playing, GameManager.GetGameState());
+            Boot.Run("hold C");
+            Boot.Run("press Console Menu");
+            Boot.Run("release C");
+            Assert.Equal(GameState.consoleMenu, GameManager.GetGameState());
+            InGameConsole console = UnityEngine.Object.FindObjectOfType<InGameConsole>();
+            console.inputText.text = "ech";
+            Boot.Run("press Tab");
+            Assert.Equal("Echo", console.inputText.text);
+        }
+
+        [Fact]
+        public void TheFullVersionDoesNotOverwriteTheDemoSave()
+        {
+            Host.Reset();
+            PlayerPrefs.SetInt("hasFullVersion", 1);
+            Directory.CreateDirectory(Boot.User);
+            File.Delete(Path.Combine(Boot.User, "ThePedestrian.save"));
+            Scenes.Start(Boot.Data, Boot.User);
+            Host.Frames(60);
+            Assert.True(ContentManager.instance.hasFullVersion);
+            Boot.Run("SaveGame");
+            Assert.False(File.Exists(Path.Combine(Boot.User, "ThePedestrian.save")));
         }
 
         [Fact]
@@ -107,6 +133,35 @@ namespace Game.Tests
         {
             Boot.Start(Boot.UserSave("NoSuchLevel", Player_SkinType.PlayerSkin_Male, Scenes.BuildVersion + 1));
             Assert.Equal("LobbySpawn", LevelImproved.current.filename);
+        }
+
+        [Fact]
+        public void LoadWithDataPassesThroughTheIntermediarySceneBackToMaster()
+        {
+            Boot.Start("Boot_Props", Player_SkinType.PlayerSkin_Male);
+            Assert.Equal("Loading", Boot.Run("LoadWithData lobby boot_second 0"));
+            Boot.Run("run 30");
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Intermediary_SceneChange>());
+            Boot.Run("run 120");
+            Boot.Run("press Space");
+            Boot.Run("run 120");
+            Assert.Equal(GameState.playing, GameManager.GetGameState());
+            Assert.Equal("Boot_Second", LevelImproved.current.filename);
+            Assert.Equal("Area \"nowhere\" could not be found", Boot.Run("Load nowhere x"));
+        }
+
+        [Fact]
+        public void ASawFailsTheLevelAndThePlayerRespawnsAfterTheWait()
+        {
+            Boot.Start("Boot_Props", Player_SkinType.PlayerSkin_Male);
+            Vector3 spawn = LevelImproved.current.spawn.ToSpawn_Position;
+            Boot.Run("Player_Move 10 0 0");
+            Boot.Run("run 2");
+            Assert.Equal(GameState.failedLevel, GameManager.GetGameState());
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Splatter>());
+            Boot.Run("run 90");
+            Assert.Equal(GameState.playing, GameManager.GetGameState());
+            Assert.Equal(spawn.x, PlayerMotorBest.GetPosition3().x, 3);
         }
     }
 }

@@ -173,7 +173,8 @@ namespace UnityEngine
             foreach (FieldInfo f in Fields(o.GetType(), false))
             {
                 if (f.GetValue(o) != null || typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(string) || f.FieldType.IsValueType) continue;
-                object value = f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType, true);
+                object value = f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0)
+                    : f.FieldType.GetConstructor(AnyInstance, null, Type.EmptyTypes, null) == null ? System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(f.FieldType) : Activator.CreateInstance(f.FieldType, true);
                 if (!f.FieldType.IsArray && !f.FieldType.IsGenericType) FillSerialized(value, depth + 1);
                 f.SetValue(o, value);
             }
@@ -271,7 +272,6 @@ namespace UnityEngine
             foreach (Component c in source.m_Components)
             {
                 Component copy = (Component)Activator.CreateInstance(c.GetType());
-                copy.name = c.name;
                 copy.m_GameObject = go;
                 go.m_Components.Add(copy);
                 Added(copy);

@@ -55,7 +55,6 @@ namespace UnityEngine
         {
             Component c = (Component)Activator.CreateInstance(type);
             c.m_GameObject = this;
-            c.name = name;
             m_Components.Add(c);
             Engine.Added(c);
             Engine.FillSerialized(c);
@@ -143,6 +142,7 @@ namespace UnityEngine
         internal GameObject m_GameObject;
 
         public GameObject gameObject { get { return m_GameObject; } }
+        public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
         public Transform transform { get { return m_GameObject.m_Transform; } }
         public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
         public bool CompareTag(string tag) { return m_GameObject.tag == tag; }

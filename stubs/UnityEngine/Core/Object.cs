@@ -12,7 +12,7 @@ namespace UnityEngine
         int m_InstanceID = s_NextId++;
         internal bool m_Destroyed;
 
-        public string name { get; set; } = "";
+        public virtual string name { get; set; } = "";
         public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() { return m_InstanceID; }

@@ -28,7 +28,7 @@ namespace UnityEngine.EventSystems
     }
 
     // Keeps the selected GameObject and tells the old and new selection's handlers, as Unity's does.
-    // Sends no input events itself: nothing here turns axes into OnMove/OnSubmit.
+    // Sends no input events itself: the input module beside it turns the UI actions into OnMove/OnSubmit.
     public class EventSystem : MonoBehaviour
     {
         private static readonly List<EventSystem> systems = new List<EventSystem>();
@@ -61,7 +61,7 @@ namespace UnityEngine.EventSystems
             selecting = false;
         }
 
-        private static void Send<T>(GameObject go, System.Action<T> call) where T : class
+        internal static void Send<T>(GameObject go, System.Action<T> call) where T : class
         {
             if (go == null)
                 return;

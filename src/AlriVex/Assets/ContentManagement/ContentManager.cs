@@ -478,13 +478,13 @@ namespace AlriVex
             Debug.Log("DONE");
         }
 
-        [ConsoleCommand("LoadWithData")]
+        [ConsoleCommand("Load")]
         public static string LoadArea(string area, string level)
         {
             return LoadArea(area, level, 0);
         }
 
-        [ConsoleCommand("Load")]
+        [ConsoleCommand("LoadWithData")]
         public static string LoadArea(string area, string level, int data)
         {
             ContentSceneGroup tContentSceneGroup = GetAreaGroup(area);
