@@ -48,5 +48,6 @@ public class DirectorHandlerBehaviour : PlayableBehaviour
 	public override void ProcessFrame(Playable playable, FrameData info, object playerData)
 	{
 		m_TrackBinding = playerData as TimelineManager;
+		DirectorAction();
 	}
 }

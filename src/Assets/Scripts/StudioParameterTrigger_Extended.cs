@@ -161,6 +161,7 @@ namespace AlriVex
             value = Mathf.MoveTowards(value, valueTarget, step);
 
             valueLast = value;
+            emitter.SetParameter(paramName, value, false);
         }
     }
 }

@@ -18,6 +18,7 @@ namespace UnityEngine
         static readonly Assembly s_Stub = typeof(Object).Assembly;
         static float s_FixedAccum;
         internal static int FixedSteps;
+        internal static int Version;
 
         internal class InvokeEntry
         {
@@ -38,6 +39,7 @@ namespace UnityEngine
 
         internal static void Added(Component c)
         {
+            Version++;
             Components.Add(c);
             if (c is MonoBehaviour mb) Behaviours.Add(mb);
         }
@@ -303,6 +305,7 @@ namespace UnityEngine
         internal static void DestroyNow(Object obj)
         {
             if (obj.m_Destroyed) return;
+            Version++;
             if (obj is GameObject go)
             {
                 if (go.activeInHierarchy)

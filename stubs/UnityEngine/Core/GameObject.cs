@@ -156,11 +156,15 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
 
+        static readonly Dictionary<Type, KeyValuePair<int, object>> s_Live = new Dictionary<Type, KeyValuePair<int, object>>();
+        // Every live component of type T; kept until a component is added or destroyed. Callers don't change it.
         internal static List<T> AllLive<T>() where T : Component
         {
+            if (s_Live.TryGetValue(typeof(T), out KeyValuePair<int, object> cached) && cached.Key == Engine.Version) return (List<T>)cached.Value;
             List<T> list = new List<T>();
             foreach (Component c in Engine.Components)
                 if (c is T t && !c.m_Destroyed) list.Add(t);
+            s_Live[typeof(T)] = new KeyValuePair<int, object>(Engine.Version, list);
             return list;
         }
     }
