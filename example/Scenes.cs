@@ -102,7 +102,7 @@ namespace Example
             content.steamManager.gameObject.SetActive(false);
         }
 
-        static void PlayInternals()
+        public static void PlayInternals()
         {
             GameManager game = Add<GameManager>("GameManager", null);
             game.gameObject.AddComponent<TimeManager>();
@@ -151,7 +151,6 @@ namespace Example
             trigger.size = new Vector2(0.52f, 1.64f);
             player.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             // the body a laser's beam hits (play-mode queries skip triggers); the motor's and the props' rays skip its layer
-            player.gameObject.AddComponent<BoxCollider2D>().size = trigger.size;
             player.tag = "Player";
             player.gameObject.layer = LayerMask.NameToLayer("Player/Trigger");
             player.disableMovement = true;
@@ -238,6 +237,8 @@ namespace Example
         public static void Lobby()
         {
             Transform root = new GameObject("Levels").transform;
+            // hands the levels' savables to the ContentManager, which keeps their completion bits (areaData)
+            ContentBounds bounds = root.gameObject.AddComponent<ContentBounds>();
             float x = 0f;
             foreach (string name in LevelNames())
             {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using AlriVex;
 using Example;
 using FMODUnity;
@@ -23,10 +22,9 @@ namespace Game.Tests
             if (Directory.Exists(Boot.User)) Directory.Delete(Boot.User, true);
             Directory.CreateDirectory(Boot.User);
             Scenes.Register(Boot.Data, Boot.User);
-            Action internals = (Action)typeof(Scenes).GetMethod("PlayInternals", BindingFlags.NonPublic | BindingFlags.Static).CreateDelegate(typeof(Action));
             Host.RegisterScene("Play_Internals", () =>
             {
-                internals();
+                Scenes.PlayInternals();
                 ContentManager_Audio audio = UnityEngine.Object.FindObjectOfType<ContentManager_Audio>();
                 audio.audioGroups = new[] { lobby = Group("Lobby", 129, audio.transform), street = Group("Street", 7, audio.transform) };
                 audio.muteDuringLevelTransition.Add(Child<ReceiveAudioEvents>(lobby, "Counted"));
