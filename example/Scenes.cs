@@ -151,6 +151,7 @@ namespace Example
             trigger.size = new Vector2(0.52f, 1.64f);
             player.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             // the body a laser's beam hits (play-mode queries skip triggers); the motor's and the props' rays skip its layer
+            player.gameObject.AddComponent<BoxCollider2D>().size = trigger.size;
             player.tag = "Player";
             player.gameObject.layer = LayerMask.NameToLayer("Player/Trigger");
             player.disableMovement = true;
@@ -248,6 +249,7 @@ namespace Example
                 LevelSavable savable = level.gameObject.AddComponent<LevelSavable>();
                 savable.level = level;
                 level.savable = savable;
+                bounds.entities.Add(savable.gameObject);
                 x += 100f;
             }
         }

@@ -76,6 +76,7 @@ namespace AlriVex
 
 			//decorator meshes are assets of their own, instantiated into the decorator
 			Decorator decorator = Prop<Decorator>(EntityType.Decorator, subGroupID.Background);
+			decorator.connectionPoint = Child(decorator, "ConnectionPoint", 0.5f, 0.5f).transform;
 			decorator.mesh = new GameObject[VARIANTS];
 			for (int i = 0; i < VARIANTS; i++)
 				decorator.mesh[i] = SpriteChild(this, "Decorator " + i, 0.5f, 0.5f).gameObject;
@@ -201,9 +202,10 @@ namespace AlriVex
 		{
 			BoxCollider2D box, reach;
 
-			//crate: origin at its bottom-left corner (Crate pushes from transform.position.x + 0.5)
+			//crate: origin at its bottom-left corner (Crate pushes from transform.position.x + 0.5); the player
+			//stands on its top and drops through it like a platform, and passes its sides, so a latched crate follows the hands
 			Crate crate = MovableProp<Crate>(EntityType.Crate, 0.5f, 0.5f, out box, out reach);
-			crate.myDynamicObject.SetAllCollisionMask(PhysicsCat.everything);
+			crate.myDynamicObject.collisionUp = PhysicsCat.everything;
 			crate.myDynamicObject.pushable = true;
 			SpriteChild(crate, "Crate", 0.5f, 0.5f);
 

@@ -46,7 +46,7 @@ namespace AlriVex
         
         public override void EntityAfterStart()
         {
-            base.EntityStart();
+            base.EntityAfterStart();
             UpdateSprite();
         }
 

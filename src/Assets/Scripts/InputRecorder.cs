@@ -194,7 +194,8 @@ namespace InputRecord
         {
             if (Input.mousePosition != buffer_Mouse[frameIndex_Mouse].mousePos)
             {
-                frameIndex_Mouse++;
+                if (buffer_Mouse[frameIndex_Mouse].frame != frameCountFixed - frameOffset)
+                    frameIndex_Mouse++;
 
                 buffer_Mouse[frameIndex_Mouse] = new MouseInputData(Input.mousePosition, frameCountFixed - frameOffset);
             }

@@ -426,6 +426,14 @@ namespace AlriVex
                 using (StreamWriter stream = new StreamWriter(Application.dataPath + "/InputRecording.json"))
                     stream.Write(serialized);
             }
+
+            PollKeysUpdate();
+
+            accumulator += Time.deltaTime;
+            for (; accumulator >= dt; accumulator -= dt)
+            {
+                UpdateIt();
+            }
         }
 
         //Used to write writing to the top left corner of the screen

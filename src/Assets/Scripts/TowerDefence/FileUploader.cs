@@ -7,12 +7,13 @@ namespace AlriVex
     {
         public static UploadStatus uploadStatus;
         public enum UploadStatus { failed, succeeded }
+        public static string uploadServer = "http://level-uploads.example/";
 
         public static void UploadFile(string filename, byte[] encodedBytes)
         {
             uploadStatus = UploadStatus.succeeded;
 
-            string uploadURL = "http://level-uploads.example/" + filename;
+            string uploadURL = uploadServer + filename;
 
             try
             {

@@ -46,7 +46,7 @@ namespace AlriVex {
 
 			yield return new WaitForSeconds(3);
 
-			AsyncOperation ap = null;
+			AsyncOperation ap = SceneManager.LoadSceneAsync(sceneToLoad, LoadSceneMode.Additive);
 			while (!ap.isDone) {
 				yield return null;
 			}
