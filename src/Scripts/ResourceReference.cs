@@ -220,6 +220,7 @@ namespace AlriVex
 			wire.triggerCollider = reach;
 			wire.visual = SpriteChild(wire, "WireSign", 0f, 0f).gameObject;
 			wire.conductor = ConductorChild(wire, 0f, 0f);
+			wire.conductor.maxValue = 2;					//both ends
 			wire.line = Child(wire, "Line", 0f, 0f).AddComponent<LineVisual>();
 			wire.line.line = wire.line.gameObject.AddComponent<LineRenderer>();
 			wire.line.line.enabled = false;
@@ -288,6 +289,7 @@ namespace AlriVex
 			outlet.outlet = outlet.spriteRenderer.sprite;
 			outlet.outletUsed = Blank("OutletUsed");
 			outlet.conductor = ConductorChild(outlet, 0.5f, 0.5f);
+			outlet.conductor.maxValue = 2;					//a wire and the world's cable
 			outlet.meshFilter = outlet.conductor.gameObject.AddComponent<MeshFilter>();
 			outlet.conductor.gameObject.AddComponent<MeshRenderer>();
 			outlet.conductorMesh = Asset<Mesh>("Conductor");

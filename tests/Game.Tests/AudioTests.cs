@@ -18,7 +18,7 @@ namespace Game.Tests
 
         static void BootWithAudio()
         {
-            Host.Reset();
+            Boot.Fresh();
             if (Directory.Exists(Boot.User)) Directory.Delete(Boot.User, true);
             Directory.CreateDirectory(Boot.User);
             Scenes.Register(Boot.Data, Boot.User);

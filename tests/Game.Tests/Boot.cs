@@ -42,9 +42,17 @@ namespace Game.Tests
                 "\r\nD\r\n0\r\nS\r\n0\r\nP\r\n" + (int)skin + "\r\nH\r\n0\r\nHC\r\n-1\r\nV\r\n" + version + "\r\n";
         }
 
+        // A fresh engine and game, as a new process has them; a test may set things up between this and Start.
+        public static void Fresh()
+        {
+            if (Time.frameCount == 0 && UnityEngine.SceneManagement.SceneManager.sceneCount == 0) return;
+            Statics.Restore();
+            Host.Reset();
+        }
+
         public static void Start(string userSave = null, int frames = 120)
         {
-            Host.Reset();
+            Fresh();
             if (Directory.Exists(User)) Directory.Delete(User, true);
             Directory.CreateDirectory(User);
             if (userSave != null) File.WriteAllText(Path.Combine(User, "ThePedestrian.save"), userSave);
@@ -100,7 +108,7 @@ namespace Game.Tests
         [Fact]
         public void TheFullVersionDoesNotOverwriteTheDemoSave()
         {
-            Host.Reset();
+            Boot.Fresh();
             PlayerPrefs.SetInt("hasFullVersion", 1);
             Directory.CreateDirectory(Boot.User);
             File.Delete(Path.Combine(Boot.User, "ThePedestrian.save"));
@@ -121,7 +129,7 @@ namespace Game.Tests
             Assert.StartsWith("|T:SavefileInfo:", saved);
             Assert.Contains("L\r\nLobbySpawn\r\n", saved);
 
-            Host.Reset();
+            Boot.Fresh();
             Scenes.Start(Boot.Data, Boot.User);
             Host.Frames(60);
             Assert.Equal(5, ContentManager.GetSlotValue(2));

@@ -149,7 +149,7 @@ namespace Game.Tests
         [Fact]
         public void ScreenUtilityLetterboxesTheCamerasToSixteenByNine()
         {
-            Host.Reset();
+            Boot.Fresh();
             Host.SetScreen(1920, 1200);
             Camera cam = new GameObject("Camera").AddComponent<Camera>();
             ScreenUtility screen = new GameObject("ScreenUtility").AddComponent<ScreenUtility>();

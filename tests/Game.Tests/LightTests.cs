@@ -23,7 +23,7 @@ namespace Game.Tests
         [Fact]
         public void TheLightManagerSwitchesAnAreasLightsAsItsTargetEntersAndLeaves()
         {
-            Host.Reset();
+            Boot.Fresh();
             GameObject go = new GameObject("LightArea");
             go.SetActive(false);
             LightArea area = go.AddComponent<LightArea>();
@@ -104,7 +104,7 @@ namespace Game.Tests
         [Fact]
         public void RenderHelpersSetTheirMaterialsAndLayersAndTheImageEffectsDrawNothing()
         {
-            Host.Reset();
+            Boot.Fresh();
             MeshRenderer water = new GameObject("Water", typeof(MeshRenderer), typeof(WaterBasic)).GetComponent<MeshRenderer>();
             water.sharedMaterial = new Material(Shader.Find("FX/Water (Basic)"));
             water.sharedMaterial.SetVector("WaveSpeed", new Vector4(5, 10, -5, 0));

@@ -88,7 +88,7 @@ namespace Game.Tests
             Assert.Equal(5, PlayerPrefs.GetInt("sensitivity"));
             Assert.Equal(1, PlayerPrefs.GetInt("vsync"));
 
-            Host.Reset();
+            Boot.Fresh();
             PlayerPrefs.SetInt("volume", 3);
             PlayerPrefs.SetInt("sensitivity", 10);
             PlayerPrefs.SetInt("vsync", 0);
@@ -102,6 +102,7 @@ namespace Game.Tests
         [Fact]
         public void OptionsSetQualityResolutionFullscreenAndTestingMode()
         {
+            Boot.Fresh();
             QualitySettings.SetQualityLevel(2, true);
             Play();
             Options options = Object.FindObjectOfType<Options>();
@@ -173,7 +174,7 @@ namespace Game.Tests
         [Fact]
         public void WidgetsChangeTheirValuesByTheirRules()
         {
-            Host.Reset();
+            Boot.Fresh();
             List<object> fired = new List<object>();
             Button_Slider slider = Add<Button_Slider>("Slider");
             slider.valueText = Add<Text>("Value", slider.transform);
@@ -217,7 +218,7 @@ namespace Game.Tests
         [Fact]
         public void SelectingAndSubmittingOpensTabsAndConfirmations()
         {
-            Host.Reset();
+            Boot.Fresh();
             EventSystem events = null;
             Button_Tab tabA = null, tabB = null;
             Button_Confirm confirm = null;
@@ -305,7 +306,7 @@ namespace Game.Tests
         [Fact]
         public void MenuOpensItsGroupAndAMessageClosesAfterItsTime()
         {
-            Host.Reset();
+            Boot.Fresh();
             GameObject go = new GameObject("Message", typeof(CanvasGroup));
             MessageMenu message = go.AddComponent<MessageMenu>();
             message.text = Add<Text>("Text", go.transform);
@@ -462,7 +463,7 @@ namespace Game.Tests
         [Fact]
         public void EndOfDemoSignShowsThePlainEndAfterTheKickstarterWindow()
         {
-            Host.Reset();
+            Boot.Fresh();
             KSEndOfDemo sign = Add<KSEndOfDemo>("EndOfDemo");
             MeshRenderer renderer = sign.gameObject.AddComponent<MeshRenderer>();
             sign.ksEndOfDemoMat = new Material(Shader.Find("Standard"));
@@ -474,7 +475,7 @@ namespace Game.Tests
         [Fact]
         public void MainMenuLoadsAndQuits()
         {
-            Host.Reset();
+            Boot.Fresh();
             MainMenu menu = Add<MainMenu>("MainMenu");
             menu.LoadScene("InitialScene");
             Host.Frame();
@@ -486,7 +487,7 @@ namespace Game.Tests
         [Fact]
         public void LevelSelectionListsItsLevelsAsButtons()
         {
-            Host.Reset();
+            Boot.Fresh();
             LevelSelectionMenu menu = Add<LevelSelectionMenu>("LevelSelection");
             menu.levelList = new[] { "Lobby", "Subway", "Downtown" };
             menu.gridWidth = 2;
@@ -499,7 +500,7 @@ namespace Game.Tests
         [Fact]
         public void ClipboardShowsEachAreasCompletion()
         {
-            Host.Reset();
+            Boot.Fresh();
             Clipboard clipboard = Add<Clipboard>("Clipboard");
             clipboard.clipboardTrans = clipboard.transform;
             clipboard.paperMainTrans = Add<Transform>("Paper", clipboard.transform);

@@ -30,6 +30,7 @@ namespace Game.Tests
         // The custom controller's buttons drive the actions of the recorder's bool inputs, in their order (Rewired editor data).
         static InputRecorderNEW StartRecorderNEW()
         {
+            Boot.Fresh();
             Rewired.ReInput.customControllerButtons[0] = new[] { "Jump", "-Move Horizontal", "Move Horizontal", "Cursor Click", "Move Vertical", "-Move Vertical", "PuzzleMode", "Interact" };
             Boot.Start("U_Flat", Player_SkinType.PlayerSkin_Male);
             InputRecorderNEW recorder = new GameObject("InputRecorder").AddComponent<InputRecorderNEW>();
@@ -68,6 +69,7 @@ namespace Game.Tests
         [Fact]
         public void InputRecorderNEWStampsStepsAndTimeAndPlaysEachActionBackAsLongAndAsLateAsRecorded()
         {
+            Boot.Fresh();
             float frameTime = Host.FrameTime;
             Host.FrameTime = 1f / 64f;
             try
@@ -107,7 +109,7 @@ namespace Game.Tests
         [Fact]
         public void InputRecorderPlaysKeysAndMouseBackSoTheTesterMovesTheSameWay()
         {
-            Host.Reset();
+            Boot.Fresh();
             Scenes.Register(Boot.Data, Boot.User);
             InputRecorder recorder = new GameObject("InputRecorder").AddComponent<InputRecorder>();
             InputTester tester = new GameObject("InputTester", typeof(CapsuleCollider)).AddComponent<InputTester>();

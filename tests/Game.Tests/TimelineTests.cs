@@ -57,7 +57,7 @@ namespace Game.Tests
         [Fact]
         public void TheManagerAdvancesItsTimelineAndHoldsOrLoopsAtTheEnd()
         {
-            Host.Reset();
+            Boot.Fresh();
             ConditionalValue lit = Condition(false);
             TimelineManager manager = Manager(DirectorWrapMode.Hold);
             Sets(manager, lit, 0.5, 0.5);
@@ -84,7 +84,7 @@ namespace Game.Tests
         [Fact]
         public void AConditionClipRestoresItsValueWhenTheTimelinePausesInside()
         {
-            Host.Reset();
+            Boot.Fresh();
             ConditionalValue lit = Condition(false);
             TimelineManager manager = Manager(DirectorWrapMode.Hold);
             Sets(manager, lit, 0, 1);
@@ -116,7 +116,7 @@ namespace Game.Tests
         [InlineData(ClipRegion.end, DirectorWrapMode.Hold, 1.5, 1.52)]
         public void AWorkerClipLoopsOrHoldsAtItsRegionWhileItsConditionHasItsValue(ClipRegion at, DirectorWrapMode _do, double low, double high)
         {
-            Host.Reset();
+            Boot.Fresh();
             ConditionalValue waiting = Condition(true);
             TimelineManager manager = Manager(DirectorWrapMode.Hold);
             Worker(manager, waiting, 1, at, _do);
@@ -138,7 +138,7 @@ namespace Game.Tests
         [Fact]
         public void AStartWorkerHoldsWhenItsClipIsEnteredAgain()
         {
-            Host.Reset();
+            Boot.Fresh();
             ConditionalValue waiting = Condition(true);
             TimelineManager manager = Manager(DirectorWrapMode.Loop);
             Worker(manager, waiting, 0.5, ClipRegion.start, DirectorWrapMode.Hold);
@@ -156,7 +156,7 @@ namespace Game.Tests
         [Fact]
         public void ADirectorHandlerClipPlaysOrPausesItsDirectorByItsCondition()
         {
-            Host.Reset();
+            Boot.Fresh();
             ConditionalValue go = Condition(true);
             PlayableDirector handled = new GameObject("Handled").AddComponent<PlayableDirector>();
             handled.playableAsset = new TimelineAsset();
@@ -182,7 +182,7 @@ namespace Game.Tests
         [Fact]
         public void ParticleTimeControlPlaysAndStopsItsParticlesWithItsClip()
         {
-            Host.Reset();
+            Boot.Fresh();
             ParticleSystem_TimeControl control = new GameObject("Particles").AddComponent<ParticleSystem_TimeControl>();
             control.ps = control.gameObject.AddComponent<ParticleSystem>();
             ITimeControl clip = control;

@@ -27,7 +27,7 @@ namespace Game.Tests
         // The start's scenes with more in "Master" and "lobby", as the game's scenes would hold it; no user save.
         static void StartWith(Action master, Action lobby)
         {
-            Host.Reset();
+            Boot.Fresh();
             if (Directory.Exists(Boot.User)) Directory.Delete(Boot.User, true);
             Scenes.Register(Boot.Data, Boot.User);
             Host.RegisterScene("Master", () => { Scenes.Master(); master(); });
@@ -39,7 +39,7 @@ namespace Game.Tests
         // A plain scene: a fresh engine with the start's paths.
         static void Plain()
         {
-            Host.Reset();
+            Boot.Fresh();
             Scenes.Register(Boot.Data, Boot.User);
         }
 

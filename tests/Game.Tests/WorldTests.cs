@@ -95,7 +95,7 @@ namespace Game.Tests
         // A fresh engine with the start's scene builders and a user save in `level` with area data `data`; nothing loaded yet.
         internal static void Fresh(string level, int data = 0)
         {
-            Host.Reset();
+            Boot.Fresh();
             if (Directory.Exists(Boot.User)) Directory.Delete(Boot.User, true);
             Directory.CreateDirectory(Boot.User);
             string save = Boot.UserSave(level, Player_SkinType.PlayerSkin_Male).Replace("D\r\n0\r\n", "D\r\n" + data + "\r\n");

@@ -85,6 +85,7 @@ namespace UnityEngine
             ResourceAssets.Clear();
             QuitRequested = false;
             Resources.Reset();
+            Random.Reset();
             Rewired.ReInput.Reset();
             FMODUnity.RuntimeManager.Reset();
             EventSystems.EventSystem.Reset();

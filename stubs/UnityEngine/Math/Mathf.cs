@@ -118,7 +118,9 @@ namespace UnityEngine
 
     public static class Random
     {
-        static readonly System.Random rng = new System.Random();
+        // The same sequence each run (and after Host.Reset), so that runs repeat.
+        static System.Random rng = new System.Random(0);
+        internal static void Reset() { rng = new System.Random(0); }
 
         // In [0, 1], both ends included.
         public static float value { get { return rng.Next(0, 16777217) / 16777216f; } }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine): Camera with a real projection, Light. Not Unity's code.
+// Stand-in for UnityEngine (Unity engine): Camera with a real projection and a sprite-rectangle colour render, Light. Not Unity's code.
 using System;
 using UnityEngine.Rendering;
 
@@ -81,7 +81,27 @@ namespace UnityEngine
         }
 
         public void Render() { }
-        public void RenderWithShader(Shader shader, string replacementTag) { }
+        // The only replacement render the game asks for paints each visible sprite in the global `_ObjectColor`: the
+        // stand-in fills the sprite's projected rectangle (its size at its transform) in the target texture.
+        public void RenderWithShader(Shader shader, string replacementTag)
+        {
+            RenderTexture target = targetTexture;
+            if (target == null) return;
+            if (clearFlags != CameraClearFlags.Nothing && clearFlags != CameraClearFlags.Depth)
+                for (int i = 0; i < target.pixels.Length; i++) target.pixels[i] = backgroundColor;
+            Color color;
+            Shader.GlobalColors.TryGetValue("_ObjectColor", out color);
+            foreach (SpriteRenderer sprite in Component.AllLive<SpriteRenderer>())
+            {
+                if (!sprite.enabled || !sprite.gameObject.activeInHierarchy || (cullingMask & 1 << sprite.gameObject.layer) == 0) continue;
+                Vector3 a = WorldToScreenPoint(sprite.transform.TransformPoint(-sprite.size * 0.5f));
+                Vector3 b = WorldToScreenPoint(sprite.transform.TransformPoint(sprite.size * 0.5f));
+                int x1 = Mathf.Clamp(Mathf.RoundToInt(Mathf.Max(a.x, b.x)), 0, target.width), y1 = Mathf.Clamp(Mathf.RoundToInt(Mathf.Max(a.y, b.y)), 0, target.height);
+                for (int y = Mathf.Max(0, Mathf.RoundToInt(Mathf.Min(a.y, b.y))); y < y1; y++)
+                    for (int x = Mathf.Max(0, Mathf.RoundToInt(Mathf.Min(a.x, b.x))); x < x1; x++)
+                        target.pixels[y * target.width + x] = color;
+            }
+        }
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) { }
         public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) { }
     }

@@ -189,7 +189,8 @@ namespace UnityEngine
         }
         public static void EnableKeyword(string keyword) { s_Keywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
-        public static void SetGlobalColor(string name, Color value) { }
+        internal static readonly Dictionary<string, Color> GlobalColors = new Dictionary<string, Color>();
+        public static void SetGlobalColor(string name, Color value) { GlobalColors[name] = value; }
     }
 
     public sealed class ShaderVariantCollection : Object

@@ -61,12 +61,17 @@ namespace UnityEngine
         }
         public void Apply() { }
 
-        // Nothing is rendered, so what is read from the screen or the active render texture is black.
+        // The screen is never drawn, so it reads black; the active render texture gives what Camera.RenderWithShader put in it.
         public void ReadPixels(Rect source, int destX, int destY)
         {
+            RenderTexture from = RenderTexture.active;
             for (int j = 0; j < (int)source.height; j++)
                 for (int i = 0; i < (int)source.width; i++)
-                    if (destX + i < m_Width && destY + j < m_Height) m_Pixels[(destY + j) * m_Width + destX + i] = Color.black;
+                {
+                    int x = (int)source.x + i, y = (int)source.y + j;
+                    if (destX + i < m_Width && destY + j < m_Height)
+                        m_Pixels[(destY + j) * m_Width + destX + i] = from != null && x < from.width && y < from.height ? from.pixels[y * from.width + x] : Color.black;
+                }
         }
 
         // A real PNG: 8-bit RGBA, rows top to bottom, no filtering, zlib-compressed.
@@ -126,8 +131,10 @@ namespace UnityEngine
         {
             m_Width = width;
             m_Height = height;
+            pixels = new Color[width * height];
         }
 
+        internal Color[] pixels;
         public static RenderTexture active { get; set; }
         public bool useMipMap { get; set; }
         public bool IsCreated() { return m_Created; }

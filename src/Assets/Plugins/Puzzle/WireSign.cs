@@ -224,8 +224,8 @@ namespace AlriVex
                 visual.SetActive(false);
             }
 
-            if (string.IsNullOrEmpty(A)) A = p.info.guid;
-            else if (string.IsNullOrEmpty(B)) B = p.info.guid;
+            if (string.IsNullOrEmpty(A) && p.info.guid != B) A = p.info.guid;
+            else if (string.IsNullOrEmpty(B) && p.info.guid != A) B = p.info.guid;
 
             line.VisualEnabled = true;
 

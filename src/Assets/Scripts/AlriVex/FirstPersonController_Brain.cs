@@ -79,7 +79,7 @@ namespace AlriVex
 
         public static void SetVelocityClamp(Vector3 v)
         {
-            clampDirection = v;
+            instance.controller.clamp = clampDirection = v;
         }
 
         public static void SetMovespeed(float speed)
