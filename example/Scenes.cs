@@ -146,12 +146,9 @@ namespace Example
             cursor.reticleMesh_OuterRing = Add<MeshRenderer>("OuterRing", cursor.reticleTrans);
 
             PlayerMotorBest player = Add<PlayerMotorBest>("Player", null);
-            BoxCollider2D trigger = player.gameObject.AddComponent<BoxCollider2D>();
-            trigger.isTrigger = true;
-            trigger.size = new Vector2(0.52f, 1.64f);
+            // one body (off while in a portal): props' triggers and a laser's beam meet it; the motor's and props' rays skip its layer
+            player.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.52f, 1.64f);
             player.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            // the body a laser's beam hits (play-mode queries skip triggers); the motor's and the props' rays skip its layer
-            player.gameObject.AddComponent<BoxCollider2D>().size = trigger.size;
             player.tag = "Player";
             player.gameObject.layer = LayerMask.NameToLayer("Player/Trigger");
             player.disableMovement = true;

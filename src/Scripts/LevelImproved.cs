@@ -724,7 +724,7 @@ namespace AlriVex
 			{
 				SignGroup s = signGroups[i];
 
-				if (s != sg && s.signGroupData.DepthIndex < sg.signGroupData.DepthIndex && s.signGroupData.DepthIndex > closest && signGroups[i].GetBoundingBox_Quad().BoxBWithinBoxA(r))
+				if (s != sg && s.signGroupData.DepthIndex < sg.signGroupData.DepthIndex && (closest == -1 || s.signGroupData.DepthIndex > signGroups[closest].signGroupData.DepthIndex) && signGroups[i].GetBoundingBox_Quad().BoxBWithinBoxA(r))
 				{
 					closest = i;
 				}

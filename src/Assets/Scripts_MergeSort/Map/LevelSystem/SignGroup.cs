@@ -194,7 +194,7 @@ namespace AlriVex
     {
       get
       {
-        if (this.xMin && this.xMax && this.yMin && this.xMax)
+        if (this.xMin && this.xMax && this.yMin && this.yMax)
         {
           return new Vector3(this.xMin.GetXMin + (this.xMax.GetXMax - this.xMin.GetXMin) * 0.5f, this.yMin.GetYMin + (this.yMax.GetYMax - this.yMin.GetYMin) * 0.5f, (float)((int)this.depth));
         }
@@ -332,7 +332,7 @@ namespace AlriVex
     {
       get
       {
-        if (this.xMin && this.xMax && this.yMin && this.xMax)
+        if (this.xMin && this.xMax && this.yMin && this.yMax)
         {
           return new Vector3(Mathf.Round(this.xMin.GetXMin + (this.xMax.GetXMax - this.xMin.GetXMin) * 0.5f), Mathf.Round(this.yMin.GetYMin + (this.yMax.GetYMax - this.yMin.GetYMin) * 0.5f), (float)((int)this.depth));
         }
@@ -743,6 +743,15 @@ namespace AlriVex
 
     public void UpdateZoneStatus(NonResetZone[] zones)
     {
+      this.isInZoneVisual = false;
+      for (int i = 0; i < zones.Length; i++)
+      {
+        zones[i].UpdateZone(this);
+        if (zones[i].IsInZone(this))
+        {
+          this.isInZoneVisual = true;
+        }
+      }
     }
 
     public void UpdateSimulation()
