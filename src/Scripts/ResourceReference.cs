@@ -288,7 +288,7 @@ namespace AlriVex
 			outlet.spriteRenderer = SpriteChild(outlet, "Outlet", 0.5f, 0.5f);
 			outlet.outlet = outlet.spriteRenderer.sprite;
 			outlet.outletUsed = Blank("OutletUsed");
-			outlet.conductor = ConductorChild(outlet, 0.5f, 0.5f);
+			outlet.conductor = ConductorChild(outlet, 0.5f, 0.5f, true);	//touches another sign's outlet: a dropped sign snaps onto it
 			outlet.conductor.maxValue = 2;					//a wire and the world's cable
 			outlet.meshFilter = outlet.conductor.gameObject.AddComponent<MeshFilter>();
 			outlet.conductor.gameObject.AddComponent<MeshRenderer>();
@@ -326,9 +326,11 @@ namespace AlriVex
 			Box(door.gameObject, 0.5f, 1f, 2f, 2f, true);
 		}
 
-		static Conductor ConductorChild(Component parent, float x, float y)
+		static Conductor ConductorChild(Component parent, float x, float y, bool world = false)
 		{
-			Conductor conductor = Child(parent, "Conductor", x, y).AddComponent<Conductor>();
+			GameObject go = Child(parent, "Conductor", x, y);
+			if (world) go.AddComponent<Rigidbody>();
+			Conductor conductor = world ? go.AddComponent<WireWorld>() : go.AddComponent<Conductor>();
 			conductor.connectionPoint = conductor.transform;
 			conductor.snapPoint = conductor.transform;
 			//the trigger that wires in the world touch (a cell of the sign quad)

@@ -8,8 +8,9 @@ namespace Game.Tests
 {
     // J20-J24 puzzle mode on signs side by side (Data/Levels2000/Puzzle_*.dat). Doors: a door on the first sign's right
     // edge, one on the second's left edge, a hatch, a loose small sign in a non-reset zone. Linked: the doors joined by
-    // a saved link, a spare door. Vertical: a floor hatch linked to a ceiling hatch of the sign below, a safe portal
-    // there linked to a pump. Depth: a small sign with a depth portal (the player on it) over a larger one.
+    // a saved link, a spare door, a key. Vertical: a floor hatch (in a gap of the floor, the player on it) linked to a
+    // ceiling hatch of the sign below, a safe portal there linked to a pump. Depth: a small sign with a depth portal (the
+    // player on it) over a larger one. Electric: two signs with an electric portal each.
     public class PuzzleTests
     {
         static void Start(string level) { Boot.Start(level, Player_SkinType.PlayerSkin_Male); }
@@ -98,6 +99,21 @@ namespace Game.Tests
             Assert.Equal(GameState.playing, State);
         }
 
+        // J20: a sign dropped with its electric portal over another sign's snaps so both portals meet.
+        [Fact]
+        public void ADroppedSignSnapsItsElectricPortalOntoAnother()
+        {
+            Start("Puzzle_Electric");
+            Conductor[] outlets = All<ElectricPortal>().OrderBy(p => p.info.parent.Value == Sign(1).info.guid).Select(p => p.conductor).ToArray();
+            EnterPuzzleMode();
+            Vector2 c = Center(Sign(1)), apart = outlets[0].transform.position - outlets[1].transform.position;
+            Drag(c, c + apart + new Vector2(0.03f, 0.02f));
+            Boot.Run("run 2");
+            Assert.True(outlets[1].IsTouching(outlets[0]));
+            Assert.Equal(0f, Vector2.Distance(outlets[0].snapPoint.position, outlets[1].snapPoint.position), 3);
+            Assert.Empty(Host.Exceptions);
+        }
+
         // J21: a node dragged onto a matching node links both doors; onto a hatch or an empty place it frees the link.
         [Fact]
         public void DraggingANodeToAMatchingNodeLinksTheDoors()
@@ -147,18 +163,39 @@ namespace Game.Tests
             Assert.Contains("U\r\nTrue", text);
         }
 
-        // J22: the player walks through the unlocked door and comes out of the linked one on the other sign.
+        // J22: the player walks through the unlocked door with a key in hand and comes out of the linked one on the other sign.
         [Fact]
         public void WalkingIntoALinkedDoorComesOutOfTheOtherSign()
         {
             Start("Puzzle_Linked");
             SignGroup first = LevelImproved.currentSignGroup;
             DoorPortal[] doors = Doors();
+            Key key = All<Key>()[0];
             Boot.Run("hold Move Horizontal 1");
+            Until(() => key.inReach);
+            Boot.Run("press Interact");
             Until(() => LevelImproved.currentSignGroup != first);
             Boot.Run("release Move Horizontal");
             Assert.Equal(doors[1].info.parent.Value, LevelImproved.currentSignGroup.info.guid);
+            Assert.Same(key, Hands.GetHeldProp());
+            Assert.Equal(doors[1].info.parent.Value, key.info.parent.Value);
             Assert.True(doors[0].Link.used.Value);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        // J22: standing on the floor hatch and pressing down drops the player through the linked hatch of the sign below.
+        [Fact]
+        public void DroppingThroughALinkedHatchComesOutOfTheSignBelow()
+        {
+            Start("Puzzle_Vertical");
+            SignGroup first = LevelImproved.currentSignGroup;
+            VerticalPortal top = All<VerticalPortal>().First(p => p.doorFunction == VerticalPortal.DoorFunction.exit);
+            Boot.Run("run 20");
+            Boot.Run("hold Move Vertical -1");
+            Until(() => LevelImproved.currentSignGroup != first);
+            Boot.Run("release Move Vertical");
+            Assert.Equal(top.Link.GetOtherDoor(top).info.parent.Value, LevelImproved.currentSignGroup.info.guid);
+            Assert.True(top.Link.used.Value);
             Assert.Empty(Host.Exceptions);
         }
 
