@@ -312,5 +312,25 @@ namespace Game.Tests
             Boot.Run("run 10");
             Assert.Equal(spawn, PlayerMotorBest.GetPosition3().x, 2);
         }
+
+        // J20/J24: a sign left inside its zone but over another sign keeps puzzle mode on until it is moved off.
+        [Fact]
+        public void ASignInAZoneOverAnotherSignKeepsPuzzleMode()
+        {
+            Start("Puzzle_Doors");
+            SignGroup loose = Sign(2);
+            EnterPuzzleMode();
+            Vector2 c = Center(loose);
+            Drag(c, c + new Vector2(0, 0.36f));
+            Assert.True(loose.isInZone && loose.Overlapping());
+            Boot.Run("press PuzzleMode");
+            Boot.Run("run 2");
+            Assert.Equal(GameState.puzzleMode, State);
+            Drag(c + new Vector2(0, 0.36f), c);
+            Boot.Run("press PuzzleMode");
+            Boot.Run("run 2");
+            Assert.Equal(GameState.playing, State);
+            Assert.Empty(Host.Exceptions);
+        }
     }
 }
