@@ -14,7 +14,7 @@ namespace UnityEngine
         internal static List<Component> Components = new List<Component>();
         internal static List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         static readonly List<KeyValuePair<Object, float>> s_Destroys = new List<KeyValuePair<Object, float>>();
-        static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
         static readonly Assembly s_Stub = typeof(Object).Assembly;
         static float s_FixedAccum;
         internal static int FixedSteps;
@@ -53,8 +53,7 @@ namespace UnityEngine
 
         static MethodInfo Find(Type type, string method)
         {
-            string key = type.FullName + ":" + method;
-            if (s_Methods.TryGetValue(key, out MethodInfo found)) return found;
+            if (s_Methods.TryGetValue((type, method), out MethodInfo found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 foreach (MethodInfo m in t.GetMethods(AnyInstance | BindingFlags.DeclaredOnly))
@@ -65,7 +64,7 @@ namespace UnityEngine
                     }
                 if (found != null) break;
             }
-            s_Methods[key] = found;
+            s_Methods[(type, method)] = found;
             return found;
         }
 
