@@ -77,6 +77,7 @@ namespace Example
             InitializeGameManager init = Add<InitializeGameManager>("InitializeGameManager", null);
             ContentManager content = Add<ContentManager>("ContentManager", null);
             init.contentManager = content;
+            content.Info = new EntityInfo { type = EntityType.ContentManager };
             content.BUILD_VERSION = BuildVersion;
             content.userSaveDefault = new TextAsset(File.ReadAllText(Path.Combine(DataPath, "UserSaveDefault.txt")));
 
@@ -268,7 +269,9 @@ namespace Example
             if (!open) Toggle();
             int before = console.consoleMessages.Count;
             console.inputText.text = line;
-            console.inputText.onEndEdit.Invoke(line);
+            // the submitted line runs as game code in a frame does: an exception is logged and play goes on
+            try { console.inputText.onEndEdit.Invoke(line); }
+            catch (System.Exception e) { Debug.LogException(e); }
             List<string> answers = new List<string>();
             for (int i = before + 1; i < console.consoleMessages.Count; i++) answers.Add(console.consoleMessages[i].text);
             if (!open && console.consoleEnabled) Toggle();

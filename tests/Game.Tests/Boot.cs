@@ -92,6 +92,12 @@ namespace Game.Tests
             Assert.Equal("60", Boot.Run("FrameRateCap_Display"));
             Assert.Equal(GameState.playing, GameManager.GetGameState());
 
+            // a command that throws is logged and the next lines still run
+            Boot.Run("Player_SetSkin PlayerSkin_Femal");
+            Assert.IsType<ArgumentException>(Assert.Single(Host.Exceptions));
+            Boot.Run("Player_SetSkin PlayerSkin_Female");
+            Assert.Equal(Player_SkinType.PlayerSkin_Female, PlayerMotorBest.GetPlayerSkin().skinType);
+
             // the demo opens it only with C held; Tab completes the typed command
             Boot.Run("press Console Menu");
             Assert.Equal(GameState.playing, GameManager.GetGameState());
@@ -156,6 +162,15 @@ namespace Game.Tests
             Assert.Equal(GameState.playing, GameManager.GetGameState());
             Assert.Equal("Boot_Second", LevelImproved.current.filename);
             Assert.Equal("Area \"nowhere\" could not be found", Boot.Run("Load nowhere x"));
+
+            // the save after the area change holds the content manager's area and level; a second start comes back there
+            Boot.Run("SaveGame");
+            Assert.Contains("A\r\n129\r\nL\r\nBoot_Second\r\n", File.ReadAllText(Path.Combine(Boot.User, "ThePedestrian.save")));
+            Boot.Fresh();
+            Scenes.Start(Boot.Data, Boot.User);
+            Host.Frames(120);
+            Assert.Equal(GameState.playing, GameManager.GetGameState());
+            Assert.Equal("Boot_Second", LevelImproved.current.filename);
         }
 
         [Fact]

@@ -80,22 +80,27 @@ namespace Game.Tests
         {
             Play();
             Assert.Equal(1f, Volume());
+            Options options = Object.FindObjectOfType<Options>();
             Boot.Run("press Options Menu");
             Boot.Run("press UIHorizontal -1");
             Assert.Equal(0.9f, Volume(), 4);
+            EventSystem.current.SetSelectedGameObject(options.sensitivity_MenuItem.gameObject);
+            Boot.Run("press UIHorizontal 1");
+            EventSystem.current.SetSelectedGameObject(options.vsync_MenuItem.gameObject);
+            Boot.Run("press UISubmit");
+            Boot.Run("press Options Menu");
             Host.Quit();
             Assert.Equal(9, PlayerPrefs.GetInt("volume"));
-            Assert.Equal(5, PlayerPrefs.GetInt("sensitivity"));
-            Assert.Equal(1, PlayerPrefs.GetInt("vsync"));
+            Assert.Equal(6, PlayerPrefs.GetInt("sensitivity"));
+            Assert.Equal(0, PlayerPrefs.GetInt("vsync"));
 
+            // the next start with the same user folder reads them back
             Boot.Fresh();
-            PlayerPrefs.SetInt("volume", 3);
-            PlayerPrefs.SetInt("sensitivity", 10);
-            PlayerPrefs.SetInt("vsync", 0);
+            Assert.False(PlayerPrefs.HasKey("volume"));
             Scenes.Start(Boot.Data, Boot.User);
             Host.Frames(10);
-            Assert.Equal(0.3f, Volume(), 4);
-            Assert.Equal(2f, Cursor3D.Sensitivity);
+            Assert.Equal(0.9f, Volume(), 4);
+            Assert.Equal(1.2f, Cursor3D.Sensitivity, 4);
             Assert.Equal(0, QualitySettings.vSyncCount);
         }
 
@@ -227,6 +232,7 @@ namespace Game.Tests
             Scene(() =>
             {
                 events = Add<EventSystem>("EventSystem");
+                events.gameObject.AddComponent<Rewired.Integration.UnityUI.RewiredStandaloneInputModule>();
                 tabA = Add<Button_Tab>("TabA");
                 tabB = Add<Button_Tab>("TabB");
                 foreach (Button_Tab tab in new[] { tabA, tabB })
@@ -256,14 +262,17 @@ namespace Game.Tests
             events.SetSelectedGameObject(single.gameObject);
             Assert.False(tabA.helpText.enabled);
 
-            confirm.OnSubmit(null);
+            // the confirmation is answered through the input module: submit opens it on No, submit on a button answers
+            events.SetSelectedGameObject(confirm.gameObject);
+            Boot.Run("press UISubmit");
             Assert.Equal(1f, confirm.group.alpha);
             Assert.Same(confirm.noButton.gameObject, events.currentSelectedGameObject);
-            confirm.noButton.onClick.Invoke();
+            Boot.Run("press UISubmit");
             Assert.Equal(0, calls);
             Assert.Same(confirm.gameObject, events.currentSelectedGameObject);
-            confirm.OnSubmit(null);
-            confirm.yesButton.onClick.Invoke();
+            Boot.Run("press UISubmit");
+            events.SetSelectedGameObject(confirm.yesButton.gameObject);
+            Boot.Run("press UISubmit");
             Assert.Equal(1, calls);
             Assert.False(confirm.group.interactable);
         }

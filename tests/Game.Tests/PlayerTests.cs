@@ -231,6 +231,15 @@ namespace Game.Tests
             Assert.Equal(1, ContentManager.HatCurrent);
             Assert.Same(skin.hatFronts[1], skin.hatFront.sprite);
             Assert.Empty(Host.Exceptions);
+
+            // the game may start in the rack's level: it loads before the skin is set, and the rack still works
+            Boot.Start("Player_Hat", Player_SkinType.PlayerSkin_Male);
+            Assert.Contains("state=playing area=129 level=Player_Hat", Boot.Run("state"));
+            Boot.Run("press Interact");
+            Boot.Run("run 1");
+            Assert.Equal(2, ContentManager.instance.hatProgress);
+            Assert.Equal(0, ContentManager.HatCurrent);
+            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]

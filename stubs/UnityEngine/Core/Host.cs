@@ -1,6 +1,7 @@
 // Stand-in for Unity's player (Unity engine): the host's one entry — frames, input, paths, scene builders. Not Unity's code.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -28,6 +29,7 @@ namespace UnityEngine
             Application.dataPath = dataPath;
             Application.streamingAssetsPath = streamingAssetsPath;
             Application.persistentDataPath = persistentDataPath;
+            PlayerPrefs.Load();
         }
 
         public static void SetScreen(int width, int height)
@@ -66,7 +68,11 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) Frame();
         }
 
-        public static void Quit() { Engine.Quit(); }
+        public static void Quit()
+        {
+            Engine.Quit();
+            PlayerPrefs.Save();
+        }
 
         // A fresh engine for the next run in the same process (tests).
         public static void Reset()
@@ -167,9 +173,23 @@ namespace UnityEngine
         public static void OpenURL(string url) { Host.OpenedUrls.Add(url); }
     }
 
+    // Kept between runs in a file of the persistent data folder: read when the host sets its paths, written on Save and at quit.
     public static class PlayerPrefs
     {
         static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
+        static string FilePath { get { return System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
+
+        internal static void Load()
+        {
+            if (!System.IO.File.Exists(FilePath)) return;
+            foreach (string line in System.IO.File.ReadAllLines(FilePath))
+            {
+                string[] parts = line.Split('\t');
+                if (parts[1] == "int") s_Values[parts[0]] = int.Parse(parts[2], CultureInfo.InvariantCulture);
+                else s_Values[parts[0]] = float.Parse(parts[2], CultureInfo.InvariantCulture);
+            }
+        }
+
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return s_Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
         public static void SetInt(string key, int value) { s_Values[key] = value; }
@@ -178,7 +198,14 @@ namespace UnityEngine
         public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
         public static void DeleteKey(string key) { s_Values.Remove(key); }
         public static void DeleteAll() { s_Values.Clear(); }
-        public static void Save() { }
+        public static void Save()
+        {
+            List<string> lines = new List<string>();
+            foreach (KeyValuePair<string, object> pair in s_Values)
+                lines.Add(pair.Key + "\t" + (pair.Value is int ? "int" : "float") + "\t" + Convert.ToString(pair.Value, CultureInfo.InvariantCulture));
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
+            System.IO.File.WriteAllLines(FilePath, lines);
+        }
     }
 
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
@@ -191,6 +218,7 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Host.Log?.Invoke(LogType.Error, message?.ToString() ?? "Null"); }
         public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogException(System.Exception exception) { Engine.LogException(exception); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }

@@ -33,7 +33,8 @@ namespace UnityEngine.UI
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
     }
 
-    public class Button : MonoBehaviour
+    // Submitted while active (the event system sends only to active buttons), it invokes onClick.
+    public class Button : MonoBehaviour, ISubmitHandler
     {
         [System.Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -42,6 +43,8 @@ namespace UnityEngine.UI
         private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
         public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+
+        public void OnSubmit(BaseEventData eventData) { m_OnClick.Invoke(); }
     }
 
     public class Toggle : MonoBehaviour

@@ -22,7 +22,8 @@ namespace AlriVex
 				{
 					hatIndex = UnityEngine.Mathf.Clamp(ContentManager.instance.hatProgress, 0, 8);
 				}
-				hat.sprite = playerSkin.GetHatSprite(hatIndex);
+				if (playerSkin)
+					hat.sprite = playerSkin.GetHatSprite(hatIndex);
 			}
 		}
 
