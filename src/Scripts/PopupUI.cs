@@ -49,6 +49,7 @@ namespace AlriVex
 
 		public static void SetSurveyMenu(bool value)
 		{
+			instance.surveyMenuOpen = value;
 			instance.surveyCanvasGroup.interactable = value;
 			instance.surveyCanvasGroup.blocksRaycasts = value;
 			instance.surveyCanvasGroup.alpha = value ? 1 : 0;

@@ -205,7 +205,7 @@ namespace Game.Tests
             slider.OnMove(Move(MoveDirection.Up));
             slider.OnSubmit(null);
             Assert.Equal("|---", slider.valueText.text);
-            Assert.Equal(new object[] { 1f, 1f, 0.75f, 0.25f }, fired);
+            Assert.Equal(new object[] { 1f, 0.75f, 0.25f }, fired);
 
             fired.Clear();
             toggle.OnMove(Move(MoveDirection.Left));
@@ -405,6 +405,14 @@ namespace Game.Tests
             popup.TakeSurvey();
             Assert.Equal(new[] { survey.surveyURL }, Host.OpenedUrls);
             Assert.False(InputManager.InputDisabled || popup.surveyCanvasGroup.interactable);
+            Assert.Equal(survey.previousCursorMode, Cursor3D.instance.mode);
+
+            // without an address taking it still gives the input back
+            survey.surveyURL = "";
+            survey.hasRan = false;
+            survey.OpenSurveyWindow();
+            popup.TakeSurvey();
+            Assert.False(InputManager.InputDisabled);
             Assert.Equal(survey.previousCursorMode, Cursor3D.instance.mode);
         }
 

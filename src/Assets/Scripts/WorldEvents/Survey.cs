@@ -18,10 +18,9 @@ namespace AlriVex
 
         public void OpenSurveyInBrowser()
         {
-            if (string.IsNullOrEmpty(surveyURL))
-                return;
+            if (!string.IsNullOrEmpty(surveyURL))
+                Application.OpenURL(surveyURL);
 
-            Application.OpenURL(surveyURL);
             Cursor3D.instance.SetMode(previousCursorMode);
             InputManager.InputDisabled = false;
             Debug.Log("SURVVEY");

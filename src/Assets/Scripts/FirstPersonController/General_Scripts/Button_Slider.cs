@@ -64,10 +64,10 @@ namespace AlriVex
             else if (eventData.moveDir == MoveDirection.Left) {
                 value -= changeAmount;
             }
+            value = Mathf.Clamp(value, min, max);
 
             if (prevAmount != value) {
                 ContentManager_Audio.SetEvent("Options_Select", true);
-                value = Mathf.Clamp(value, min, max);
                 UpdateValueText();
                 if (changed != null)
                     changed.Invoke(Value01);
