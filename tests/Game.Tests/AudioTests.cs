@@ -115,10 +115,10 @@ namespace Game.Tests
             ContentManager_Audio.SetEvent("Lever_On");
             ContentManager_Audio.SetEvent("Counted", false);
             ContentManager_Audio.SetEvent("Lever_On", false);
-            Assert.True(counted.IsPlaying());
+            Assert.True(counted.IsPlaying() && ContentManager_Audio.IsPlaying("Counted"));
             Assert.False(single.IsPlaying());
             ContentManager_Audio.SetEvent("Counted", false);
-            Assert.False(counted.IsPlaying());
+            Assert.False(counted.IsPlaying() || ContentManager_Audio.IsPlaying("Counted"));
 
             ContentManager_Audio.MuteBus(true);
             ContentManager_Audio.SetEvent("Counted");
@@ -145,6 +145,12 @@ namespace Game.Tests
             Assert.Equal(1f, Emitter(street, "Memory").GetParameter("Progress"));
             Host.Frames(40);
             Assert.Equal(1f, Emitter(lobby, "Memory").GetParameter("Progress"), 3);
+
+            // an inactive group's event without a memory keeps its value alone
+            ReceiveParameterEvents idle = Child<ReceiveParameterEvents>(street, "Progress");
+            idle.param = null;
+            ContentManager_Audio.SetParameterEvent("Progress", 1);
+            Assert.Equal(2f, idle.value);
             Assert.Empty(Host.Exceptions);
         }
 

@@ -80,7 +80,8 @@ namespace AlriVex
             }
             else
             {
-                if (dependant == 0)
+                Dependant current = GetDependant(LevelImproved.CurrentLevelName());
+                if (current == null || !current.HasReferences)
                     return false;
                 else
                     return true;

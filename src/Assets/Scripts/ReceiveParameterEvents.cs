@@ -101,7 +101,10 @@ namespace AlriVex
                 valueTarget += valueChange;
                 value = valueTarget;
                 valueLast = value;
-                param.Increase(valueChange);
+                if (param)
+                {
+                    param.Increase(valueChange);
+                }
             }
         }
 
