@@ -35,6 +35,7 @@ namespace AlriVex
         {
             consoleMessage = message;
 
+            instance.CancelInvoke("ClearConsoleMessage");
             instance.Invoke("ClearConsoleMessage", duration);
         }
 
@@ -138,7 +139,7 @@ namespace AlriVex
                     sch * 0.2f,
                     sch * 0.05f), "CREATE"))
                 {
-                    if (response.Length > MIN_TEXT_LENGTH)
+                    if (response.Replace("\r", string.Empty).Trim().Length > MIN_TEXT_LENGTH)
                     {
                         response = response.Replace("\r", string.Empty).Trim();
                         changed = true;

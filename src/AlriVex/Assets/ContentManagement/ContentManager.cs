@@ -440,8 +440,8 @@ namespace AlriVex
                     }
                     else if (fMode_New == FogMode.Linear)
                     {
-                        RenderSettings.fogStartDistance = Mathf.Lerp(100, fStart_New, t);
-                        RenderSettings.fogEndDistance = Mathf.Lerp(100, fEnd_New, t);
+                        RenderSettings.fogStartDistance = Mathf.Lerp(1000, fStart_New, t);
+                        RenderSettings.fogEndDistance = Mathf.Lerp(1000, fEnd_New, t);
                     }
                     RenderSettings.fogColor = Color.Lerp(fColor_Old, fColor_New, t);
                     yield return null;

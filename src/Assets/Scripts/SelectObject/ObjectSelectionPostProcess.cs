@@ -24,6 +24,14 @@ public class ObjectSelectionPostProcess : MonoBehaviour
         tex = new Texture2D(rt.width, rt.height);
     }
 
+    void OnDestroy()
+    {
+        if (rt)
+            Destroy(rt);
+        if (tex)
+            Destroy(tex);
+    }
+
     //foreach object create a random color
     private Color RandomColor()
     {
