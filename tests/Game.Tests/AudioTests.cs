@@ -211,6 +211,12 @@ namespace Game.Tests
             Host.Frames(3);
             Assert.True(ambient.audioEvent.IsPlaying());
             Assert.True(manager.emitter.IsPlaying());
+            // disabled and enabled again with the listener inside, the ambience plays again
+            ambient.gameObject.SetActive(false);
+            Host.Frames(3);
+            ambient.gameObject.SetActive(true);
+            Host.Frames(3);
+            Assert.True(ambient.audioEvent.IsPlaying());
             manager.SetParameter("Progress", 0.5f);
             manager.SetParameter("Progress", 0.25f);
             Assert.Equal(0.75f, manager.emitter.GetParameter("Progress"));

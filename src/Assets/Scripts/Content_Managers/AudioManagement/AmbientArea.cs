@@ -38,6 +38,7 @@ namespace AlriVex
         public void OnDisable()
         {
             audioEvent.Stop();
+            count = 0;
         }
     }
 }
