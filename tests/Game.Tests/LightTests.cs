@@ -91,10 +91,10 @@ namespace Game.Tests
             Assert.Equal(0f, far.intensity);
             Assert.False(far.enabled);
             Assert.True(near.enabled);
-            Assert.Equal("0.500 0.000 0.000 1.500", F(RenderSettings.ambientLight));
+            Assert.Equal("1.000 0.000 0.000 2.000", F(RenderSettings.ambientLight));
             red.transform.position = player + new Vector3(2.5f, 0, 0);
             Host.Frame();
-            Assert.Equal("0.125 0.000 0.500 1.125", F(RenderSettings.ambientLight));
+            Assert.Equal("0.250 0.000 0.500 1.250", F(RenderSettings.ambientLight));
             red.transform.position = player + new Vector3(5, 0, 0);
             Host.Frame();
             Assert.Equal(F(Color.blue), F(RenderSettings.ambientLight));

@@ -25,7 +25,7 @@ namespace AlriVex
 					float v = value;
 					if(v >= 1 && videoPlayer.isPlaying) 
 						videoPlayer.Stop();
-					else if(!videoPlayer.isPlaying)
+					else if(v < 1 && !videoPlayer.isPlaying)
 						videoPlayer.Play();
 					m_Material_Combine.SetFloat("_Range", v);
 				}

@@ -40,7 +40,7 @@ namespace AlriVex
             c = Color.black;
             float maxWeight = 0;
 
-            float totalWeight = 1;
+            float totalWeight = 0;
 
             for (int i = 0; i < points.Count; i++)
             {
