@@ -116,6 +116,14 @@ namespace Game.Tests
             while (!door.StepSim("Down")) Host.Frame();
             Assert.Equal(0f, door.transform.localPosition.y, 4);
 
+            // after stepping back, SetSim still goes where it is asked, to a label or to any time of the duration
+            door.SetSim("Up");
+            Assert.Equal("Up", door.currentLabel);
+            Assert.Equal(1f, door.transform.localPosition.y, 4);
+            door.duration = 4;
+            door.SetSim(2f);
+            Assert.Equal(0.5f, door.transform.localPosition.y, 4);
+
             // SetSim jumps straight to a label
             SequenceObject gate = Seq(SequenceObject.PlayMode.@default, Vector3.up);
             gate.SetSim("Up");
@@ -130,6 +138,18 @@ namespace Game.Tests
             gate.SetSim("Ajar");
             Host.Log = log;
             Assert.Equal("Sequence State: couldn't find label Ajar", warning);
+
+            // a removed key takes its own curve with it
+            SequenceObject path = WorldTests.Add<SequenceObject>("Path", s =>
+            {
+                s.useGlobalCurve = false;
+                s.points.AddRange(new[] { Vector3.zero, Vector3.up, Vector3.up * 2 });
+                s.rots.AddRange(new[] { Quaternion.identity, Quaternion.identity, Quaternion.identity });
+                s.curves.AddRange(new[] { new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0)), s.globalCurve, s.globalCurve });
+            });
+            path.RemoveKey(0);
+            path.SetSim(0.5f);
+            Assert.Equal(1.5f, path.transform.localPosition.y, 4);
         }
 
         // J32: the area data's bits restore each savable's completion at load; a change is saved back.

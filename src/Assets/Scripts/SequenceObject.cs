@@ -138,6 +138,7 @@ public class SequenceObject : MonoBehaviour
 	{
 		points.RemoveAt(keyIndex);
 		rots.RemoveAt(keyIndex);
+		curves.RemoveAt(keyIndex);
 	}
 
 	public void AddKey()
@@ -222,16 +223,16 @@ public class SequenceObject : MonoBehaviour
         else
             Debug.LogWarning("Sequence State: couldn't find label " + state);
 
-        StepSim(dif);
+        StepSim(dif / stepMultiplier);
     }
 
     public void SetSim(float time)
     {
-        float clampedTime = Mathf.Clamp01(time);
+        float clampedTime = Mathf.Clamp(time, 0, duration);
 
         float dif = clampedTime - this.time;
 
-        StepSim(dif);
+        StepSim(dif / stepMultiplier);
     }
 
 	public void StepSim(float dt)
