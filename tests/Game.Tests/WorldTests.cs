@@ -263,13 +263,22 @@ namespace Game.Tests
 
             // a camera screen turns its camera on and off; a video screen ignores that
             WorldDisplay cctv = Display(WorldDisplay.VideoMode.camera);
+            Host.Frame();
             cctv.DisplayCameraScreen(true);
             Assert.True(cctv.cam.enabled);
+            Assert.Equal(0.1f, cctv.videoScreen.localPosition.z);
             cctv.DisplayCameraScreen(false);
             Assert.False(cctv.cam.enabled);
+            Assert.Equal(0.1f, cctv.blackScreen.localPosition.z);
+            Assert.Equal(1f, cctv.videoScreen.localPosition.z);
             tv.cam.enabled = false;
             tv.DisplayCameraScreen(true);
             Assert.False(tv.cam.enabled);
+
+            // a display without an options screen starts black
+            WorldDisplay plain = Add<WorldDisplay>("Plain", d => d.blackScreen = new GameObject("Black").transform);
+            Host.Frame();
+            Assert.Equal(0.1f, plain.blackScreen.localPosition.z);
             Assert.Empty(Host.Exceptions);
         }
 

@@ -100,6 +100,7 @@ namespace AlriVex
 		public void UpdateDisplayState()
 		{
 			//Options Screen
+			if (optionsScreen)
 			optionsScreen.localPosition = new Vector3( optionsScreen.localPosition.x,
 				                              optionsScreen.localPosition.y,
 				                              currentDisplay == DisplayMode.optionsMenu ? visibleDepth : hiddenDepth );
@@ -158,8 +159,14 @@ namespace AlriVex
 			if (videoMode != VideoMode.camera || !cam)
 				return;
 
-			prevDisplay = currentDisplay;
-			currentDisplay = DisplayMode.video;
+			if (value)
+			{
+				prevDisplay = currentDisplay;
+				currentDisplay = DisplayMode.video;
+			}
+			else
+				currentDisplay = prevDisplay;
+
 			cam.enabled = value;
 			UpdateDisplayState();
 		}
