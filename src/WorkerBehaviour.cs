@@ -62,7 +62,11 @@ namespace AlriVex
 
 		public override void ProcessFrame(Playable playable, FrameData info, object playerData)
 		{
+			bool bound = m_TrackBinding;
 			m_TrackBinding = playerData as TimelineManager;
+			//the first entry came before the binding was known: enter again with it
+			if(!bound)
+				OnBehaviourPlay(playable, info);
 
 			if(clipRegion != ClipRegion.any)
 			{

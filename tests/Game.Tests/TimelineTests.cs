@@ -143,14 +143,15 @@ namespace Game.Tests
             TimelineManager manager = Manager(DirectorWrapMode.Loop);
             Worker(manager, waiting, 0.5, ClipRegion.start, DirectorWrapMode.Hold);
             PlayableDirector director = Play(manager);
-            // the first entry comes before the clip's first frame has given it its track binding
+            // the first entry holds too, though it comes before the clip's first frame gives it its track binding
             Host.Frames(70);
-            Assert.InRange(director.time, 0.1, 0.2);
-            Host.Frames(60);
             Assert.InRange(director.time, 0.5, 0.52);
             waiting.SetValue(false);
             Host.Frames(10);
             Assert.InRange(director.time, 0.6, 0.7);
+            waiting.SetValue(true);
+            Host.Frames(60);
+            Assert.InRange(director.time, 0.5, 0.52);
         }
 
         [Fact]
