@@ -33,6 +33,11 @@ namespace AlriVex
             sch = Screen.height;
         }
 
+        void OnDestroy()
+        {
+            guis = System.Array.FindAll(guis, g => g != this);
+        }
+
         /* child inherited class will run these functions, do not directly call */
         protected virtual void Init()
         {

@@ -104,10 +104,10 @@ namespace Game.Tests
         }
 
         // The editor scene on its own: EditorPed loads the game's internals (GameManager.InitialGameManager).
-        void Ped(string level = null)
+        void Ped(string level = null, string data = null)
         {
             Boot.Fresh();
-            Scenes.Register(Boot.Data, Boot.User);
+            Scenes.Register(data ?? Boot.Data, Boot.User);
             Host.RegisterScene("Editor", BuildPed);
             SceneManager.LoadScene("Editor");
             Host.Frames(3);
@@ -224,6 +224,21 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
+        // Without a level folder yet (a first run) the level list is empty; a destroyed editor GUI leaves the list of GUIs.
+        [Fact]
+        public void EditorPedStartsWithoutALevelFolderAndForgetsADestroyedGUI()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "alrivex-nolevels-" + Environment.ProcessId);
+            Directory.CreateDirectory(data);
+            Ped(null, data);
+            Assert.Empty(Host.Exceptions);
+            Assert.Empty(Labels(levels));
+            Assert.Contains("Wall", Labels(props));
+            UnityEngine.Object.Destroy(UnityEngine.Object.FindObjectOfType<AlriVex.Console>());
+            Host.Frame();
+            Assert.Empty((MyEditorGUI[])typeof(MyEditorGUI).GetField("guis", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+        }
+
         [Fact]
         public void PlacingSnapsToTheCellOfTheSelectedSignGroup()
         {
@@ -314,6 +329,17 @@ namespace Game.Tests
             Assert.False(bounds);
             Assert.Empty(ped.selectedProps);
             Assert.Same(Group(0).transform, Place<Crate>(EntityType.Crate).transform.parent);
+
+            // the last one too: then none is selected, and S and Shift-click do nothing
+            ped.SetSelectedProp(Group(0).GetBounds()[0]);
+            ui.RemoveSelectedSignGroup();
+            Host.Frame();
+            Assert.Equal(0, ped.level.SignGroupCount);
+            Mouse(16.3f, 13.3f);
+            Press(KeyCode.Mouse0, KeyCode.LeftShift);
+            Press(KeyCode.S);
+            Assert.Empty(ped.selectedProps);
+            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]
@@ -416,6 +442,9 @@ namespace Game.Tests
             Assert.Equal(50, edge.length);
             Field("Length").GetComponent<InputInt>().DecreaseValue();
             Assert.Equal(49, edge.length);
+            // a cleared field counts as 0, clamped
+            Field("Length").GetComponent<InputInt>().inputField.onEndEdit.Invoke("");
+            Assert.Equal(1, edge.length);
             SignFiller filler = Place<SignFiller>(EntityType.SignFiller);
             Int("Width", 3);
             Int("Height", 2);

@@ -191,7 +191,7 @@ namespace AlriVex
 				loadedSignGroups.Remove(selectedSignGroup);
 
 			level.DestroySignGroup(selectedSignGroup);
-			this.SetSelectedSignGroup(loadedSignGroups[0], false);
+			this.SetSelectedSignGroup(loadedSignGroups.Count > 0 ? loadedSignGroups[0] : null, false);
 
 			selectedProps = new Prop[0];
 		}
@@ -248,7 +248,7 @@ namespace AlriVex
 		{
 			bool add		= Input.GetKeyDown(KeyCode.Mouse0);
 			bool remove	= Input.GetKeyDown(KeyCode.Mouse1);
-			if(add || remove)
+			if((add || remove) && selectedSignGroup != null)
 			{
 				Vector3 mousePos = EditorCameraMovement.ScreenToWorldPoint(InputManager.mousePosition);
 
@@ -329,7 +329,7 @@ namespace AlriVex
 			{
 				Debug.LogWarning("No selected sign Group!!");
 			}
-			if (Input.GetKey(KeyCode.S) || Input.GetKeyUp(KeyCode.S))
+			if (selectedSignGroup != null && (Input.GetKey(KeyCode.S) || Input.GetKeyUp(KeyCode.S)))
 			{
 				if (Input.GetKey(KeyCode.S))
 				{
@@ -480,7 +480,7 @@ namespace AlriVex
 
 		void ObjectPlacer()
 		{
-			if (Input.GetMouseButtonDown(0) && Input.GetKey(KeyCode.LeftShift) && !string.IsNullOrEmpty(activeProp))
+			if (Input.GetMouseButtonDown(0) && Input.GetKey(KeyCode.LeftShift) && !string.IsNullOrEmpty(activeProp) && selectedSignGroup != null)
 			{
 				Vector3 mousePos = EditorCameraMovement.ScreenToWorldPoint(InputManager.mousePosition);
 				Vector3 selectedPos = selectedSignGroup.transform.InverseTransformPoint(new Vector3(mousePos.x, mousePos.y, 0));

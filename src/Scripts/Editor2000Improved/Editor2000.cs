@@ -253,7 +253,7 @@ namespace AlriVex
 			}
 
 			#region SignGroupMover
-			if (Input.GetKey(KeyCode.S) || Input.GetKeyUp(KeyCode.S))
+			if (selectedSignGroup != null && (Input.GetKey(KeyCode.S) || Input.GetKeyUp(KeyCode.S)))
 			{
 				if (Input.GetKey(KeyCode.S))
 				{
@@ -496,7 +496,7 @@ namespace AlriVex
 		{
 			if (Input.GetMouseButtonDown(0))
 			{
-				if (Input.GetKey(KeyCode.LeftShift))
+				if (Input.GetKey(KeyCode.LeftShift) && selectedSignGroup != null)
 				{
 					Vector3 worldPos = EditorCameraMovement.ScreenToWorldPoint(InputManager.mousePosition);
 					selectedProps = new Prop[1];
@@ -635,7 +635,7 @@ namespace AlriVex
 					SignGroup s = loadedSignGroups[i];
 					RemoveLoadedSignGroup(s);
 					level.DestroySignGroup(s);
-					SetSelectedSignGroup(loadedSignGroups[0], false);
+					SetSelectedSignGroup(loadedSignGroups.Count > 0 ? loadedSignGroups[0] : null, false);
 					selectedProps = new Prop[0];
 					UpdateSelectionNodeTarget();
 					break;

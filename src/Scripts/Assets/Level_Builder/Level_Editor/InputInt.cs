@@ -51,7 +51,9 @@ namespace AlriVex
 
         private void OnValueChanged(string value)
         {
-            int val = int.Parse(value);
+            // An empty or unreadable field counts as 0, then clamped
+            int val;
+            int.TryParse(value, out val);
             SetAndClampValue(val);
         }
 

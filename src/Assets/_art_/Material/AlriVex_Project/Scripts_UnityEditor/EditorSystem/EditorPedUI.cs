@@ -135,7 +135,7 @@ namespace AlriVex
 
         public void SelectLevelListItem (string name)
         {
-            if (name.Contains(".dat")) // Loading a level file
+            if (currentFiles.Any(x => x.Name == name)) // Loading a level file
             {
                 editor.LoadLevel(name);
             }
@@ -275,6 +275,11 @@ namespace AlriVex
         public List<String> GetFileList ()
         {
             List<String> returns = new List<string>();
+
+            if (currentDirectory == null) // No folder cached, e.g. it doesn't exist yet
+            {
+                return returns;
+            }
 
             if (currentDirectory.Parent != null)
             {
