@@ -157,8 +157,15 @@ namespace ExtensionMethods
             {
                 // Slightly more complex case
 
-                // Add integer part of the number
+                // Round to the decimal places first, so a fraction that rounds up carries into the integer part
+                float_val = (float)System.Math.Round(float_val, (int)decimal_places, System.MidpointRounding.AwayFromZero);
+
+                // Add integer part of the number, with the sign when it is zero
                 int int_part = (int)float_val;
+                if (int_part == 0 && float_val < 0)
+                {
+                    string_builder.Append('-');
+                }
                 Concat(string_builder, (int)int_part, pad_amount, pad_char);
 
                 // Decimal point

@@ -420,7 +420,7 @@ namespace AlriVex
 			Color[] pixels = this.tex.GetPixels(x, y, num, num2);
 			for (int i = 0; i < pixels.Length; i++)
 			{
-				pixels[i] = this.brush[i] * pixels[i];
+				pixels[i] = this.brush[i / num * this.brushWidth + i % num] * pixels[i];
 			}
 			this.tex.SetPixels(x, y, num, num2, pixels);
 			this.tex.Apply();

@@ -21,18 +21,18 @@ namespace AlriVex
 			foreach (Vector3 v in m.vertices)
 			{
 				Vector3 vv = mirrorMatrix.MultiplyPoint(v);
-				sb.Append(string.Format("v {0} {1} {2}\n", vv.x, vv.y, vv.z));
+				sb.Append(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}\n", vv.x, vv.y, vv.z));
 			}
 			sb.Append("\n");
 			foreach (Vector3 v in m.normals)
 			{
 				Vector3 vn = mirrorMatrix.MultiplyPoint(v);
-				sb.Append(string.Format("vn {0} {1} {2}\n", vn.x, vn.y, vn.z));
+				sb.Append(string.Format(CultureInfo.InvariantCulture, "vn {0} {1} {2}\n", vn.x, vn.y, vn.z));
 			}
 			sb.Append("\n");
 			foreach (Vector3 v in m.uv)
 			{
-				sb.Append(string.Format("vt {0} {1}\n", v.x, v.y));
+				sb.Append(string.Format(CultureInfo.InvariantCulture, "vt {0} {1}\n", v.x, v.y));
 			}
 			int[] tris = m.GetTriangles(0);
 			for (int i = 0; i < tris.Length; i += 3)

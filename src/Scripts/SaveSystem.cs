@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -380,7 +381,7 @@ namespace AlriVex
 				foreach ( KeyValuePair <string, FieldInfo>  field in fields ) {
 					var val = field.Value.GetValue (entity);
 					if ( val != null ) {
-						string valString = val.ToString();
+						string valString = Convert.ToString (val, CultureInfo.InvariantCulture);
 
 						if ( !string.IsNullOrEmpty (valString) ) {
 							sb.Append (field.Key);
@@ -620,7 +621,9 @@ namespace AlriVex
 				data = sr.ReadToEnd ();
 			}
 			data = data.Replace ("\n", "");
-			string [] split = data.Split (new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+			// Each value is followed by a comma; the last one ends the data
+			if ( data.EndsWith (",") ) data = data.Remove (data.Length - 1);
+			string [] split = data.Split (new char[] { ',' });
 			return split;
 		}
 	}

@@ -68,7 +68,7 @@ namespace AlriVex
                 return PropertyV2Converter.V2ToString((Vector2)System.Convert.ChangeType(_value, typeof(Vector2)));
 
             }
-            return _value.ToString();
+            return System.Convert.ToString(_value, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 

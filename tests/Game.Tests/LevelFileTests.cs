@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -75,6 +76,40 @@ namespace Game.Tests
             Assert.Equal(3, content.hatProgress);
             Assert.Equal(4, ContentManager.GetSlotValue(1));
             Assert.Equal("Boot_Props", content.level);
+        }
+
+        // Where the culture writes a decimal comma, a field and a Property<float> still load back.
+        [Fact]
+        public void FloatsSavedInACommaDecimalCultureLoadBack()
+        {
+            Boot.Start("Props_Piston", Player_SkinType.PlayerSkin_Male);
+            Piston piston = LevelImproved.current.Props.OfType<Piston>().First();
+            piston.moveSpeed = 2.5f;
+            piston.currentState.Value = 1.5f;
+            SaveSystem serializer = new SaveSystem(new List<System.Type> { typeof(Piston) }, new List<EntityType> { EntityType.Piston });
+            StringBuilder sb = new StringBuilder();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { serializer.SaveInto(new List<IEntity> { piston }, sb); }
+            finally { CultureInfo.CurrentCulture = culture; }
+
+            piston.moveSpeed = 0;
+            piston.currentState.Value = 0;
+            serializer.Load_Immediate_WithData(sb.ToString(), info => piston);
+            Assert.Equal(2.5f, piston.moveSpeed);
+            Assert.Equal(1.5f, piston.currentState.Value);
+        }
+
+        // Empty CSV cells keep their place; an empty list's text loads as an empty list.
+        [Fact]
+        public void EmptyValuesLoadBackFromACSVAndAsLists()
+        {
+            string path = Path.GetTempFileName();
+            SaveSystem.SaveCSV(path, new[] { "a", "", "b", "c" }, 2);
+            Assert.Equal(new[] { "a", "", "b", "c" }, SaveSystem.LoadCSV(path));
+            File.Delete(path);
+            Assert.Empty((PropertyList<int>)new IntListConverter().ConvertFromInvariantString(""));
+            Assert.Empty((PropertyList<string>)new StringListConverter().ConvertFromInvariantString(""));
         }
 
         // The save's value wins and the base file's value becomes the Property's default.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -225,6 +226,11 @@ namespace Game.Tests
             Assert.Contains("v -1 0 0\n", mirrored);
             Assert.Contains("vn -1 0 0\n", mirrored);
             Assert.EndsWith("f 1/1/1 3/3/3 2/2/2\n", mirrored);
+            // the same file where the culture writes a decimal comma
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.Contains("vt 0.5 1\n", OBJ.MeshToString(Triangle(), "tri")); }
+            finally { CultureInfo.CurrentCulture = culture; }
 
             // UV files are named from the folder above the data folder.
             string folder = Path.GetFileName(Application.dataPath) + "/";
@@ -267,6 +273,9 @@ namespace Game.Tests
             painter.PaintSpot(new RaycastHit { textureCoord = new Vector2(0.9f, 0.9f) });
             Assert.Equal(Color.red, tex.GetPixel(7, 7));
             Assert.Equal(Color.white, tex.GetPixel(0, 0));
+            // a cut brush keeps its rows
+            painter.PaintSpot(new RaycastHit { textureCoord = new Vector2(0.9f, 0.5f) });
+            Assert.Equal(Color.blue, tex.GetPixel(7, 5));
         }
 
         // Source pixel (x, y) holds r = x, g = y.
@@ -323,6 +332,8 @@ namespace Game.Tests
             Assert.Equal(7f, Utilities.ManhattanDistance(new Vector2(1, 2), new Vector2(4, -2)));
             Assert.Equal(9f, Utilities.ManhattanDistance_Vec3(new Vector3(1, 2, 0), new Vector3(4, -2, -2)));
             Assert.Equal(new Vector3(2, -1, 0), Utilities.RoundVector(new Vector3(1.6f, -1.4f, 0.2f)));
+            Assert.Equal(11f, Utilities.DotProduct(new Vector3(1, 2, 3), new Vector3(3, 1, 2)));
+            Assert.Equal(new[] { 1, 2 }, Utilities.RemoveElement(new[] { 1, 2 }, 3));
         }
 
         static Polygon Square(float x)
@@ -382,7 +393,8 @@ namespace Game.Tests
             StringBuilder sb = new StringBuilder("x");
             sb.Concat(42).Append(' ').Concat(-7, 3).Append(' ').Concat(255u, 4, '0', 16).Append(' ').Concat(int.MinValue);
             sb.Append(' ').Concat(3.14159f, 2).Append(' ').Concat(-2.25f, 1).Append(' ').Concat(2.5f, 0).Append(' ').Concat(1.5f).Append(' ').Concat(7u, 3, ' ');
-            Assert.Equal("x42 -007 00FF -2147483648 3.14 -2.3 3 1.50000   7", sb.ToString());
+            sb.Append(' ').Concat(-0.25f, 2).Append(' ').Concat(1.999999f, 5);
+            Assert.Equal("x42 -007 00FF -2147483648 3.14 -2.3 3 1.50000   7 -0.25 2.00000", sb.ToString());
         }
 
         [Fact]

@@ -655,6 +655,8 @@ namespace AlriVex
 
         public static GameObject[] RemoveElement(GameObject[] array, GameObject element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             GameObject[] newArray = new GameObject[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -667,6 +669,8 @@ namespace AlriVex
 
         public static SignGroup[] RemoveElement(SignGroup[] array, SignGroup element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             SignGroup[] newArray = new SignGroup[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -679,6 +683,8 @@ namespace AlriVex
 
         public static LinkPuzzle[] RemoveElement(LinkPuzzle[] array, LinkPuzzle element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             LinkPuzzle[] newArray = new LinkPuzzle[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -691,6 +697,8 @@ namespace AlriVex
 
         public static int[] RemoveElement(int[] array, int element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             int[] newArray = new int[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -751,6 +759,8 @@ namespace AlriVex
 
         public static Prop[] RemoveElement(Prop[] array, Prop element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             Prop[] newArray = new Prop[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -763,6 +773,8 @@ namespace AlriVex
 
         public static NonResetZone[] RemoveElement(NonResetZone[] array, NonResetZone element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             NonResetZone[] newArray = new NonResetZone[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -775,6 +787,8 @@ namespace AlriVex
 
         public static PuzzleCamAnchor[] RemoveElement(PuzzleCamAnchor[] array, PuzzleCamAnchor element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             PuzzleCamAnchor[] newArray = new PuzzleCamAnchor[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -799,6 +813,8 @@ namespace AlriVex
 
         public static string[] RemoveElement(string[] array, string element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             string[] newArray = new string[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -811,6 +827,8 @@ namespace AlriVex
 
         public static Portal[] RemoveElement(Portal[] array, Portal element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             Portal[] newArray = new Portal[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -823,6 +841,8 @@ namespace AlriVex
 
         public static DoorPortal[] RemoveElement(DoorPortal[] array, DoorPortal element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             DoorPortal[] newArray = new DoorPortal[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -835,6 +855,8 @@ namespace AlriVex
 
         public static VerticalPortal[] RemoveElement(VerticalPortal[] array, VerticalPortal element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             VerticalPortal[] newArray = new VerticalPortal[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -847,6 +869,8 @@ namespace AlriVex
 
         public static Sign[] RemoveElement(Sign[] array, Sign element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             Sign[] newArray = new Sign[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -859,6 +883,8 @@ namespace AlriVex
 
         public static SignFiller[] RemoveElement(SignFiller[] array, SignFiller element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             SignFiller[] newArray = new SignFiller[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -871,6 +897,8 @@ namespace AlriVex
 
         public static DynamicObject[] RemoveElement(DynamicObject[] array, int instanceID)
         {
+            if (!Array.Exists(array, e => e.gameObject.GetInstanceID() == instanceID))
+                return array;
             DynamicObject[] newArray = new DynamicObject[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -884,6 +912,8 @@ namespace AlriVex
 
         public static DynamicObject[] RemoveElement(DynamicObject[] array, DynamicObject element)
         {
+            if (!Array.Exists(array, e => e == element))
+                return array;
             DynamicObject[] newArray = new DynamicObject[array.Length - 1];
             int cnt = 0;
             for (int i = 0; i < array.Length; ++i)
@@ -949,7 +979,7 @@ namespace AlriVex
 
         public static float DotProduct(Vector3 v1, Vector3 v2)
         {
-            return v1.x * v2.x + v1.y * v2.y;
+            return v1.x * v2.x + v1.y * v2.y + v1.z * v2.z;
         }
 
         public static int MaxValue(int[] intArray)

@@ -17,7 +17,7 @@ namespace AlriVex
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) {
             if (value is string) {
-                return new PropertyList<int>(((string) value).Split(' ').Select(t => int.Parse(t)));
+                return new PropertyList<int>(((string) value).Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(t => int.Parse(t)));
             }
             return base.ConvertFrom(context, culture, value);
         }
@@ -33,7 +33,7 @@ namespace AlriVex
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) {
             if (value is string) {
-                return new PropertyList<string>(((string) value).Split(' '));
+                return (string) value == "" ? new PropertyList<string>() : new PropertyList<string>(((string) value).Split(' '));
             }
             return base.ConvertFrom(context, culture, value);
         }
