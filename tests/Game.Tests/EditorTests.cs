@@ -330,7 +330,7 @@ namespace Game.Tests
             Assert.Empty(ped.selectedProps);
             Assert.Same(Group(0).transform, Place<Crate>(EntityType.Crate).transform.parent);
 
-            // the last one too: then none is selected, and S and Shift-click do nothing
+            // the last one too: then none is selected, and S, Shift-click and painting do nothing
             ped.SetSelectedProp(Group(0).GetBounds()[0]);
             ui.RemoveSelectedSignGroup();
             Host.Frame();
@@ -338,6 +338,8 @@ namespace Game.Tests
             Mouse(16.3f, 13.3f);
             Press(KeyCode.Mouse0, KeyCode.LeftShift);
             Press(KeyCode.S);
+            ped.ToggleSignEditing();
+            Press(KeyCode.Mouse0);
             Assert.Empty(ped.selectedProps);
             Assert.Empty(Host.Exceptions);
         }
