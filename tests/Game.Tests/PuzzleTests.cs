@@ -199,6 +199,24 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
+        // J22: a link freed while the player drops still lands him on the sign below and frees the hatch.
+        [Fact]
+        public void AHatchLinkFreedDuringTheDropStillLandsThePlayerBelow()
+        {
+            Start("Puzzle_Vertical");
+            VerticalPortal top = All<VerticalPortal>().First(p => p.doorFunction == VerticalPortal.DoorFunction.exit);
+            string below = top.Link.GetOtherDoor(top).info.parent.Value;
+            Boot.Run("run 20");
+            Boot.Run("hold Move Vertical -1");
+            Until(() => top.inTransit);
+            LinkPuzzle.FreeLink(top.Link);
+            Until(() => !top.inTransit);
+            Boot.Run("release Move Vertical");
+            Assert.Equal(below, LevelImproved.currentSignGroup.info.guid);
+            Assert.Equal(PhysicsCat.player, top.staticObject.collisionDown & PhysicsCat.player);
+            Assert.Empty(Host.Exceptions);
+        }
+
         // J23: a safe portal linked to a pump makes its sign safe: a reset skips it.
         [Fact]
         public void ASafePortalLinkedToAPumpMakesItsSignSafe()

@@ -185,8 +185,9 @@ namespace AlriVex
         {
             if (percent >= 1.0f)
             {
+                //the link may be freed during transit: the door is the one the player went to
                 Portal otherDoor = (mode == PortalMode.normal) ?
-                    Link.GetOtherDoor(this) : Spline.GetOtherDoor(this);
+                    PlayerMotorBest.instance.portalB : Spline.GetOtherDoor(this);
 
                 if (Link)
                 {

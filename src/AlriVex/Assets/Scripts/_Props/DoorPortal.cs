@@ -147,7 +147,8 @@ namespace AlriVex
         {
             if(percent >= 1)
             {
-                Portal otherDoor = mode == PortalMode.normal ? Link.GetOtherDoor(this) : Spline.GetOtherDoor(this);
+                //the link may be freed during transit: the door is the one the player went to
+                Portal otherDoor = mode == PortalMode.normal ? PlayerMotorBest.instance.portalB : Spline.GetOtherDoor(this);
                 
                 if(Link)
                 {
@@ -214,6 +215,8 @@ namespace AlriVex
             if(otherDoor == null)
             {
                 Debug.LogWarning("Level not loaded! Check dependant list");
+                if(mode == PortalMode.preConnnected)
+                    ContentManager_Audio.MuteBus(false);
                 return;
             }
 
