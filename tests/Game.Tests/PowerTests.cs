@@ -203,6 +203,12 @@ namespace Game.Tests
             Host.Frame();
             Assert.False(c[2].hasPower || c[3].hasPower || c[3].load.isPowerOn);
             Assert.True(c[1].hasPower);
+
+            // a maxValue below 0 takes any number
+            Conductor hub = Add<Conductor>("Hub", x => x.maxValue = -1);
+            hub.Connect(d);
+            hub.Connect(Add<Conductor>("E"));
+            Assert.Equal(2, hub.ConnectedCount);
             Assert.Empty(Host.Exceptions);
         }
 
@@ -287,9 +293,9 @@ namespace Game.Tests
         }
 
         // Slots 0-5 hold modules 0-5 in the user save; the Gameboy over the level's portals and pieces.
-        static Gameboy BootGameboy()
+        static Gameboy BootGameboy(string slots = "654321")
         {
-            Boot.Start(Boot.UserSave("Power_Gameboy", Player_SkinType.PlayerSkin_Male).Replace("S\r\n0\r\n", "S\r\n654321\r\n"));
+            Boot.Start(Boot.UserSave("Power_Gameboy", Player_SkinType.PlayerSkin_Male).Replace("S\r\n0\r\n", "S\r\n" + slots + "\r\n"));
             LevelImproved level = LevelImproved.current;
             Gameboy gameboy = Add<Gameboy>("Gameboy", g =>
             {
@@ -352,6 +358,26 @@ namespace Game.Tests
             Assert.Equal(gameboy.mainPortal.playerPoint.position.x, Pos.x, 3);
             Assert.True(AlriVex.Gameboy.MainPortalInUse());
             Assert.Empty(Host.Exceptions);
+        }
+
+        // A saved slot that names no piece (-2) stays empty; unloading the level takes its inactive conductors out of the system.
+        [Fact]
+        public void ASlotNamingNoPieceStaysEmptyAndAnUnloadedLevelLeavesThePowerSystem()
+        {
+            Gameboy gameboy = BootGameboy("-1");
+            Assert.Equal(-2, ContentManager.GetSlotValue(0));
+            Assert.Equal(0, gameboy.portals.Count(p => p.component));
+            Assert.Empty(Host.Exceptions);
+
+            Conductor spare = Add<Conductor>("Spare", null, LevelImproved.current.transform);
+            spare.gameObject.SetActive(false);
+            Cable();
+            Host.Frames(2);
+            PowerSystem system = Find<PowerSystem>();
+            Assert.Contains(spare, system.conductors);
+            LevelImproved.current.Unload();
+            Assert.DoesNotContain(spare, system.conductors);
+            Assert.Null(spare.powerSystem);
         }
 
         [Fact]

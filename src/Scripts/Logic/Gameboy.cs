@@ -167,7 +167,7 @@ namespace AlriVex
                 // Logically this should be -2, but annoyingly I set getslotvalue to -2 if the object is invalid
                 // Preventing a crash if the component is longer there
                 //Hence, here a -1 is needed. yay
-                if (slotValue == -1 || slotValue > components.Count - 1)
+                if (slotValue < 0 || slotValue > components.Count - 1)
                     continue;
 
                 if (portals.Count != 0) {

@@ -39,7 +39,7 @@ namespace AlriVex
 
         public bool CanTouch(Conductor c)
         {
-            if (IsTouching(c) || (maxValue - c.value >= 0))
+            if (IsTouching(c) || maxValue < 0 || (maxValue - c.value >= 0))
             {
                 if (useDirection && c.useDirection)
                 {

@@ -95,7 +95,7 @@ namespace AlriVex
 
         void RemoveReferences(GameObject go)
         {
-            Conductor[] conductors = go.GetComponentsInChildren<Conductor>();
+            Conductor[] conductors = go.GetComponentsInChildren<Conductor>(true);
 
             for (int i = 0; i < conductors.Length; i++)
             {
