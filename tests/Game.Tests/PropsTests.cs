@@ -190,6 +190,13 @@ namespace Game.Tests
             Until(() => !crusher.canMove.Value);
             Boot.Run("run 60");
             Assert.Equal(-0.5f, crusher.pistonTransform.localPosition.y, 3);
+
+            // turned half round, the shaft still walls its sides
+            crusher.transform.rotation = piston.transform.rotation = Quaternion.Euler(0, 0, 180);
+            crusher.UpdateShaftOrientation();
+            piston.UpdateShaftOrientation();
+            Assert.Equal(PhysicsCat.everything, crusher.shaftPhysicsObject.collisionLeft);
+            Assert.Equal(PhysicsCat.everything, piston.shaftPhysicsObject.collisionLeft);
             Assert.Empty(Host.Exceptions);
         }
 
@@ -339,6 +346,24 @@ namespace Game.Tests
             Assert.True(doors[0].boxCollider.enabled);
             Assert.False(lever.isOn.Value);
             Assert.Equal(open, doors[1].isOpen.Value);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        // A lever naming a prop the level no longer holds links the rest and flips them.
+        [Fact]
+        public void ALeverNamingAPropNoLongerInTheLevelDrivesTheRest()
+        {
+            string file = Path.Combine(Boot.Data, "Levels2000", "Props_Gone.dat");
+            File.WriteAllText(file, File.ReadAllText(Path.Combine(Boot.Data, "Levels2000", "Props_Key.dat"))
+                .Replace("coldykkt\r\nV\r\n-1", "coldykkt gone0000\r\nV\r\n-1 -1"));
+            Start("Props_Gone");
+            File.Delete(file);
+            Lever lever = Find<Lever>();
+            Door door = All<Door>()[1];
+            Assert.Equal(new Actionable[] { door }, lever.linkProp);
+            bool open = door.isOpen.Value;
+            lever.LeverCallback(false);
+            Assert.NotEqual(open, door.isOpen.Value);
             Assert.Empty(Host.Exceptions);
         }
 

@@ -96,7 +96,7 @@ namespace AlriVex
 
         public void UpdateOrientation()
         {
-            if (transform.eulerAngles.z == 180)
+            if (Mathf.RoundToInt(transform.eulerAngles.z) == 180)
             {
                 componentRenderer.flipY = true;
             }

@@ -19,8 +19,8 @@ namespace AlriVex
             Actionable A = propA;
             Actionable B = propB;
 
-            if (A) A.linkProp.Add(propB);
-            if (B) B.linkProp.Add(propA);
+            if (A && B) A.linkProp.Add(propB);
+            if (B && A) B.linkProp.Add(propA);
         }
 
         public virtual void ClearLink(Actionable link)

@@ -74,7 +74,7 @@ namespace AlriVex
 
         public void UpdateShaftOrientation()
         {
-            if (transform.eulerAngles.z == 0 || transform.eulerAngles.z == 180)
+            if (Mathf.RoundToInt(transform.eulerAngles.z / 90) % 2 == 0)
             {
                 shaftPhysicsObject.collisionUp = PhysicsCat.none;
                 shaftPhysicsObject.collisionDown = PhysicsCat.none;
