@@ -134,6 +134,10 @@ namespace AlriVex
             {
                 vel += PlayerMotorBest.instance.velocity.magnitude;
             }
+            else
+            {
+                vel = 0.0f;
+            }
 
             if (target)
             {

@@ -138,7 +138,7 @@ public class Rope : MonoBehaviour
 
 		for (int i = 0; i < segNum; i++)
 		{
-			angle += (360 / segNum);
+			angle += (360f / segNum);
 			points[i] = new Vector3(radius*Mathf.Sin( angle*Mathf.Deg2Rad ), 0, radius*Mathf.Cos( angle*Mathf.Deg2Rad ));
 		}
 		return points;

@@ -64,22 +64,22 @@ namespace AlriVex
             Vector3 openDirection = this.GetOpenDirection;
             if (openDirection == Vector3.up)
             {
-                nodeMesh.transform.rotation = Quaternion.Euler(nodeMesh.transform.rotation.x, nodeMesh.transform.rotation.y, -90);
+                nodeMesh.transform.rotation = Quaternion.Euler(nodeMesh.transform.eulerAngles.x, nodeMesh.transform.eulerAngles.y, -90);
                 return;
             }
             if (openDirection == Vector3.down)
             {
-                nodeMesh.transform.rotation = Quaternion.Euler(nodeMesh.transform.rotation.x, nodeMesh.transform.rotation.y, 90);
+                nodeMesh.transform.rotation = Quaternion.Euler(nodeMesh.transform.eulerAngles.x, nodeMesh.transform.eulerAngles.y, 90);
                 return;
             }
             if (openDirection == Vector3.right)
             {
-                nodeMesh.transform.rotation = Quaternion.Euler(nodeMesh.transform.rotation.x, nodeMesh.transform.rotation.y, 180);
+                nodeMesh.transform.rotation = Quaternion.Euler(nodeMesh.transform.eulerAngles.x, nodeMesh.transform.eulerAngles.y, 180);
                 return;
             }
             if (openDirection == Vector3.left)
             {
-                nodeMesh.transform.rotation = Quaternion.Euler(nodeMesh.transform.rotation.x, nodeMesh.transform.rotation.y, 0);
+                nodeMesh.transform.rotation = Quaternion.Euler(nodeMesh.transform.eulerAngles.x, nodeMesh.transform.eulerAngles.y, 0);
             }
         }
 

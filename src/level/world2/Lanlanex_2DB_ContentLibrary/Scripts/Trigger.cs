@@ -148,7 +148,7 @@ namespace AlriVex
 
         private void OnTriggerExit2D(Collider2D other)
         {
-            if (isActivated && other.tag == "Player")
+            if (other.tag == "Player")
             {
                 inTrigger = false;
             }
