@@ -256,6 +256,16 @@ namespace Game.Tests
             Boot.Run("press Interact");
             Assert.True(lever.isOn.Value);
             Assert.Same(key, Hands.GetHeldProp());
+
+            // six requests in one step, the highest last
+            Hands.InteractType ran = Hands.InteractType.none;
+            for (int i = 0; i < 6; i++)
+            {
+                Hands.InteractType type = (Hands.InteractType)i;
+                Hands.RequestInteract(type, lever, 1f, s => ran = type);
+            }
+            Hands.CommitRequests();
+            Assert.Equal(Hands.InteractType.crateUnlatch, ran);
         }
 
         [Fact]

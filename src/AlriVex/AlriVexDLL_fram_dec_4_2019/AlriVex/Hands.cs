@@ -81,6 +81,10 @@ namespace AlriVex
 
 		public static void RequestInteract(InteractType interact, Prop prop, float proximity, Callback callback, bool sound = true)
 		{
+			if (requestCount == requestedInteractions.Length)
+			{
+				System.Array.Resize(ref requestedInteractions, requestCount * 2);
+			}
 			requestedInteractions[requestCount].interactType = interact;
 			requestedInteractions[requestCount].prop = prop;
 			requestedInteractions[requestCount].proximity = proximity;
