@@ -442,6 +442,43 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
+        // J28: in reach is what the view is on, straight after another; nothing once the view is off it; with a box
+        // in the hands the view still finds an interactable over the ground.
+        [Fact]
+        public void TheViewPutsInReachWhatItIsOnAndNothingElse()
+        {
+            Build();
+            Vector3 head = new Vector3(0, 1.7f, -20);
+            Func<string, Vector3, ButtonWorld> button = (name, pos) => Add<ButtonWorld>(name, pos, b => Box(b, Vector3.one * 0.5f, false, "FPC_Interact"));
+            ButtonWorld a = button("A", new Vector3(0, 1.7f, -18)), b = button("B", new Vector3(1, 1.7f, -18.27f));
+            MovableObjectWorld c = Movable("C", new Vector3(2, 1.7f, -20), 0.5f, Vector3.zero);
+            MovableObjectWorld d = Movable("D", new Vector3(1.73f, 1.7f, -21), 0.5f, Vector3.zero);
+            ButtonWorld low = button("Low", new Vector3(0, 0.64f, -21.06f));
+            low.gameObject.layer = 21;     // out of the drop mask: the ground ray goes on to the floor
+            brain.pickupMask |= 1 << 21;
+
+            Enter(head, 0);
+            Assert.Same(a, brain.inReachObject_Interact);
+            Enter(head, 30);
+            Assert.Same(b, brain.inReachObject_Interact);
+            Enter(head, 30, 60);    // the floor
+            Assert.Null(brain.inReachObject_Interact);
+
+            Enter(head, 90);
+            Assert.Same(c, brain.inReachObject_Move);
+            Enter(head, 120);
+            Assert.Same(d, brain.inReachObject_Move);
+            Enter(head, 120, 60);
+            Assert.Null(brain.inReachObject_Move);
+
+            Enter(head, 120);
+            Boot.Run("press Interact");
+            Assert.True(d.isLatched);
+            Enter(head, 180, 45);
+            Assert.Same(low, brain.inReachObject_Interact);
+            Assert.Empty(Host.Exceptions);
+        }
+
         [Fact]
         public void TheGridFindsCellsKeepsTheirUseAndSaysWhereABoxCanDrop()
         {

@@ -221,7 +221,7 @@ namespace AlriVex
             {
                 inReachObject_Interact = null;
             }
-            else if (obj != null && inReachObject_Interact == null)
+            else if (obj != null && inReachObject_Interact != obj)
             {
                 inReachObject_Interact = obj;
             }
@@ -241,7 +241,7 @@ namespace AlriVex
             {
                 inReachObject_Move = null;
             }
-            else if (obj != null && inReachObject_Move == null)
+            else if (obj != null && inReachObject_Move != obj)
             {
                 inReachObject_Move = obj;
             }
@@ -287,6 +287,12 @@ namespace AlriVex
                         viewedObject_Move = obj;
                     }
                 }
+                else
+                {
+                    //Something else is in view: the movable last seen stays, out of reach
+                    SetMovableObject(null);
+                    return;
+                }
             }
             else if (viewedObject_Move)
             {
@@ -331,6 +337,10 @@ namespace AlriVex
                     {
                         viewedObject_Interact = obj;
                     }
+                }
+                else
+                {
+                    viewedObject_Interact = null;
                 }
             }
             else if (viewedObject_Interact)
@@ -381,11 +391,11 @@ namespace AlriVex
             Ray ray = cam.ScreenPointToRay(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0.0f));
 
             //Check for available ground
-            int rayCount = Physics.RaycastNonAlloc(ray, viewHits, viewReach, dropMask);
+            int rayCount = Physics.RaycastNonAlloc(ray, groundHits, viewReach, dropMask);
 
             if (rayCount > 0)
             {
-                RaycastHit hit = viewHits[0];
+                RaycastHit hit = groundHits[0];
                 //Are we hitting terrain
                 Debug.DrawRay(hit.point, Vector3.up, Color.red);
 
@@ -423,6 +433,7 @@ namespace AlriVex
         }
 
         private RaycastHit[] viewHits = new RaycastHit[1];
+        private RaycastHit[] groundHits = new RaycastHit[1];
 
         /// <summary>
         /// Get the object that the center of the screen is over
