@@ -289,7 +289,7 @@ namespace Game.Tests
                 c.gameObject.AddComponent<Rigidbody>();
                 c.head = new GameObject("Head").transform;
                 c.head.SetParent(c.transform, false);
-                c.layerMask = Solid;
+                c.layerMask = Solid | 1 << c.gameObject.layer;     // its own collider in the mask too
                 c.moveSpeed = 6;
                 c.gravity = -10;
                 c.mouseSensitivity = 1;
@@ -302,9 +302,12 @@ namespace Game.Tests
             Assert.InRange(old.transform.localPosition.y, 1.4f, 1.5f);   // the feet: half the capsule and a half
 
             float x = old.transform.localPosition.x;
+            Box(Add<Transform>("Post", new Vector3(x + 9, 1, 0)), new Vector3(1, 2, 4));   // listed after the body's own collider
             Boot.Run("hold Horizontal 1");
             Boot.Run("run 60");
             Assert.InRange(old.transform.localPosition.x - x, 5.9f, 6.1f);
+            Boot.Run("run 60");
+            Assert.InRange(old.transform.localPosition.x - x, 8f, 8.2f);    // against the post
             Boot.Run("release Horizontal");
             Boot.Run("hold Mouse X 1");
             Boot.Run("run 1");

@@ -150,9 +150,9 @@ namespace AlriVex {
                 angle += new Vector3(-Input.GetAxis("Mouse Y"), Input.GetAxis("Mouse X"), 0) * mouseSensitivity;
 
                 if (angle.y > 360) {
-                    angle.y = 0;
+                    angle.y -= 360;
                 } else if (angle.y < 0) {
-                    angle.y = 360;
+                    angle.y += 360;
                 }
 
                 angle.x = Mathf.Clamp(angle.x, verticalAngleClampMin, verticalAngleClampMax);
@@ -204,7 +204,7 @@ namespace AlriVex {
 
                 foreach (Collider c in colliders) {
                     // If we're still colliding with ourself
-                    if (c.gameObject == gameObject) break;
+                    if (c.gameObject == gameObject) continue;
 
                     // Closest point to the center
                     Vector3 closest = c.ClosestPoint(transform.position);
