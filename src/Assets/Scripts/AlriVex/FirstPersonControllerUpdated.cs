@@ -156,11 +156,11 @@ namespace AlriVex
             angle += new Vector3(-InputManager.GetAxis("Look Vertical") * 0.7f, InputManager.GetAxis("Look Horizontal"), 0.0f) * mouseSensitivity * Cursor3D.Sensitivity;
             if (angle.y > 360.0f)
             {
-                angle.y = 0;
+                angle.y -= 360.0f;
             }
             else if (angle.y < 0.0f)
             {
-                angle.y = 360.0f;
+                angle.y += 360.0f;
             }
 
             angle.x = Mathf.Clamp(angle.x, verticalAngleClampMin, verticalAngleClampMax);
