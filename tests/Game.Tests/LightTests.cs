@@ -126,6 +126,7 @@ namespace Game.Tests
             optimize.downscale = 2;
             optimize.clipDistance = 100;
             cam.SetActive(true);
+            ScreenOptimize plain = new GameObject("Plain", typeof(Camera)).AddComponent<ScreenOptimize>();
             Host.Frames(60);
 
             Assert.Equal("0.250 0.500 0.750 0.000", F(water.sharedMaterial.GetVector("_WaveOffset")));
@@ -135,6 +136,7 @@ namespace Game.Tests
             Assert.Equal(F(Color.green), F(window.windowMaterial.GetVector("_TintColor")));
             Assert.Same(lightmaps.far1, LightmapSettings.lightmaps[0].lightmapColor);
             Assert.Equal(105f, cam.GetComponent<Camera>().farClipPlane);
+            Assert.Equal(Screen.width, plain.camFar.targetTexture.width);
             cam.SetActive(false);
             Assert.Empty(Host.Exceptions);
         }

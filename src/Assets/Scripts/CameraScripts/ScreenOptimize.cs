@@ -5,7 +5,7 @@ public class ScreenOptimize : MonoBehaviour
 {
     public int clipDistance;
     [Range(1, 8)]
-    public int downscale;
+    public int downscale = 1;
     public Material mat;
     public Camera camFar;
     // Use this for initialization
