@@ -166,7 +166,7 @@ namespace AlriVex
 
                 // Logically this should be -2, but annoyingly I set getslotvalue to -2 if the object is invalid
                 // Preventing a crash if the component is longer there
-                //Hence, here a -1 is needed. yay
+                //Hence, here a -1 is needed, and an invalid -2 is skipped as well. yay
                 if (slotValue < 0 || slotValue > components.Count - 1)
                     continue;
 
