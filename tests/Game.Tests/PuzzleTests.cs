@@ -114,6 +114,18 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
+        // J20: a level loaded again offers each of its portals once
+        [Fact]
+        public void AReloadedLevelOffersEachPortalOnce()
+        {
+            Start("Puzzle_Doors");
+            LevelImproved level = LevelImproved.current;
+            level.Unload();
+            level.Load(true, true);
+            Assert.Equal(level.GetSignGroups().Sum(s => s.PortalCount), PuzzleMode.instance.portals.Count);
+            Assert.Empty(Host.Exceptions);
+        }
+
         // J21: a node dragged onto a matching node links both doors; onto a hatch or an empty place it frees the link.
         [Fact]
         public void DraggingANodeToAMatchingNodeLinksTheDoors()

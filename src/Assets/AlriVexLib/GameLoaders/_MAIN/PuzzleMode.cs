@@ -86,6 +86,7 @@ public class PuzzleMode : MonoBehaviour
         loadedNonResetZones = level.GetNonResetZones();
         loadedSGs = level.GetSignGroups().ToArray();
         electricPortals = level.GetElectricPortals();
+        portals.Clear();
 
         for (int i = loadedSGs.Length - 1; i >= 0; i--)
         {
