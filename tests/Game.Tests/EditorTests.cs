@@ -379,6 +379,20 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
+        // the older filler pass over the shape cells: a run stops at its row's end and at the grid's last cell, an area climbs to the grid's top
+        [Fact]
+        public void GenShapeFillsEachAreaOfTheShape()
+        {
+            Ped("Editor_Base");
+            SignGroup group = Group(0);
+            Sign[] before = group.SignPieces;
+            foreach (int cell in new[] { 95, 96, 218, 219, 220, 234, 235, 236, 250, 251, 252, 253, 254, 255 }) group.SetCell(cell, 1);
+            group.GenShape();
+            Assert.Equal(new[] { "15,5:1x1", "0,6:1x1", "10,13:3x3", "13,15:3x1" }, group.SignPieces.Except(before).OfType<SignFiller>()
+                .Select(f => f.transform.localPosition.x + "," + f.transform.localPosition.y + ":" + f.width + "x" + f.height));
+            Assert.Empty(Host.Exceptions);
+        }
+
         [Fact]
         public void EachPropTypeShowsTheInspectorOfItsDrawer()
         {

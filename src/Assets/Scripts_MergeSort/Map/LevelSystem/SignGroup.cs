@@ -916,7 +916,7 @@ namespace AlriVex
     {
       for (int i = 0; i < width; i++)
       {
-        if (index + i >= this.shape.Length || this.shape[index + i] != 1)
+        if (index < 0 || index + i >= this.shape.Length || this.shape[index + i] != 1)
         {
           return false;
         }
@@ -933,7 +933,7 @@ namespace AlriVex
       width = 1;
       height = 1;
       int num = 0;
-      while (this.E(index, data))
+      while ((index + 1) % this.shapeWidth != 0 && this.E(index, data))
       {
         num++;
         if (num > 50)
@@ -957,6 +957,7 @@ namespace AlriVex
         }
         Debug.Log("Height: " + height);
         height++;
+        startIndex += this.shapeWidth;
       }
     }
 
@@ -1071,21 +1072,45 @@ namespace AlriVex
       int length = data.Length;
       data[index] = value;
       int index2 = this.N_I(index, length);
-      data[index2] = value;
+      if (index2 != -1)
+      {
+        data[index2] = value;
+      }
       index2 = this.S_I(index, length);
-      data[index2] = value;
+      if (index2 != -1)
+      {
+        data[index2] = value;
+      }
       index2 = this.E_I(index, length);
-      data[index2] = value;
+      if (index2 != -1)
+      {
+        data[index2] = value;
+      }
       index2 = this.W_I(index, length);
-      data[index2] = value;
+      if (index2 != -1)
+      {
+        data[index2] = value;
+      }
       index2 = this.NE_I(index, length);
-      data[index2] = value;
+      if (index2 != -1)
+      {
+        data[index2] = value;
+      }
       index2 = this.NW_I(index, length);
-      data[index2] = value;
+      if (index2 != -1)
+      {
+        data[index2] = value;
+      }
       index2 = this.SE_I(index, length);
-      data[index2] = value;
+      if (index2 != -1)
+      {
+        data[index2] = value;
+      }
       index2 = this.SW_I(index, length);
-      data[index2] = value;
+      if (index2 != -1)
+      {
+        data[index2] = value;
+      }
     }
 
     private int[] SubtractShape(int[] a, int[] b)
