@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace AlriVex
 {
@@ -89,6 +90,8 @@ namespace AlriVex
 
 			Component item = free.Pop();
 			item.transform.SetParent(null, false);
+			//back in the active scene, where a new instance would be
+			SceneManager.MoveGameObjectToScene(item.gameObject, SceneManager.GetActiveScene());
 			item.gameObject.SetActive(true);
 			return item;
 		}

@@ -153,6 +153,15 @@ namespace Game.Tests
         public void LoadWithDataPassesThroughTheIntermediarySceneBackToMaster()
         {
             Boot.Start("Boot_Props", Player_SkinType.PlayerSkin_Male);
+            // a prop taken back from the pool (after the level reloads) goes with the area's scenes as a new one does
+            LevelImproved level = LevelImproved.current;
+            for (int i = 0; i < 2; i++)
+            {
+                if (i == 1) { level.Unload(); level.Load(true, true); }
+                Prop anchor = (Prop)level.CreateProp(EntityType.PuzzleCamAnchor, LevelImproved.currentSignGroup.info.guid);
+                anchor.positionDefault = anchor.rotationDefault = new Property<Vector3>(Vector3.zero);
+                anchor.EntityStart();
+            }
             Assert.Equal("Loading", Boot.Run("LoadWithData lobby boot_second 0"));
             Boot.Run("run 30");
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<Intermediary_SceneChange>());
@@ -161,6 +170,7 @@ namespace Game.Tests
             Boot.Run("run 120");
             Assert.Equal(GameState.playing, GameManager.GetGameState());
             Assert.Equal("Boot_Second", LevelImproved.current.filename);
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<PuzzleCamAnchor>());
             Assert.Equal("Area \"nowhere\" could not be found", Boot.Run("Load nowhere x"));
 
             // the save after the area change holds the content manager's area and level; a second start comes back there

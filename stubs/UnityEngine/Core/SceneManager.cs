@@ -72,6 +72,7 @@ namespace UnityEngine.SceneManagement
             s_Active = scene.m_Data;
             return true;
         }
+        public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go != null && scene.m_Data != null) go.MoveToScene(scene.m_Data); }
         public static Scene GetSceneAt(int index) { return new Scene(s_Scenes[index]); }
         public static Scene GetSceneByName(string name) { return new Scene(s_Scenes.Find(s => s.name == name)); }
 
