@@ -206,6 +206,7 @@ namespace AlriVex
 			//stands on its top and drops through it like a platform, and passes its sides, so a latched crate follows the hands
 			Crate crate = MovableProp<Crate>(EntityType.Crate, 0.5f, 0.5f, out box, out reach);
 			crate.myDynamicObject.collisionUp = PhysicsCat.everything;
+			crate.myDynamicObject.isPlatform = true;
 			crate.myDynamicObject.pushable = true;
 			SpriteChild(crate, "Crate", 0.5f, 0.5f);
 
@@ -329,7 +330,7 @@ namespace AlriVex
 		static Conductor ConductorChild(Component parent, float x, float y, bool world = false)
 		{
 			GameObject go = Child(parent, "Conductor", x, y);
-			if (world) go.AddComponent<Rigidbody>();
+			if (world) go.AddComponent<Rigidbody>().isKinematic = true;
 			Conductor conductor = world ? go.AddComponent<WireWorld>() : go.AddComponent<Conductor>();
 			conductor.connectionPoint = conductor.transform;
 			conductor.snapPoint = conductor.transform;

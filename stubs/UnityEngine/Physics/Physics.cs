@@ -155,6 +155,7 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        public bool isKinematic;
     }
 
     public class Collider : Component
