@@ -105,7 +105,7 @@ namespace AlriVex
 		public static SignGroup currentSignGroup;
 		public static LevelImproved aproachingLevel;
 
-		Dictionary<string, string> usedGUIDs = new Dictionary<string, string>();
+		static Dictionary<string, string> usedGUIDs = new Dictionary<string, string>();
 
 		public bool Verified
 		{

@@ -28,6 +28,11 @@ namespace AlriVex
             eventFired += callback;
         }
 
+        public static void RemoveEventFiredCallback(FiredEventHandler callback)
+        {
+            eventFired -= callback;
+        }
+
         void Start()
         {
             if ( this.runOnce && this._ranStart )

@@ -150,7 +150,7 @@ namespace AlriVex
 				for(int i = transform.childCount, j = 0; j < i; j++)
 				{
 					Transform child = transform.GetChild(0);
-					if(child != this.transform)
+					if(child != quadTemplate.transform)
 					{
 						child.SetParent(quadTemplate.transform);
 					}

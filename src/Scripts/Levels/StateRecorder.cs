@@ -13,7 +13,7 @@ namespace AlriVex
 		}
 		private void OnDisable()
 		{
-			
+			Detector.RemoveEventFiredCallback(EventCallback);
 		}
 		public void EventCallback(string eventName)
 		{

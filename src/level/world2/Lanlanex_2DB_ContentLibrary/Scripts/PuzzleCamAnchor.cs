@@ -24,7 +24,7 @@ namespace AlriVex
         public void SetPosition(Vector3 pos)
         {
             transform.position = pos;
-            positionDefault.Value = pos;
+            positionDefault.Value = pos - levelImproved.GetSignGroup(info.parent.Value).transform.position;
         }
 
 
