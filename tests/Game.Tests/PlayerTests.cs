@@ -126,6 +126,12 @@ namespace Game.Tests
         {
             Boot.Start("Player_Lift", Player_SkinType.PlayerSkin_Male, 40);
             float low = Pos.y, high = low, squeezed = Motor.heightRadius;
+            foreach (float side in new[] { -0.51f, 0.51f })     // walls touching both sides under the ceiling
+            {
+                BoxCollider2D wall = new GameObject("Wall").AddComponent<BoxCollider2D>();
+                wall.size = new Vector2(0.4f, 3.5f);
+                wall.transform.position = new Vector3(Pos.x + side, low + 3.25f, Pos.z);
+            }
             for (int i = 0; i < 300; i++)
             {
                 Host.Frame();

@@ -1106,6 +1106,10 @@ namespace AlriVex
 			const float MAX_HEIGHT = 0.82f;
 			const float MAX_WIDTH = 0.26f;
 
+			//Read the side points before a change of height rebuilds the side hit arrays
+			float right = closestSurIndxR != -1 ? rayHits_R[closestSurIndxR].GetPointXUpcoming() : 0;
+			float left = closestSurIndxL != -1 ? rayHits_L[closestSurIndxL].GetPointXUpcoming() : 0;
+
 			float upOffset = -1;
 			if(closestSurIndxU != -1 && closestSurIndxD != -1)
 			{
@@ -1149,8 +1153,6 @@ namespace AlriVex
 			float rightOffset = -1;
 			if(closestSurIndxR != -1 && closestSurIndxL != -1)
 			{
-				float right = rayHits_R[closestSurIndxR].GetPointXUpcoming();
-				float left = rayHits_L[closestSurIndxL].GetPointXUpcoming();
 				rightOffset = (right - left) * 0.5f;
 				if(rightOffset <= 0.1f)
 				{
