@@ -125,6 +125,13 @@ namespace Game.Tests
 
             Host.Click("Record");
             Host.Frame();
+            // over ten thousand key events first, on keys the tester doesn't read
+            KeyCode[] keys = System.Array.FindAll((KeyCode[])System.Enum.GetValues(typeof(KeyCode)), k => k > KeyCode.Space && k != KeyCode.A && k != KeyCode.D && k != KeyCode.S && k != KeyCode.W);
+            for (int n = 0; n < 170; n++)
+            {
+                foreach (KeyCode k in keys) Host.SetKey(k, n % 2 == 0);
+                Host.Frame();
+            }
             Host.SetKey(KeyCode.D, true);
             for (int x = 5; x <= 100; x += 5)
             {
@@ -147,13 +154,29 @@ namespace Game.Tests
             Host.Frame();
             tester.transform.position = Vector3.zero;
             tester.angle = Vector3.zero;
-            Host.Frames(80);
+            Host.Frames(250);
             Assert.Empty(Host.Exceptions);
             Assert.True(recorded.x > 1f && recorded.z > 1f);
             Assert.Equal(10f, turned, 0.001);
             Assert.Equal(turned, tester.angle.y, 0.001);
             Assert.Equal(recorded.x, tester.transform.position.x, 0.001);
             Assert.Equal(recorded.z, tester.transform.position.z, 0.001);
+
+            // a playback stopped while D is held leaves nothing held for the next one
+            Host.Click("Stop");
+            Host.Frame();
+            Host.Click("Play");
+            Host.Frames(191);
+            Host.Click("Stop");
+            Host.Frame();
+            Assert.Contains(KeyCode.D, recorder.pressed);
+            Host.Click("Play");
+            Host.Frame();
+            tester.transform.position = Vector3.zero;
+            tester.angle = Vector3.zero;
+            Host.Frames(250);
+            Assert.Equal(recorded.x, tester.transform.position.x, 0.001);
+            Assert.DoesNotContain(KeyCode.D, recorder.pressed);
         }
     }
 }

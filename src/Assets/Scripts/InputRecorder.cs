@@ -127,6 +127,10 @@ namespace InputRecord
 
             frameIndex_keyboard = 0;
             frameIndex_Mouse = 0;
+
+            pressed.Clear();
+            foreach (InputAxis axis in axes.Values)
+                axis.valueRaw = axis.value = 0;
         }
 
         public void Playback_Stop()
@@ -197,6 +201,10 @@ namespace InputRecord
                 if (buffer_Mouse[frameIndex_Mouse].frame != frameCountFixed - frameOffset)
                     frameIndex_Mouse++;
 
+                // keep a spare entry past the last for playback to look at
+                if (frameIndex_Mouse == buffer_Mouse.Length - 1)
+                    System.Array.Resize(ref buffer_Mouse, buffer_Mouse.Length * 2);
+
                 buffer_Mouse[frameIndex_Mouse] = new MouseInputData(Input.mousePosition, frameCountFixed - frameOffset);
             }
         }
@@ -207,6 +215,10 @@ namespace InputRecord
             {
                 if (keyCodes[i] == KeyCode.Mouse0)
                     continue;
+
+                // keep a spare entry past the last for playback to look at
+                if (frameIndex_keyboard == buffer_keyboard.Length - 1)
+                    System.Array.Resize(ref buffer_keyboard, buffer_keyboard.Length * 2);
 
                 if (Input.GetKeyDown(keyCodes[i]))
                     buffer_keyboard[frameIndex_keyboard++] = new InputData(keyCodes[i], InputType.down, frameCountFixed - frameOffset);
@@ -224,7 +236,7 @@ namespace InputRecord
                 {
                     axis.valueRaw += 1f;
                 }
-                else if (up.Contains(axis.positive))
+                if (up.Contains(axis.positive))
                 {
                     axis.valueRaw -= 1f;
                 }
@@ -233,7 +245,7 @@ namespace InputRecord
                 {
                     axis.valueRaw -= 1f;
                 }
-                else if (up.Contains(axis.negative))
+                if (up.Contains(axis.negative))
                 {
                     axis.valueRaw += 1f;
                 }
