@@ -62,8 +62,8 @@ namespace AlriVex
             float halfSize = cellDimensions * 0.5f;
             Vector3 position = new Vector3(this.transform.position.x, 0, this.transform.position.z);
             
-            if(pos.x >= position.x - halfSize && pos.x <= position.x + halfSize + gridCountX * cellDimensions 
-                && pos.z >= position.z - halfSize && pos.z <= position.z + halfSize + gridCountY * cellDimensions)
+            if(pos.x >= position.x - halfSize && pos.x < position.x - halfSize + gridCountX * cellDimensions 
+                && pos.z >= position.z - halfSize && pos.z < position.z - halfSize + gridCountY * cellDimensions)
             {
                 return true;
             }

@@ -451,6 +451,9 @@ namespace Game.Tests
             Func<float, float, Vector3> at = (x, z) => sign.TransformPoint(new Vector3(x, 0, z));
             Assert.Same(grid, MovableObjectGrid.GetGrid(at(-10.9f, -6.9f)));   // up to half a cell over the edge
             Assert.Null(MovableObjectGrid.GetGrid(at(-11.1f, 0)));
+            Assert.Same(grid, MovableObjectGrid.GetGrid(at(8.9f, 4.9f)));     // the last cell, not one past it
+            Assert.Null(MovableObjectGrid.GetGrid(at(9.1f, 0)));
+            Assert.Null(MovableObjectGrid.GetGrid(at(0, 5.1f)));
             Assert.Same(grid, MovableObjectGrid.GetGrid("quw8slz5"));
             Assert.Equal(at(4, 2), grid.GetCellPos(at(4.9f, 1.1f)));           // the nearest corner, on the floor
             Assert.Equal(at(-10, -6) + Vector3.up * 0.5f, grid.GetCellPos(at(-10.4f, -5.6f)));   // on the shelf
@@ -539,6 +542,10 @@ namespace Game.Tests
             Boot.Run("run 2");
             Crate3D crate = Find<Crate3D>(level3D);
             crate.movableObject.Interact(brain.hands);
+            Boot.Run("run 2");
+            Enter(sign.localPosition + new Vector3(0, 1.7f, 6.5f));     // into the volume, the crate held past the grid
+            Assert.Equal(new Vector3(-4, -2, 0), Find2D<Crate>(room).positionDefault.Value);
+            Enter(sign.localPosition + new Vector3(7, 1.7f, 12), 180);    // out again
             crate.movableObject.Interact(sign.TransformPoint(new Vector3(-6, 1, 2)));   // put down on cell (2, 4)
 
             Enter(sign.localPosition + new Vector3(0, 1.7f, 6), 180);      // into the transferer's volume
