@@ -52,6 +52,7 @@ namespace AlriVex
             if (parent == null)
             {
                 Debug.LogError("Prop can't find grid based off position. Make sure the grid and colliders are lined up: " + info.type);
+                return;
             }
             info.parent.Value = parent.GUID;
             transform.SetParent(parent.Parent);
