@@ -355,6 +355,8 @@ namespace Game.Tests
             crates.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
             Crate pushed = crates[0], next = crates[1], falling = crates[2], onPlatform = crates[3], bouncing = crates[4];
             DynamicObject platform = Find<Platform>().myDynamicObject;
+            falling.myDynamicObject.myCollider[0].size = new Vector2(0.8f, 1f);     // one crate narrower than a unit, one lower
+            pushed.myDynamicObject.myCollider[0].size = new Vector2(1f, 0.8f);
 
             Vector3 floor = falling.transform.position;
             falling.myDynamicObject.SetPosition(floor + Vector3.up * 4f);

@@ -103,7 +103,7 @@ namespace AlriVex
 				if (Mathf.Abs(velX) > 0.001f)
 				{
 					width = myCollider[i].bounds.extents.y * 2f;
-					int rayCount = (int)width * raysPerUnit;
+					int rayCount = Mathf.Max(1, (int)width * raysPerUnit);
 					thickness = myCollider[i].bounds.extents.x;
 
 					for (var j = 0; j < rayCount + 1; j++)
@@ -223,7 +223,7 @@ namespace AlriVex
 					continue;
 
 				width = myCollider[i].bounds.extents.x * 2f;
-				rayCount = (int)width * raysPerUnit;
+				rayCount = Mathf.Max(1, (int)width * raysPerUnit);
 				numRayHit = 0;
 
 				thickness = myCollider[i].bounds.extents.y;
