@@ -55,7 +55,7 @@ namespace AlriVex
 			recordFPSAverage = false;
 			float timeInter = Time.time;
 
-			return accumF / ((int)timeInter - recordFPSStartTime);
+			return accumF / Mathf.Max(1, (int)timeInter - recordFPSStartTime);
 		}
 		void Awake()
 		{
