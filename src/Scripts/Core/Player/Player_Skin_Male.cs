@@ -165,7 +165,7 @@ namespace AlriVex
             float t = 0;
             if (playerMotor.grounded)
             {
-                t = Mathf.Max(0.001f, Mathf.Abs(playerMotor.velocity.x * 0.01f));
+                t = Mathf.Abs(playerMotor.velocity.x * 0.01f);
             }
             float pushPullDirection = Map(playerMotor.lastDirection.x, -1 * playerMotor.latchDir, 1 * playerMotor.latchDir, 0, 1);
 
