@@ -126,6 +126,12 @@ namespace Game.Tests
         {
             Boot.Start("Player_Lift", Player_SkinType.PlayerSkin_Male, 40);
             float low = Pos.y, high = low, squeezed = Motor.heightRadius;
+            foreach (float side in new[] { -0.51f, 0.51f })     // walls touching both sides under the ceiling
+            {
+                BoxCollider2D wall = new GameObject("Wall").AddComponent<BoxCollider2D>();
+                wall.size = new Vector2(0.4f, 3.5f);
+                wall.transform.position = new Vector3(Pos.x + side, low + 3.25f, Pos.z);
+            }
             for (int i = 0; i < 300; i++)
             {
                 Host.Frame();
@@ -359,6 +365,8 @@ namespace Game.Tests
             crates.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
             Crate pushed = crates[0], next = crates[1], falling = crates[2], onPlatform = crates[3], bouncing = crates[4];
             DynamicObject platform = Find<Platform>().myDynamicObject;
+            falling.myDynamicObject.myCollider[0].size = new Vector2(0.8f, 1f);     // one crate narrower than a unit, one lower
+            pushed.myDynamicObject.myCollider[0].size = new Vector2(1f, 0.8f);
 
             Vector3 floor = falling.transform.position;
             falling.myDynamicObject.SetPosition(floor + Vector3.up * 4f);
