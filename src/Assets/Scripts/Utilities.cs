@@ -655,7 +655,7 @@ namespace AlriVex
 
         public static GameObject[] RemoveElement(GameObject[] array, GameObject element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             GameObject[] newArray = new GameObject[array.Length - 1];
             int cnt = 0;
@@ -683,7 +683,7 @@ namespace AlriVex
 
         public static LinkPuzzle[] RemoveElement(LinkPuzzle[] array, LinkPuzzle element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             LinkPuzzle[] newArray = new LinkPuzzle[array.Length - 1];
             int cnt = 0;
@@ -697,7 +697,7 @@ namespace AlriVex
 
         public static int[] RemoveElement(int[] array, int element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             int[] newArray = new int[array.Length - 1];
             int cnt = 0;
@@ -759,7 +759,7 @@ namespace AlriVex
 
         public static Prop[] RemoveElement(Prop[] array, Prop element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             Prop[] newArray = new Prop[array.Length - 1];
             int cnt = 0;
@@ -787,7 +787,7 @@ namespace AlriVex
 
         public static PuzzleCamAnchor[] RemoveElement(PuzzleCamAnchor[] array, PuzzleCamAnchor element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             PuzzleCamAnchor[] newArray = new PuzzleCamAnchor[array.Length - 1];
             int cnt = 0;
@@ -813,7 +813,7 @@ namespace AlriVex
 
         public static string[] RemoveElement(string[] array, string element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             string[] newArray = new string[array.Length - 1];
             int cnt = 0;
@@ -827,7 +827,7 @@ namespace AlriVex
 
         public static Portal[] RemoveElement(Portal[] array, Portal element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             Portal[] newArray = new Portal[array.Length - 1];
             int cnt = 0;
@@ -841,7 +841,7 @@ namespace AlriVex
 
         public static DoorPortal[] RemoveElement(DoorPortal[] array, DoorPortal element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             DoorPortal[] newArray = new DoorPortal[array.Length - 1];
             int cnt = 0;
@@ -855,7 +855,7 @@ namespace AlriVex
 
         public static VerticalPortal[] RemoveElement(VerticalPortal[] array, VerticalPortal element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             VerticalPortal[] newArray = new VerticalPortal[array.Length - 1];
             int cnt = 0;
@@ -869,7 +869,7 @@ namespace AlriVex
 
         public static Sign[] RemoveElement(Sign[] array, Sign element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             Sign[] newArray = new Sign[array.Length - 1];
             int cnt = 0;
@@ -883,7 +883,7 @@ namespace AlriVex
 
         public static SignFiller[] RemoveElement(SignFiller[] array, SignFiller element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             SignFiller[] newArray = new SignFiller[array.Length - 1];
             int cnt = 0;
@@ -912,7 +912,7 @@ namespace AlriVex
 
         public static DynamicObject[] RemoveElement(DynamicObject[] array, DynamicObject element)
         {
-            if (!Array.Exists(array, e => e == element))
+            if (!ArrayContains(array, element))
                 return array;
             DynamicObject[] newArray = new DynamicObject[array.Length - 1];
             int cnt = 0;
