@@ -139,9 +139,10 @@ namespace AlriVex
                     sch * 0.2f,
                     sch * 0.05f), "CREATE"))
                 {
-                    if (response.Replace("\r", string.Empty).Trim().Length > MIN_TEXT_LENGTH)
+                    string trimmed = response.Replace("\r", string.Empty).Trim();
+                    if (trimmed.Length > MIN_TEXT_LENGTH)
                     {
-                        response = response.Replace("\r", string.Empty).Trim();
+                        response = trimmed;
                         changed = true;
                     }
                 }
