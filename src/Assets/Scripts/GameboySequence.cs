@@ -51,7 +51,7 @@ namespace AlriVex
                 this.isIntro = true;
                 gameboy.areaNumber--;
 
-                FirstPersonController_Brain.HudCameraVisable( false );
+                FirstPersonController_Brain.HudCameraVisible( false );
                 FirstPersonController_Brain.TriggerAnimation( "armsup" );
             }
 
@@ -69,7 +69,7 @@ namespace AlriVex
 
             if ( !this.isIntro ) 
             {
-                FirstPersonController_Brain.HudCameraVisable( true );
+                FirstPersonController_Brain.HudCameraVisible( true );
             }
         }
 

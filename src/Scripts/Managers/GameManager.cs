@@ -99,7 +99,7 @@ namespace AlriVex
             switch (state) {
                 case GameState.optionsMenu:
                     if (instance.currentGameState == GameState.FPC)
-                        FirstPersonController_Brain.HudCameraVisable(false);
+                        FirstPersonController_Brain.HudCameraVisible(false);
 
                     PlayerMotorBest.DisableMovement(true);
 
@@ -164,7 +164,7 @@ namespace AlriVex
 
                 case GameState.FPC:
                     if (instance.currentGameState == GameState.optionsMenu)
-                        FirstPersonController_Brain.HudCameraVisable(true);
+                        FirstPersonController_Brain.HudCameraVisible(true);
 
                     if (LevelImproved.current) {
                         PlayerMotorBest.DisableMovement();

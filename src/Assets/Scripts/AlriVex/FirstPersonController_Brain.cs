@@ -40,7 +40,7 @@ namespace AlriVex
         public void Awake()
         {
             instance = this;
-            HudCameraVisable(false);
+            HudCameraVisible(false);
         }
 
         private void Start()
@@ -117,9 +117,9 @@ namespace AlriVex
 
         #region 2D UI and camera Adjustments
 
-        public static void HudCameraVisable(bool visable)
+        public static void HudCameraVisible(bool visible)
         {
-            if (visable)
+            if (visible)
             {
                 instance.hudCamera.transform.localPosition = Vector3.zero;
             }
