@@ -143,8 +143,8 @@ namespace AlriVex
             velocity = Vector3.zero;
 
             angle = trans.eulerAngles;
-            Vector3 differance = trans.position - head.position;
-            transform.position += differance;
+            Vector3 difference = trans.position - head.position;
+            transform.position += difference;
 
             transform.localRotation = Quaternion.Euler(0.0f, angle.y, 0.0f);
             head.localRotation = Quaternion.Euler(angle.x, 0.0f, 0.0f);
