@@ -24,7 +24,7 @@ namespace AlriVex
 
 			instance.text.text = value;
 
-			instance.Invoke ("CloseMessage", (float)duration);
+			instance.Invoke ("CloseMessage", duration);
 		}
 
 		void CloseMessage()

@@ -27,7 +27,7 @@ namespace AlriVex
             {
                 uploadStatus = UploadStatus.failed;
 
-                MessageMenu.DisplayMessage("UPLOAD FAILED with message:: " + e.Message.ToString() + " :: Will try again later", 2);
+                MessageMenu.DisplayMessage("UPLOAD FAILED with message:: " + e.Message + " :: Will try again later", 2);
             }
         }
     }
