@@ -53,9 +53,7 @@ namespace AlriVex
 		public int StopRecordingAverageFPS()
 		{
 			recordFPSAverage = false;
-			float timeInter = Time.time;
-
-			return accumF / Mathf.Max(1, (int)timeInter - recordFPSStartTime);
+			return accumF / Mathf.Max(1, (int)Time.time - recordFPSStartTime);
 		}
 		void Awake()
 		{
