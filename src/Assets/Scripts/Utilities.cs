@@ -258,20 +258,20 @@ namespace AlriVex
         {
             Vector2 counterVec = new Vector2();
             float left = boxB.xMin - boxA.xMax;
-            float rigth = boxB.xMax - boxA.xMin;
+            float right = boxB.xMax - boxA.xMin;
             float top = boxB.yMin - boxA.yMax;
             float bottom = boxB.yMax - boxA.yMin;
 
-            if (left > 0.0f || rigth < 0.0f)
+            if (left > 0.0f || right < 0.0f)
                 return Vector2.zero;
 
             if (top > 0.0f || bottom < 0.0f)
                 return Vector2.zero;
 
-            if (Mathf.Abs(left) < rigth)
+            if (Mathf.Abs(left) < right)
                 counterVec.x = left;
             else
-                counterVec.x = rigth;
+                counterVec.x = right;
 
             if (Mathf.Abs(top) < bottom)
                 counterVec.y = top;
@@ -455,8 +455,7 @@ namespace AlriVex
 
         public static int IntParseFast(string value)
         {
-            int result = int.Parse(value);
-            return result;
+            return int.Parse(value);
         }
 
         public static int Parse(string value)
