@@ -102,9 +102,9 @@ namespace InputRecord
         //================
         void Start()
         {
-            System.Array array = System.Enum.GetValues(typeof(KeyCode));
-            keyCodes = new KeyCode[array.Length];
-            array.CopyTo(keyCodes, 0);
+            System.Array keyCodeValues = System.Enum.GetValues(typeof(KeyCode));
+            keyCodes = new KeyCode[keyCodeValues.Length];
+            keyCodeValues.CopyTo(keyCodes, 0);
 
             pressed = new List<KeyCode>(10);
             down = new List<KeyCode>(10);
