@@ -68,9 +68,9 @@ namespace AlriVex
                     currFrameMP.z = -cam.transform.position.z;
                 }
 
-                Vector3 worldFSouldPos = cam.ScreenToWorldPoint(lastFrameMP);
-                Vector3 worldISouldPos = cam.ScreenToWorldPoint(currFrameMP);
-                Vector3 deltaP = worldISouldPos - worldFSouldPos;
+                Vector3 worldLastPos = cam.ScreenToWorldPoint(lastFrameMP);
+                Vector3 worldCurrPos = cam.ScreenToWorldPoint(currFrameMP);
+                Vector3 deltaP = worldCurrPos - worldLastPos;
                 cam.transform.Translate(-new Vector3(deltaP.x, deltaP.y, 0));
 
                 lastFrameMP = currFrameMP;
