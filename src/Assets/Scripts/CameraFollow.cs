@@ -220,7 +220,7 @@ namespace AlriVex
 			instance.enabled = true;
 		}
 
-		public static void Activate(bool hide)
+		public static void Activate(bool value)
 		{
 			if (!myCamera) 
 			{
@@ -229,7 +229,7 @@ namespace AlriVex
 
 			}
 
-			instance.active = hide;
+			instance.active = value;
 		}
 
 		public static void SetFarClippingPlane( float value )
