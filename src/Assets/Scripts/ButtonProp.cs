@@ -73,16 +73,16 @@ namespace AlriVex
             // Render out linking lines
             if (linkProp.Count > 0)
             {
-                Transform[] AnchorPoints = new Transform[linkProp.Count * 2];
+                Transform[] anchorPoints = new Transform[linkProp.Count * 2];
                 int count = 0;
                 for (int i = 0; i < linkProp.Count; i++)
                 {
-                    AnchorPoints[count++] = ConnectionPoint();
-                    AnchorPoints[count++] = linkProp[i].ConnectionPoint(values[i]);
+                    anchorPoints[count++] = ConnectionPoint();
+                    anchorPoints[count++] = linkProp[i].ConnectionPoint(values[i]);
                 }
 
                 Color color = levelImproved.GetSignGroup(info.parent.Value).signGroupData.propColor_Default;
-                lineConnection.SetLines(AnchorPoints, false, color);
+                lineConnection.SetLines(anchorPoints, false, color);
             }
         }
 
