@@ -191,9 +191,7 @@ public class Rope : MonoBehaviour
 
 		for (int i = 0; i < points.Count; i++)
 		{
-			Vector3 df = Vector3.zero;
-			df = directionsU2[i];
-			directionsU.Add( df );
+			directionsU.Add( directionsU2[i] );
 		}
 	}
 
