@@ -15,7 +15,7 @@ namespace AlriVex
         public bool shouldRun = true;
         public Gameboy gameboy;
         public GameObject gameboyScreen;
-        public float fpcSwtichWaitTime;
+        public float fpcSwitchWaitTime;
         public Transform chairPoint;
 
         public string levelToMoveTo;
