@@ -77,8 +77,8 @@ namespace AlriVex
             pos.y += PlayerMotorBest.instance.heightRadius;
 
             Vector2 playerSize = PlayerMotorBest.Size;
-            bool inReach = Utilities.BoxBWithinBoxA(transform.TransformPoint(center), size, pos, playerSize);
-            if (inReach == false)
+            bool playerWithin = Utilities.BoxBWithinBoxA(transform.TransformPoint(center), size, pos, playerSize);
+            if (playerWithin == false)
             {
                 SetPortal(false, false);
 
@@ -151,10 +151,10 @@ namespace AlriVex
 
                         Hands.EnteringPortal(Vector3.forward);
 
-                        Vector2 center = transform.position;
-                        center.y += PlayerMotorBest.instance.heightRadius;
-                        center = (Vector2)this.mySG.GetPosition(center);
-                        Vector2 pos = target.GetPositionInverse(center);
+                        Vector2 playerPos = transform.position;
+                        playerPos.y += PlayerMotorBest.instance.heightRadius;
+                        playerPos = (Vector2)this.mySG.GetPosition(playerPos);
+                        Vector2 pos = target.GetPositionInverse(playerPos);
 
                         PlayerMotorBest.SetPosition(pos);
                         LevelImproved.SetActiveLevel(levelImproved, target.info.guid, true);
