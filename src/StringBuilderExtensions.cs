@@ -151,7 +151,7 @@ namespace ExtensionMethods
                     rounded_val = (int)(float_val - 0.5f);
                 }
 
-                Concat(string_builder, (int)rounded_val, pad_amount, pad_char);
+                Concat(string_builder, rounded_val, pad_amount, pad_char);
             }
             else
             {
@@ -166,7 +166,7 @@ namespace ExtensionMethods
                 {
                     string_builder.Append('-');
                 }
-                Concat(string_builder, (int)int_part, pad_amount, pad_char);
+                Concat(string_builder, int_part, pad_amount, pad_char);
 
                 // Decimal point
                 string_builder.Append('.');
