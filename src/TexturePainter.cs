@@ -413,16 +413,16 @@ namespace AlriVex
 
 		public void PaintSpot(RaycastHit hit)
 		{
-			int x = (int)(hit.textureCoord.x * (float)this.tex.width);
-			int y = (int)(hit.textureCoord.y * (float)this.tex.height);
-			int num = Mathf.Clamp(this.brushWidth, 0, this.tex.width - x);
-			int num2 = Mathf.Clamp(this.brushHeight, 0, this.tex.height - y);
-			Color[] pixels = this.tex.GetPixels(x, y, num, num2);
+			int x = (int)(hit.textureCoord.x * this.tex.width);
+			int y = (int)(hit.textureCoord.y * this.tex.height);
+			int width = Mathf.Clamp(this.brushWidth, 0, this.tex.width - x);
+			int height = Mathf.Clamp(this.brushHeight, 0, this.tex.height - y);
+			Color[] pixels = this.tex.GetPixels(x, y, width, height);
 			for (int i = 0; i < pixels.Length; i++)
 			{
-				pixels[i] = this.brush[i / num * this.brushWidth + i % num] * pixels[i];
+				pixels[i] = this.brush[i / width * this.brushWidth + i % width] * pixels[i];
 			}
-			this.tex.SetPixels(x, y, num, num2, pixels);
+			this.tex.SetPixels(x, y, width, height, pixels);
 			this.tex.Apply();
 		}
 
