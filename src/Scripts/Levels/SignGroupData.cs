@@ -85,8 +85,8 @@ namespace AlriVex
 					matTemplate = new Material(signMaterial);
 					if(texelsPerUnit_Style != -1 && matTemplate.HasProperty("_Style"))
 					{
-						Vector2 tiling = new Vector2(256f / (float)texelsPerUnit_Style, 256f / (float)texelsPerUnit_Style);
-						Vector2 scale = new Vector2((float)width / tiling.x, height / tiling.y);
+						Vector2 tiling = new Vector2(256f / texelsPerUnit_Style, 256f / texelsPerUnit_Style);
+						Vector2 scale = new Vector2(width / tiling.x, height / tiling.y);
 						matTemplate.SetTextureScale("_Style", scale);
 					}
 				}
@@ -111,7 +111,7 @@ namespace AlriVex
 				}
 				else 
 				{
-					Mesh meshSign = SignUtility.CreateSignMesh((float)width * 0.05f, (float)height * 0.05f, 0.005f, true, false, 1f, 1f);
+					Mesh meshSign = SignUtility.CreateSignMesh(width * 0.05f, height * 0.05f, 0.005f, true, false, 1f, 1f);
 					quadTemplate.GetComponent<MeshFilter>().mesh = meshSign; 
 					Debug.LogWarning("SignGroupData needs a generated mesh: " + myLevel.name);
 				}
@@ -130,7 +130,7 @@ namespace AlriVex
 
 			cam.enabled = true;
 			cam.targetTexture = rt; 
-			cam.orthographicSize = (float)height / 2f;
+			cam.orthographicSize = height / 2f;
 			cam.aspect = (float)width / (float)height;
 			cam.transform.position = camPos;
 			cam.transform.SetParent(camParent);
