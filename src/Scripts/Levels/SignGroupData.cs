@@ -111,7 +111,7 @@ namespace AlriVex
 				}
 				else 
 				{
-					Mesh meshSign = SignUtility.CreateSignMesh(width * 0.05f, height * 0.05f, 0.005f, true, false, 1f, 1f);
+					Mesh meshSign = SignUtility.CreateSignMesh(width * GameManager.scaleToQuad, height * GameManager.scaleToQuad, 0.005f, true, false, 1f, 1f);
 					quadTemplate.GetComponent<MeshFilter>().mesh = meshSign; 
 					Debug.LogWarning("SignGroupData needs a generated mesh: " + myLevel.name);
 				}
@@ -187,14 +187,14 @@ namespace AlriVex
 
 				for(int i = 0; i < bounds.Count; i++)
 				{
-					float width = (bounds[i].width * 0.05f) - COLLIDER_MARGIN;
-					float height = (bounds[i].height * 0.05f ) - COLLIDER_MARGIN;
+					float width = (bounds[i].width * GameManager.scaleToQuad) - COLLIDER_MARGIN;
+					float height = (bounds[i].height * GameManager.scaleToQuad ) - COLLIDER_MARGIN;
 					if(width < SignGroupData.COLLIDER_MARGIN || height < COLLIDER_MARGIN)
 					continue;
 					GameObject bound = new GameObject("Collider");
 					bound.layer = colliderLayer;
 					bound.transform.SetParent(transform);
-					bound.transform.position = transform.position + (Vector3)bounds[i].positionDefault.Value * 0.05f;
+					bound.transform.position = transform.position + (Vector3)bounds[i].positionDefault.Value * GameManager.scaleToQuad;
 
 					BoxCollider2D coll = bound.AddComponent<BoxCollider2D>();
 					
