@@ -60,7 +60,7 @@ namespace AlriVex
             return sb.ToString();
         }
 
-        public static int GetAntiAniasingLevel()
+        public static int GetAntiAliasingLevel()
         {
             //0 : None 
             //1: 2x 
