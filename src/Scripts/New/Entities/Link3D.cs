@@ -23,9 +23,9 @@ namespace AlriVex
 
         public override void EntityAfterStart()
         {
-            StartCoroutine(EnableBride());
+            StartCoroutine(EnableBridge());
         }
-        IEnumerator EnableBride()
+        IEnumerator EnableBridge()
         {
             yield return null;
 
