@@ -72,11 +72,11 @@ namespace AlriVex
 
 			if(index == 0)
 			{
-				int index2 = CheckAvailableCode(Code);
+				int codeIndex = CheckAvailableCode(Code);
 
-				if(ContentManager.CodeExists(Code) && index2 != -1 && !loading)
+				if(ContentManager.CodeExists(Code) && codeIndex != -1 && !loading)
 				{
-					StartCoroutine(MoveTrain(Code, index2));
+					StartCoroutine(MoveTrain(Code, codeIndex));
 					codeOne = 0;
 					codeTen = 0;
 					codeHund = 0;
