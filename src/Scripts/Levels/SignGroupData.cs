@@ -85,8 +85,8 @@ namespace AlriVex
 					matTemplate = new Material(signMaterial);
 					if(texelsPerUnit_Style != -1 && matTemplate.HasProperty("_Style"))
 					{
-						Vector2 tiling = new Vector2(256f / (float)texelsPerUnit_Style, 256f / (float)texelsPerUnit_Style);
-						Vector2 scale = new Vector2((float)width / tiling.x, height / tiling.y);
+						Vector2 tiling = new Vector2(256f / texelsPerUnit_Style, 256f / texelsPerUnit_Style);
+						Vector2 scale = new Vector2(width / tiling.x, height / tiling.y);
 						matTemplate.SetTextureScale("_Style", scale);
 					}
 				}
@@ -111,7 +111,7 @@ namespace AlriVex
 				}
 				else 
 				{
-					Mesh meshSign = SignUtility.CreateSignMesh((float)width * 0.05f, (float)height * 0.05f, 0.005f, true, false, 1f, 1f);
+					Mesh meshSign = SignUtility.CreateSignMesh(width * GameManager.scaleToQuad, height * GameManager.scaleToQuad, 0.005f, true, false, 1f, 1f);
 					quadTemplate.GetComponent<MeshFilter>().mesh = meshSign; 
 					Debug.LogWarning("SignGroupData needs a generated mesh: " + myLevel.name);
 				}
@@ -130,7 +130,7 @@ namespace AlriVex
 
 			cam.enabled = true;
 			cam.targetTexture = rt; 
-			cam.orthographicSize = (float)height / 2f;
+			cam.orthographicSize = height / 2f;
 			cam.aspect = (float)width / (float)height;
 			cam.transform.position = camPos;
 			cam.transform.SetParent(camParent);
@@ -187,14 +187,14 @@ namespace AlriVex
 
 				for(int i = 0; i < bounds.Count; i++)
 				{
-					float width = (bounds[i].width * 0.05f) - COLLIDER_MARGIN;
-					float height = (bounds[i].height * 0.05f ) - COLLIDER_MARGIN;
+					float width = (bounds[i].width * GameManager.scaleToQuad) - COLLIDER_MARGIN;
+					float height = (bounds[i].height * GameManager.scaleToQuad ) - COLLIDER_MARGIN;
 					if(width < SignGroupData.COLLIDER_MARGIN || height < COLLIDER_MARGIN)
 					continue;
 					GameObject bound = new GameObject("Collider");
 					bound.layer = colliderLayer;
 					bound.transform.SetParent(transform);
-					bound.transform.position = transform.position + (Vector3)bounds[i].positionDefault.Value * 0.05f;
+					bound.transform.position = transform.position + (Vector3)bounds[i].positionDefault.Value * GameManager.scaleToQuad;
 
 					BoxCollider2D coll = bound.AddComponent<BoxCollider2D>();
 					
