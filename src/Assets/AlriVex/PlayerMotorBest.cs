@@ -160,7 +160,7 @@ namespace AlriVex
 			}
 		}
 
-		public static int ClosetToHeadInstanceID()
+		public static int ClosestToHeadInstanceID()
 		{
 			if(instance.closestSurIndxU != -1)
 				return instance.rayHits_U[instance.closestSurIndxU].instanceID;
@@ -295,7 +295,7 @@ namespace AlriVex
 		[ConsoleCommand("Player_HasSkin")]
 		public static bool HasSkin()
         {
-			return instance.playerSkin_Current == null ? false : true;
+			return instance.playerSkin_Current != null;
         }
 		public static Player_SkinType SkinType()
 		{
@@ -379,8 +379,8 @@ namespace AlriVex
 		{
 			ClearSurroundings();
 
-			SignGroup posA = A.levelImproved.GetSignGroup((A.info.parent.Value));
-			Vector3 colliderPos = posA.GetPosition(this.transform.position);
+			SignGroup signGroupA = A.levelImproved.GetSignGroup((A.info.parent.Value));
+			Vector3 colliderPos = signGroupA.GetPosition(this.transform.position);
 			if(A.GetOpenDirection.x != 0)
 			{
 				offsetA.x = offsetB.x = -(TriggerRadiusX + 0.1f) * 0.05f;
@@ -396,8 +396,8 @@ namespace AlriVex
 				offsetA.y *= -A.GetOpenDirection.y;
 				offsetB.y *= A.GetOpenDirection.y;
 
-				var yu = A.curvePoint.transform.InverseTransformDirection((colliderPos - A.curvePoint.transform.position));
-				offsetA.x = yu.x;
+				var localOffset = A.curvePoint.transform.InverseTransformDirection((colliderPos - A.curvePoint.transform.position));
+				offsetA.x = localOffset.x;
 				offsetB.x = 0;
 			}
 
@@ -439,7 +439,7 @@ namespace AlriVex
 			lastUpdatedPos = GetSplinePositionNew(0);
 			
 			initialSpeed = playerSkin_Current.MoveSpeed * 0.05f;
-			maxSpeed = ((int)(portalA.GetPortalMode()) == 0)? 10 : portalA.Spline.speed;
+			maxSpeed = (portalA.GetPortalMode() == Portal.PortalMode.normal)? 10 : portalA.Spline.speed;
 			maxSpeed *= 0.05f;
 		}
 
@@ -475,7 +475,7 @@ namespace AlriVex
 			var start = PointA;
 			var end = PointB;
 
-			if((int)(portalA.mode) == 0)
+			if(portalA.mode == Portal.PortalMode.normal)
 			{
 				Vector3 offset = new Vector3((end.x - start.x) * Mathf.Abs(direction.x), (end.y - start.y) * Mathf.Abs(direction.y));
 
