@@ -196,7 +196,7 @@ namespace AlriVex
       {
         if (this.xMin && this.xMax && this.yMin && this.yMax)
         {
-          return new Vector3(this.xMin.GetXMin + (this.xMax.GetXMax - this.xMin.GetXMin) * 0.5f, this.yMin.GetYMin + (this.yMax.GetYMax - this.yMin.GetYMin) * 0.5f, (float)((int)this.depth));
+          return new Vector3(this.xMin.GetXMin + (this.xMax.GetXMax - this.xMin.GetXMin) * 0.5f, this.yMin.GetYMin + (this.yMax.GetYMax - this.yMin.GetYMin) * 0.5f, (int)this.depth);
         }
         return Vector3.zero;
       }
@@ -334,7 +334,7 @@ namespace AlriVex
       {
         if (this.xMin && this.xMax && this.yMin && this.yMax)
         {
-          return new Vector3(Mathf.Round(this.xMin.GetXMin + (this.xMax.GetXMax - this.xMin.GetXMin) * 0.5f), Mathf.Round(this.yMin.GetYMin + (this.yMax.GetYMax - this.yMin.GetYMin) * 0.5f), (float)((int)this.depth));
+          return new Vector3(Mathf.Round(this.xMin.GetXMin + (this.xMax.GetXMax - this.xMin.GetXMin) * 0.5f), Mathf.Round(this.yMin.GetYMin + (this.yMax.GetYMax - this.yMin.GetYMin) * 0.5f), (int)this.depth);
         }
         return Vector3.zero;
       }
@@ -513,7 +513,7 @@ namespace AlriVex
     {
       get
       {
-        return (this.forceUpdateTime > 0f) ? true : false;
+        return this.forceUpdateTime > 0f;
       }
     }
 
@@ -641,14 +641,12 @@ namespace AlriVex
       }
       if (prop.prefabID == 40)
       {
-        SignGroupBounds item = (SignGroupBounds)prop;
-        this.bounds.Add(item);
+        this.bounds.Add((SignGroupBounds)prop);
         return;
       }
       if (prop.prefabID == 34 || prop.prefabID == 43 || prop.prefabID == 39)
       {
-        Portal item2 = (Portal)prop;
-        this.portals.Add(item2);
+        this.portals.Add((Portal)prop);
         this.signPieces.Add((Sign)prop);
         return;
       }
@@ -659,8 +657,7 @@ namespace AlriVex
       }
       if (prop.prefabID == 11 || prop.prefabID == 12 || prop.prefabID == 13 || prop.prefabID == 14)
       {
-        Sign item3 = (Sign)prop;
-        this.signPieces.Add(item3);
+        this.signPieces.Add((Sign)prop);
       }
     }
 
@@ -676,8 +673,7 @@ namespace AlriVex
         }
         if (prop.GetType().BaseType == typeof(Portal))
         {
-          Portal item = (Portal)prop;
-          this.portals.Remove(item);
+          this.portals.Remove((Portal)prop);
           this.signPieces.Remove((Sign)prop);
           return;
         }
@@ -841,11 +837,11 @@ namespace AlriVex
     {
       this.signShape.MakeEdges(this);
       Cell startCell = this.signShape.GetStartCell(1);
-      int num = 0;
+      int iterations = 0;
       while (startCell != null)
       {
-        num++;
-        if (num > 50)
+        iterations++;
+        if (iterations > 50)
         {
           Debug.Log("Infinite Loop");
           break;
@@ -853,13 +849,13 @@ namespace AlriVex
         int width;
         int height;
         this.signShape.FindArea(startCell, out width, out height);
-        Vector3 zero = Vector3.zero;
-        int num2 = startCell.index % this.shapeWidth;
-        int num3 = Mathf.RoundToInt((float)(startCell.index / this.shapeWidth));
-        zero.x += (float)num2;
-        zero.y += (float)num3;
+        Vector3 position = Vector3.zero;
+        int column = startCell.index % this.shapeWidth;
+        int row = Mathf.RoundToInt(startCell.index / this.shapeWidth);
+        position.x += column;
+        position.y += row;
         Prop prop = (Prop)this.levelImproved.CreateProp(EntityType.SignFiller, this.info.guid);
-        prop.positionDefault = new Property<Vector3>(zero);
+        prop.positionDefault = new Property<Vector3>(position);
         prop.rotationDefault = new Property<Vector3>(Vector3.zero);
         prop.UpdateTransform();
         SignFiller signFiller = (SignFiller)prop;
@@ -874,19 +870,19 @@ namespace AlriVex
     public void GenShape()
     {
       this.FillGaps(this.shape);
-      int[] array = new int[this.shapeWidth * this.shapeHeight];
-      Array.Copy(this.shape, array, this.shapeWidth * this.shapeHeight);
+      int[] savedShape = new int[this.shapeWidth * this.shapeHeight];
+      Array.Copy(this.shape, savedShape, this.shapeWidth * this.shapeHeight);
       this.ExpandShape(this.shape);
       this.MakeOutline(this.shape);
       int startIndex = this.GetStartIndex(this.shape);
       this.FollowPath(this.shape, startIndex, Vector3.right, startIndex, 0, -1);
-      Array.Copy(array, this.shape, this.shapeWidth * this.shapeHeight);
+      Array.Copy(savedShape, this.shape, this.shapeWidth * this.shapeHeight);
       startIndex = this.GetStartIndex(this.shape);
-      int num = 0;
+      int iterations = 0;
       while (startIndex != -1)
       {
-        num++;
-        if (num > 50)
+        iterations++;
+        if (iterations > 50)
         {
           Debug.Log("Infinite Loop");
           break;
@@ -894,13 +890,13 @@ namespace AlriVex
         int width;
         int height;
         this.FindArea(this.shape, startIndex, startIndex, out width, out height);
-        Vector3 zero = Vector3.zero;
-        int num2 = startIndex % this.shapeWidth;
-        int num3 = Mathf.RoundToInt((float)(startIndex / this.shapeWidth));
-        zero.x += (float)num2;
-        zero.y += (float)num3;
+        Vector3 position = Vector3.zero;
+        int column = startIndex % this.shapeWidth;
+        int row = Mathf.RoundToInt(startIndex / this.shapeWidth);
+        position.x += column;
+        position.y += row;
         Prop prop = (Prop)this.levelImproved.CreateProp(EntityType.SignFiller, this.info.guid);
-        prop.positionDefault = new Property<Vector3>(zero);
+        prop.positionDefault = new Property<Vector3>(position);
         prop.rotationDefault = new Property<Vector3>(Vector3.zero);
         prop.UpdateTransform();
         SignFiller signFiller = (SignFiller)prop;
@@ -909,7 +905,7 @@ namespace AlriVex
         signFiller.UpdateSize();
         startIndex = this.GetStartIndex(this.shape);
       }
-      Array.Copy(array, this.shape, this.shapeWidth * this.shapeHeight);
+      Array.Copy(savedShape, this.shape, this.shapeWidth * this.shapeHeight);
     }
 
     public bool RowClear(int index, int width)
@@ -932,11 +928,11 @@ namespace AlriVex
     {
       width = 1;
       height = 1;
-      int num = 0;
+      int iterations = 0;
       while ((index + 1) % this.shapeWidth != 0 && this.E(index, data))
       {
-        num++;
-        if (num > 50)
+        iterations++;
+        if (iterations > 50)
         {
           Debug.Log("Infinite loop");
           break;
@@ -946,11 +942,11 @@ namespace AlriVex
         index = this.E_I(index, data.Length);
       }
       this.shape[index] = 0;
-      num = 0;
+      iterations = 0;
       while (this.RowClear(this.N_I(startIndex, data.Length), width))
       {
-        num++;
-        if (num > 50)
+        iterations++;
+        if (iterations > 50)
         {
           Debug.Log("Infinite loop");
           break;
@@ -963,101 +959,101 @@ namespace AlriVex
 
     private bool N(int index, int[] data)
     {
-      int num = index + this.shapeWidth;
-      return num >= data.Length || data[num] == 1;
+      int neighbor = index + this.shapeWidth;
+      return neighbor >= data.Length || data[neighbor] == 1;
     }
 
     private bool S(int index, int[] data)
     {
-      int num = index - this.shapeWidth;
-      return num <= 0 || data[num] == 1;
+      int neighbor = index - this.shapeWidth;
+      return neighbor <= 0 || data[neighbor] == 1;
     }
 
     private bool E(int index, int[] data)
     {
-      int num = index + 1;
-      return num >= data.Length || data[num] == 1;
+      int neighbor = index + 1;
+      return neighbor >= data.Length || data[neighbor] == 1;
     }
 
     private bool W(int index, int[] data)
     {
-      int num = index - 1;
-      return num <= 0 || data[num] == 1;
+      int neighbor = index - 1;
+      return neighbor <= 0 || data[neighbor] == 1;
     }
 
     private bool NE(int index, int[] data)
     {
-      int num = index + this.shapeWidth + 1;
-      return num >= data.Length || data[num] == 1;
+      int neighbor = index + this.shapeWidth + 1;
+      return neighbor >= data.Length || data[neighbor] == 1;
     }
 
     private bool NW(int index, int[] data)
     {
-      int num = index + this.shapeWidth - 1;
-      return num >= data.Length || num <= 0 || data[num] == 1;
+      int neighbor = index + this.shapeWidth - 1;
+      return neighbor >= data.Length || neighbor <= 0 || data[neighbor] == 1;
     }
 
     private bool SE(int index, int[] data)
     {
-      int num = index - this.shapeWidth + 1;
-      return num <= 0 || num >= data.Length || data[num] == 1;
+      int neighbor = index - this.shapeWidth + 1;
+      return neighbor <= 0 || neighbor >= data.Length || data[neighbor] == 1;
     }
 
     private bool SW(int index, int[] data)
     {
-      int num = index - this.shapeWidth - 1;
-      return num <= 0 || data[num] == 1;
+      int neighbor = index - this.shapeWidth - 1;
+      return neighbor <= 0 || data[neighbor] == 1;
     }
 
     private int N_I(int index, int length)
     {
-      int num = index + this.shapeWidth;
-      return (num < length) ? num : -1;
+      int neighbor = index + this.shapeWidth;
+      return (neighbor < length) ? neighbor : -1;
     }
 
     private int S_I(int index, int length)
     {
-      int num = index - this.shapeWidth;
-      return (num > 0) ? num : -1;
+      int neighbor = index - this.shapeWidth;
+      return (neighbor > 0) ? neighbor : -1;
     }
 
     private int E_I(int index, int length)
     {
-      int num = index + 1;
-      return (num < length) ? num : -1;
+      int neighbor = index + 1;
+      return (neighbor < length) ? neighbor : -1;
     }
 
     private int W_I(int index, int length)
     {
-      int num = index - 1;
-      return (num > 0) ? num : -1;
+      int neighbor = index - 1;
+      return (neighbor > 0) ? neighbor : -1;
     }
 
     private int NE_I(int index, int length)
     {
-      int num = index + this.shapeWidth + 1;
-      return (num < length) ? num : -1;
+      int neighbor = index + this.shapeWidth + 1;
+      return (neighbor < length) ? neighbor : -1;
     }
 
     private int NW_I(int index, int length)
     {
-      int num = index + this.shapeWidth - 1;
-      return (num < length && num > 0) ? num : -1;
+      int neighbor = index + this.shapeWidth - 1;
+      return (neighbor < length && neighbor > 0) ? neighbor : -1;
     }
 
     private int SE_I(int index, int length)
     {
-      int num = index - this.shapeWidth + 1;
-      return (num > 0 && num < length) ? num : -1;
+      int neighbor = index - this.shapeWidth + 1;
+      return (neighbor > 0 && neighbor < length) ? neighbor : -1;
     }
 
     private int SW_I(int index, int length)
     {
-      int num = index - this.shapeWidth - 1;
-      return (num > 0) ? num : -1;
+      int neighbor = index - this.shapeWidth - 1;
+      return (neighbor > 0) ? neighbor : -1;
     }
 
-    private bool AmSurronded(int[] data, int index)
+    private bool AmSurrounded(int[] data, int index)
     {
       return this.N(index, data) && this.S(index, data) && this.E(index, data) && this.W(index, data) && this.NE(index, data) && this.NW(index, data) && this.SE(index, data) && this.SW(index, data);
     }
@@ -1071,45 +1067,45 @@ namespace AlriVex
     {
       int length = data.Length;
       data[index] = value;
-      int index2 = this.N_I(index, length);
-      if (index2 != -1)
+      int neighbor = this.N_I(index, length);
+      if (neighbor != -1)
       {
-        data[index2] = value;
+        data[neighbor] = value;
       }
-      index2 = this.S_I(index, length);
-      if (index2 != -1)
+      neighbor = this.S_I(index, length);
+      if (neighbor != -1)
       {
-        data[index2] = value;
+        data[neighbor] = value;
       }
-      index2 = this.E_I(index, length);
-      if (index2 != -1)
+      neighbor = this.E_I(index, length);
+      if (neighbor != -1)
       {
-        data[index2] = value;
+        data[neighbor] = value;
       }
-      index2 = this.W_I(index, length);
-      if (index2 != -1)
+      neighbor = this.W_I(index, length);
+      if (neighbor != -1)
       {
-        data[index2] = value;
+        data[neighbor] = value;
       }
-      index2 = this.NE_I(index, length);
-      if (index2 != -1)
+      neighbor = this.NE_I(index, length);
+      if (neighbor != -1)
       {
-        data[index2] = value;
+        data[neighbor] = value;
       }
-      index2 = this.NW_I(index, length);
-      if (index2 != -1)
+      neighbor = this.NW_I(index, length);
+      if (neighbor != -1)
       {
-        data[index2] = value;
+        data[neighbor] = value;
       }
-      index2 = this.SE_I(index, length);
-      if (index2 != -1)
+      neighbor = this.SE_I(index, length);
+      if (neighbor != -1)
       {
-        data[index2] = value;
+        data[neighbor] = value;
       }
-      index2 = this.SW_I(index, length);
-      if (index2 != -1)
+      neighbor = this.SW_I(index, length);
+      if (neighbor != -1)
       {
-        data[index2] = value;
+        data[neighbor] = value;
       }
     }
 
@@ -1132,25 +1128,25 @@ namespace AlriVex
 
     private void FollowPath(int[] data, int startIndex, Vector3 direction, int index, int iteration, int length)
     {
-      int num = -1;
+      int nextIndex = -1;
       if (direction.x == 1f)
       {
         if (this.E(index, data))
         {
           length++;
-          num = this.E_I(index, data.Length);
+          nextIndex = this.E_I(index, data.Length);
         }
         else if (this.N(index, data))
         {
           length = 0;
           direction = Vector2.up;
-          num = this.N_I(index, data.Length);
+          nextIndex = this.N_I(index, data.Length);
         }
         else if (this.S(index, data))
         {
           length = 0;
           direction = Vector2.down;
-          num = this.S_I(index, data.Length);
+          nextIndex = this.S_I(index, data.Length);
         }
       }
       else if (direction.x == -1f)
@@ -1158,19 +1154,19 @@ namespace AlriVex
         if (this.W(index, data))
         {
           length++;
-          num = this.W_I(index, data.Length);
+          nextIndex = this.W_I(index, data.Length);
         }
         else if (this.N(index, data))
         {
           length = 0;
           direction = Vector2.up;
-          num = this.N_I(index, data.Length);
+          nextIndex = this.N_I(index, data.Length);
         }
         else if (this.S(index, data))
         {
           length = 0;
           direction = Vector2.down;
-          num = this.S_I(index, data.Length);
+          nextIndex = this.S_I(index, data.Length);
         }
       }
       else if (direction.y == 1f)
@@ -1178,19 +1174,19 @@ namespace AlriVex
         if (this.N(index, data))
         {
           length++;
-          num = this.N_I(index, data.Length);
+          nextIndex = this.N_I(index, data.Length);
         }
         else if (this.E(index, data))
         {
           length = 0;
           direction = Vector2.right;
-          num = this.E_I(index, data.Length);
+          nextIndex = this.E_I(index, data.Length);
         }
         else if (this.W(index, data))
         {
           length = 0;
           direction = Vector2.left;
-          num = this.W_I(index, data.Length);
+          nextIndex = this.W_I(index, data.Length);
         }
       }
       else if (direction.y == -1f)
@@ -1198,19 +1194,19 @@ namespace AlriVex
         if (this.S(index, data))
         {
           length++;
-          num = this.S_I(index, data.Length);
+          nextIndex = this.S_I(index, data.Length);
         }
         else if (this.E(index, data))
         {
           length = 0;
           direction = Vector2.right;
-          num = this.E_I(index, data.Length);
+          nextIndex = this.E_I(index, data.Length);
         }
         else if (this.W(index, data))
         {
           length = 0;
           direction = Vector2.left;
-          num = this.W_I(index, data.Length);
+          nextIndex = this.W_I(index, data.Length);
         }
       }
       if (startIndex == index && iteration != 0)
@@ -1218,12 +1214,12 @@ namespace AlriVex
         Debug.Log("Finished" + iteration);
         return;
       }
-      if (num == -1 || iteration > 100)
+      if (nextIndex == -1 || iteration > 100)
       {
-        Debug.LogWarning("Stopped early! " + num + " " + iteration);
+        Debug.LogWarning("Stopped early! " + nextIndex + " " + iteration);
         return;
       }
-      this.FollowPath(data, startIndex, direction, num, iteration + 1, length);
+      this.FollowPath(data, startIndex, direction, nextIndex, iteration + 1, length);
     }
 
     public void MakeInnerCorner(Vector2 position, Vector3 direction)
@@ -1318,11 +1314,11 @@ namespace AlriVex
 
     private void ExpandShape(int[] data)
     {
-      int[] array = new int[data.Length];
-      Array.Copy(data, array, data.Length);
-      for (int i = 0; i < array.Length; i++)
+      int[] original = new int[data.Length];
+      Array.Copy(data, original, data.Length);
+      for (int i = 0; i < original.Length; i++)
       {
-        if (array[i] == 1 && !this.AmSurronded(array, i))
+        if (original[i] == 1 && !this.AmSurrounded(original, i))
         {
           this.SetBlock(data, i, 1);
         }
@@ -1331,32 +1327,32 @@ namespace AlriVex
 
     private void FillGaps(int[] data)
     {
-      int[] array = new int[data.Length];
-      Array.Copy(data, array, data.Length);
+      int[] original = new int[data.Length];
+      Array.Copy(data, original, data.Length);
       int length = data.Length;
-      for (int i = 0; i < array.Length; i++)
+      for (int i = 0; i < original.Length; i++)
       {
         if (data[i] != 0)
         {
-          int num = this.N_I(i, length);
-          if (num != -1 && this.N(num, data))
+          int neighbor = this.N_I(i, length);
+          if (neighbor != -1 && this.N(neighbor, data))
           {
-            data[num] = 1;
+            data[neighbor] = 1;
           }
-          num = this.S_I(i, length);
-          if (num != -1 && this.S(num, data))
+          neighbor = this.S_I(i, length);
+          if (neighbor != -1 && this.S(neighbor, data))
           {
-            data[num] = 1;
+            data[neighbor] = 1;
           }
-          num = this.E_I(i, length);
-          if (num != -1 && this.E(num, data))
+          neighbor = this.E_I(i, length);
+          if (neighbor != -1 && this.E(neighbor, data))
           {
-            data[num] = 1;
+            data[neighbor] = 1;
           }
-          num = this.W_I(i, length);
-          if (num != -1 && this.W(num, data))
+          neighbor = this.W_I(i, length);
+          if (neighbor != -1 && this.W(neighbor, data))
           {
-            data[num] = 1;
+            data[neighbor] = 1;
           }
         }
       }
@@ -1364,15 +1360,15 @@ namespace AlriVex
 
     private void MakeOutline(int[] data)
     {
-      int[] array = new int[data.Length];
+      int[] outline = new int[data.Length];
       for (int i = 0; i < data.Length; i++)
       {
-        if (data[i] == 1 && !this.AmSurronded(data, i))
+        if (data[i] == 1 && !this.AmSurrounded(data, i))
         {
-          array[i] = 1;
+          outline[i] = 1;
         }
       }
-      Array.Copy(array, data, data.Length);
+      Array.Copy(outline, data, data.Length);
     }
 
     public int GetStartIndex(int[] data)
