@@ -383,7 +383,7 @@ namespace AlriVex
 			Vector3 colliderPos = signGroupA.GetPosition(this.transform.position);
 			if(A.GetOpenDirection.x != 0)
 			{
-				offsetA.x = offsetB.x = -(TriggerRadiusX + 0.1f) * 0.05f;
+				offsetA.x = offsetB.x = -(TriggerRadiusX + 0.1f) * GameManager.scaleToQuad;
 				offsetA.x *= -A.GetOpenDirection.x;
 				offsetB.x *= A.GetOpenDirection.x;
 
@@ -392,7 +392,7 @@ namespace AlriVex
 			} 
 			else if(A.GetOpenDirection.y != 0)
 			{
-				offsetA.y = offsetB.y = -(TriggerRadiusY + 0.1f) * 0.05f;
+				offsetA.y = offsetB.y = -(TriggerRadiusY + 0.1f) * GameManager.scaleToQuad;
 				offsetA.y *= -A.GetOpenDirection.y;
 				offsetB.y *= A.GetOpenDirection.y;
 
@@ -438,9 +438,9 @@ namespace AlriVex
 			UpdateCurvePositions();
 			lastUpdatedPos = GetSplinePositionNew(0);
 			
-			initialSpeed = playerSkin_Current.MoveSpeed * 0.05f;
+			initialSpeed = playerSkin_Current.MoveSpeed * GameManager.scaleToQuad;
 			maxSpeed = (portalA.GetPortalMode() == Portal.PortalMode.normal)? 10 : portalA.Spline.speed;
-			maxSpeed *= 0.05f;
+			maxSpeed *= GameManager.scaleToQuad;
 		}
 
 		public void ExitPortalInternal(float t)
@@ -653,7 +653,7 @@ namespace AlriVex
 				CameraFollow.Move(cameraDelta);
 			}
 			else
-				CameraFollow.Move(cameraDelta * 0.05f * LevelImproved.currentSignGroup.signGroupData.scale);
+				CameraFollow.Move(cameraDelta * GameManager.scaleToQuad * LevelImproved.currentSignGroup.signGroupData.scale);
 			
 			instance.frameCountSim = 0;
 			cameraDelta = Vector3.zero;

@@ -154,7 +154,7 @@ namespace AlriVex
       {
         GameObject gameObject = new GameObject("SignGroupData");
         gameObject.transform.SetParent(this.levelImproved.transform);
-        gameObject.transform.position = this.positionDefault.Value * 0.05f;
+        gameObject.transform.position = this.positionDefault.Value * GameManager.scaleToQuad;
         this.signGroupData = gameObject.AddComponent<SignGroupData>();
         this.signGroupDataExisting = false;
       }
@@ -266,22 +266,22 @@ namespace AlriVex
 
     public Vector3 GetPosition(Vector3 pos)
     {
-      return this.signGroupData.transform.TransformPoint(0.05f * (pos - base.transform.position));
+      return this.signGroupData.transform.TransformPoint(GameManager.scaleToQuad * (pos - base.transform.position));
     }
 
     public Vector3 GetPositionLocal(Vector3 pos)
     {
-      return 0.05f * (pos - base.transform.position);
+      return GameManager.scaleToQuad * (pos - base.transform.position);
     }
 
     public Vector3 GetPositionLocalInverse(Vector3 pos)
     {
-      return this.signGroupData.transform.TransformPoint(0.05f * pos);
+      return this.signGroupData.transform.TransformPoint(GameManager.scaleToQuad * pos);
     }
 
     public Vector3 GetPositionInverse(Vector3 pos)
     {
-      return base.transform.position + 20f * this.signGroupData.transform.InverseTransformPoint(pos);
+      return base.transform.position + GameManager.scaleToSign * this.signGroupData.transform.InverseTransformPoint(pos);
     }
 
     public bool ContainsPointSignSpace(Vector2 point)
@@ -306,7 +306,7 @@ namespace AlriVex
       {
         Rect bound = this.bounds[i].GetBound();
         Vector2 position = this.GetPosition(bound.min);
-        rect.Set(position.x, position.y, bound.width * 0.05f, bound.height * 0.05f);
+        rect.Set(position.x, position.y, bound.width * GameManager.scaleToQuad, bound.height * GameManager.scaleToQuad);
         if (rect.Contains(point))
         {
           return true;
@@ -324,7 +324,7 @@ namespace AlriVex
     {
       Rect boundingBox = this.GetBoundingBox;
       Vector2 position = this.GetPosition(boundingBox.min);
-      boundingBox.Set(position.x, position.y, boundingBox.width * 0.05f, boundingBox.height * 0.05f);
+      boundingBox.Set(position.x, position.y, boundingBox.width * GameManager.scaleToQuad, boundingBox.height * GameManager.scaleToQuad);
       return boundingBox;
     }
 
