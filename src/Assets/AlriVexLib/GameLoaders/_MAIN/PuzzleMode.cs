@@ -456,7 +456,7 @@ public class PuzzleMode : MonoBehaviour
 
         PlayerMotorBest.SetSkinColorLayer(SignGroup.foreground_Color.r);
         propsResetting.Clear();
-        bool tock = false;
+        bool playerSignResetting = false;
 
         for (int i = 0; i < loadedSGs.Length; i++)
         {
@@ -464,12 +464,12 @@ public class PuzzleMode : MonoBehaviour
             {
                 if (LevelImproved.currentSignGroup == loadedSGs[i])
                 {
-                    tock = true;
+                    playerSignResetting = true;
                 }
                 
-                int c = propsResetting.Count;
+                int countBefore = propsResetting.Count;
                 propsResetting.AddRange(loadedSGs[i].GetResettableProps());
-                if(c != propsResetting.Count)
+                if(countBefore != propsResetting.Count)
                 {
                     loadedSGs[i].Render(1);
                 }
@@ -481,7 +481,7 @@ public class PuzzleMode : MonoBehaviour
             propsResetting[i].ResetVisual(value);
         }
 
-        if (tock && value)
+        if (playerSignResetting && value)
         {
             PlayerMotorBest.SetSkinColorLayer(SignGroup.highlight_Color.r);
         }
@@ -597,7 +597,7 @@ public class PuzzleMode : MonoBehaviour
         }
     }
 
-	public Portal DistanceToClosestPortal()
+	public Portal ClosestPortal()
     {
         float selectedDistance = -1;
         Portal selectedPortal = null;
@@ -631,7 +631,7 @@ public class PuzzleMode : MonoBehaviour
         }
         else
         {
-            Portal p = DistanceToClosestPortal();
+            Portal p = ClosestPortal();
 
             if(p)
             {
@@ -678,7 +678,7 @@ public class PuzzleMode : MonoBehaviour
         ForceSignDepthUpdate();
     }
     
-    private static List<SignGroup> IsOverlaping(SignGroup[] signGroupsToTest)
+    private static List<SignGroup> IsOverlapping(SignGroup[] signGroupsToTest)
     {
         List<SignGroup> overlappingSigns = new List<SignGroup>();
 
