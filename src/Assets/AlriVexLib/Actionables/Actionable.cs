@@ -16,11 +16,8 @@ namespace AlriVex
 
         public static void LinkProps(Actionable propA, Actionable propB)
         {
-            Actionable A = propA;
-            Actionable B = propB;
-
-            if (A && B) A.linkProp.Add(propB);
-            if (B && A) B.linkProp.Add(propA);
+            if (propA && propB) propA.linkProp.Add(propB);
+            if (propB && propA) propB.linkProp.Add(propA);
         }
 
         public virtual void ClearLink(Actionable link)
@@ -34,8 +31,7 @@ namespace AlriVex
         public virtual void RemoveLink(Actionable p)
         {
             RemoveLinkInternal(p);
-            Actionable A = (p as Actionable);
-            A.RemoveLinkInternal(this);
+            p.RemoveLinkInternal(this);
         }
         protected virtual void RemoveLinkInternal(Actionable p)
         {
