@@ -12,7 +12,7 @@ namespace AlriVex
 
         public override bool Changed()
         {
-            return positionDefault.DefaultValue != transform.localPosition || info.parent.IsDifferent ? true : false;
+            return positionDefault.DefaultValue != transform.localPosition || info.parent.IsDifferent;
         }
 
         public override void PrepSave()

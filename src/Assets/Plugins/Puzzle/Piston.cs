@@ -117,12 +117,12 @@ namespace AlriVex
 
             if (currentState.Value < 2 && currentState.Value + increment >= 2)
             {
-                currentState.Value = 2;
+                currentState.Value = EXTENDED_STATE;
                 canMove.Value = false;
             }
             else if (currentState.Value < 4 && currentState.Value + increment >= 4)
             {
-                currentState.Value = 0;
+                currentState.Value = CONTRACTED_STATE;
                 canMove.Value = false;
             }
             else

@@ -109,8 +109,8 @@ namespace AlriVex
         {
             if (typeof(IConductorPlug).IsAssignableFrom(prop.GetType()))
             {
-                IConductorPlug plug1 = (IConductorPlug)prop;
-                if (plug1 == plugInReach) plugInReach = null;
+                IConductorPlug plug = (IConductorPlug)prop;
+                if (plug == plugInReach) plugInReach = null;
             }
         }
 
@@ -169,7 +169,7 @@ namespace AlriVex
 
             if (conductor.ConnectedCount == 1)
             {
-                Conductor conductor2 = conductor.touching[0];
+                Conductor otherConductor = conductor.touching[0];
 
                 inReach = true;
                 PickupCallback(true);
@@ -178,7 +178,7 @@ namespace AlriVex
                 newPos.z = transform.position.z;
                 myDynamicObject.SetPosition(newPos);
 
-                line.Set(conductor2.ConnectionPoint(), transform, false, lineWidth, Color.white);
+                line.Set(otherConductor.ConnectionPoint(), transform, false, lineWidth, Color.white);
                 line.VisualEnabled = true;
                 if (p.info.guid == A) A = string.Empty;
                 else B = string.Empty;
@@ -208,11 +208,9 @@ namespace AlriVex
 
             conductor.Connect(plug.Conductor);
 
-            var conductor2 = plug.Conductor;
-
             if (conductor.ConnectedCount == 1)
             {
-                line.Set(conductor2.ConnectionPoint(), transform, false, lineWidth, Color.white);
+                line.Set(plug.Conductor.ConnectionPoint(), transform, false, lineWidth, Color.white);
                 visual.SetActive(true);
             }
             else
