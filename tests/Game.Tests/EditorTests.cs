@@ -432,13 +432,13 @@ namespace Game.Tests
                 Prop prefab = prefabs[i] ? prefabs[i].GetComponent<Prop>() : null;
                 if (!prefab || !ui.customEditors.TryGetValue(prefab.GetType(), out Type drawer)) continue;
                 Prop p = Place<Prop>((EntityType)i);
-                Assert.IsType(drawer, ui.selectedProp);
+                Assert.IsType(drawer, ui.selectedPropEditor);
                 Assert.Equal(((EntityType)i).ToString(), inspector.UIElements.First(e => e).GetComponent<Text>().text);
                 shown++;
             }
             Assert.Equal(ui.customEditors.Count, shown);
             Crate crate = Place<Crate>(EntityType.Crate);
-            Assert.Equal(typeof(CustomPedEditor), ui.selectedProp.GetType());
+            Assert.Equal(typeof(CustomPedEditor), ui.selectedPropEditor.GetType());
             Field("GUID").GetComponent<InputString>().inputField.onEndEdit.Invoke("crate01");
             Assert.Equal("crate01", crate.info.guid);
             Assert.Empty(Host.Exceptions);

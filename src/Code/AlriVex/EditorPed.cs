@@ -152,9 +152,8 @@ namespace AlriVex
 		}
 		public void SetPropSignGroup(Prop p)
 		{
-			List<SignGroup> loadedSG = this.loadedSignGroups;
-			for (int i = 0; i < loadedSG.Count; i++) {
-				SignGroup sg = loadedSG[i];
+			for (int i = 0; i < this.loadedSignGroups.Count; i++) {
+				SignGroup sg = this.loadedSignGroups[i];
 				if (sg.ContainsPointSignSpace(p.transform.position) && p.info.parent.Value != sg.info.guid) {
 					p.ChangeSignGroup(sg.info.guid);
 					this.SetSelectedSignGroup(sg, false);
@@ -253,13 +252,13 @@ namespace AlriVex
 				Vector3 mousePos = EditorCameraMovement.ScreenToWorldPoint(InputManager.mousePosition);
 
 				//Convert to local pos
-				var temp = selectedSignGroup.transform.InverseTransformPoint(new Vector3(mousePos.x, mousePos.y, 0));
-				temp.x -= 0.5f;
-				temp.y -= 0.5f;
-				temp = GetSnappedPosition(temp);
+				var localPos = selectedSignGroup.transform.InverseTransformPoint(new Vector3(mousePos.x, mousePos.y, 0));
+				localPos.x -= 0.5f;
+				localPos.y -= 0.5f;
+				localPos = GetSnappedPosition(localPos);
 				
-				int x = (int)temp.x;
-				int y = (int)temp.y;
+				int x = (int)localPos.x;
+				int y = (int)localPos.y;
 
 				if(add && Input.GetKey(KeyCode.LeftShift))
 					selectedSignGroup.signShape.SetCell(x, y, 2);
@@ -420,8 +419,7 @@ namespace AlriVex
 							else fracVec.z = Mathf.Abs(fracZ);
 						}
 						for (int i = 0; i < selectedProps.Length; i++) {
-							var v = pedUI.selectedProp.OnPropMove(selectedProps[i].transform.position + fracVec);
-							selectedProps[i].transform.position = v;
+							selectedProps[i].transform.position = pedUI.selectedPropEditor.OnPropMove(selectedProps[i].transform.position + fracVec);
 						}
 						SetPropSignGroup(selectedProps[0]);
 					}
@@ -436,7 +434,7 @@ namespace AlriVex
                 return;
 
             var levelProps = level.Props;
-            List<Prop> CheckProps = new List<Prop>();
+            List<Prop> checkProps = new List<Prop>();
             for (int i = 0; i < levelProps.Count; i++)
             {
                 Prop currentProp = levelProps[i];
@@ -448,7 +446,7 @@ namespace AlriVex
                         currentProp.info.type == EntityType.SignFiller ||
                         currentProp.info.type == EntityType.SignGroupBounds)
                     {
-                        CheckProps.Add(currentProp);
+                        checkProps.Add(currentProp);
                     }
                 }
                 else if (currentProp.info.type != EntityType.SignCorner &&
@@ -457,13 +455,13 @@ namespace AlriVex
                     currentProp.info.type != EntityType.SignFiller &&
                     currentProp.info.type != EntityType.SignGroupBounds)
                 {
-                    CheckProps.Add(currentProp);
+                    checkProps.Add(currentProp);
                 }
             }
 
             List<SpriteRenderer> clickables = new List<SpriteRenderer>();
-            for (int i = 0; i < CheckProps.Count; i++)
-                clickables.AddRange(CheckProps[i].GetComponentsInChildren<SpriteRenderer>());
+            for (int i = 0; i < checkProps.Count; i++)
+                clickables.AddRange(checkProps[i].GetComponentsInChildren<SpriteRenderer>());
 
             int id = this.selectionPostProcess.GetClickedObject(clickables.ToArray(), this.editorCamera.OrthoSize);
             if (id != -1)
@@ -488,8 +486,7 @@ namespace AlriVex
 				selectedPos = GetSnappedPosition(selectedPos);
 				
 				EntityType type = (EntityType)Enum.Parse(typeof(EntityType), activeProp);
-				SignGroup signGroup = selectedSignGroup;
-				Prop added = (Prop)level.CreateProp(type, signGroup.info.guid);
+				Prop added = (Prop)level.CreateProp(type, selectedSignGroup.info.guid);
 				if (type == EntityType.SignGroupBounds) selectedSignGroup.CalculateBounds();
 				
 				this.level.HideEditorGraphics(false);
@@ -498,7 +495,7 @@ namespace AlriVex
 				selectedProps[0] = added;
 
 				OnPropSelected(added);
-                selectedPos = pedUI.selectedProp.OnPropPlace(selectedPos);
+                selectedPos = pedUI.selectedPropEditor.OnPropPlace(selectedPos);
 
                 added.positionDefault = new Property<Vector3>(selectedPos);
 				added.rotationDefault = new Property<Vector3>(Vector3.zero);

@@ -37,7 +37,7 @@ namespace AlriVex
             StartCoroutine(InitWait());
         }
 
-        public CustomPedEditor selectedProp;
+        public CustomPedEditor selectedPropEditor;
 
         [SerializeField]
         private ScrollList levelScrollList;
@@ -101,7 +101,7 @@ namespace AlriVex
 
         public static GameObject CreateTemplate(GameObject template)
         {
-            GameObject o = UnityEngine.Object.Instantiate(template) as GameObject;
+            GameObject o = UnityEngine.Object.Instantiate(template);
             o.SetActive(true);
             o.transform.SetParent(template.transform.parent, false);
             return o;
@@ -166,26 +166,26 @@ namespace AlriVex
 
         public void OnPropMoved ()
         {
-            if (selectedProp != null)
+            if (selectedPropEditor != null)
             {
-                selectedProp.OnPropMoved();
+                selectedPropEditor.OnPropMoved();
             }
         }
 
         public void OnPropRotate ()
         {
-            if (selectedProp != null)
+            if (selectedPropEditor != null)
             {
-                selectedProp.OnPropRotate();
+                selectedPropEditor.OnPropRotate();
             }
         }
 
         public bool CanChangeSelection (Prop p)
         {
             bool valid = true;
-            if (selectedProp != null)
+            if (selectedPropEditor != null)
             {
-                valid = selectedProp.CanChangeSelected(p);
+                valid = selectedPropEditor.CanChangeSelected(p);
             }
             return valid;
         }
@@ -194,18 +194,17 @@ namespace AlriVex
         {
             if (customEditors.TryGetValue(p.GetType(), out Type type))
             {
-                object ob = (Activator.CreateInstance(type));
-                CustomPedEditor cEditor = (CustomPedEditor)ob;
+                CustomPedEditor cEditor = (CustomPedEditor)Activator.CreateInstance(type);
                 cEditor.Initialize(p, propInspector, this);
 
-                selectedProp = cEditor;
+                selectedPropEditor = cEditor;
             }
             else
             {
                 CustomPedEditor cEditor = new CustomPedEditor();
                 cEditor.Initialize(p, propInspector, this);
 
-                selectedProp = cEditor;
+                selectedPropEditor = cEditor;
             }
 
         }
