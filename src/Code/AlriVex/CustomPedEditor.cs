@@ -299,10 +299,10 @@ namespace AlriVex
         protected override void CreateUI()
         {
             s = (Saw)prop;
-            inspector.CreateInt("Size", s.sawDiam, 1, 10, SetLength);
+            inspector.CreateInt("Size", s.sawDiam, 1, 10, SetSize);
         }
 
-        public void SetLength (int l)
+        public void SetSize (int l)
         {
             s.sawDiam = l;
             s.UpdateSaw();
@@ -351,10 +351,10 @@ namespace AlriVex
         protected override void CreateUI()
         {
             d = (Decorator)prop;
-            inspector.CreateDropdown(d.GetSpriteList(), d.index, SetWallType);
+            inspector.CreateDropdown(d.GetSpriteList(), d.index, SetSprite);
         }
 
-        public void SetWallType(int value)
+        public void SetSprite(int value)
         {
             d.index = value;
             d.UpdateSprite();
@@ -369,10 +369,10 @@ namespace AlriVex
         protected override void CreateUI()
         {
             d = (Icon)prop;
-            inspector.CreateDropdown(d.GetSpriteList(), d.index, SetWallType);
+            inspector.CreateDropdown(d.GetSpriteList(), d.index, SetSprite);
         }
 
-        public void SetWallType(int value)
+        public void SetSprite(int value)
         {
             d.index = value;
             d.UpdateSprite();
@@ -455,7 +455,7 @@ namespace AlriVex
         {
             p = (Piston)prop;
             inspector.CreateToggle("Loop on Play", p.canMove.Value, CanMove);
-            inspector.CreateDropdown(Piston.stateStrings, p.currentState.Value == 0 ? 0 : 1, StartingState);
+            inspector.CreateDropdown(Piston.stateStrings, p.currentState.Value == Piston.CONTRACTED_STATE ? 0 : 1, StartingState);
             inspector.CreateInt("Length", (int)p.length, 1, 40, SetLength);
             inspector.CreateInt("Delay", p.currentDelay.Value / 100, 1, 60, SetDelay);
             inspector.CreateDropdown(Piston.delayStrings, (int)p.delay, SetDelayPosition);
@@ -470,7 +470,7 @@ namespace AlriVex
 
         public void StartingState (int index)
         {
-            int value = index == 0 ? 0 : 2;
+            int value = index == 0 ? Piston.CONTRACTED_STATE : Piston.EXTENDED_STATE;
             p.currentState.Value = value;
             p.currentState.MakeDefaultValue();
             p.UpdatePistonPosition();
@@ -479,7 +479,7 @@ namespace AlriVex
         public void SetLength (int l)
         {
             p.length = l;
-            if (p.currentState.Value == 2) p.UpdatePistonPosition();
+            if (p.currentState.Value == Piston.EXTENDED_STATE) p.UpdatePistonPosition();
 
         }
 
@@ -511,7 +511,7 @@ namespace AlriVex
         {
             c = (Crusher)prop;
             inspector.CreateToggle("Loop on Play", c.canMove.Value, CanMove);
-            inspector.CreateDropdown(Crusher.stateStrings, c.currentState.Value == 0 ? 0 : 1, StartingState);
+            inspector.CreateDropdown(Crusher.stateStrings, c.currentState.Value == Crusher.CONTRACTED_STATE ? 0 : 1, StartingState);
             inspector.CreateInt("Length", (int)c.length, 1, 50, SetLength);
             inspector.CreateInt("Delay", c.currentDelay.Value / 100, 1, 60, SetDelay);
             inspector.CreateDropdown(Crusher.DelayStrings, (int)c.delay, SetDelayPosition);
@@ -526,7 +526,7 @@ namespace AlriVex
 
         public void StartingState(int index)
         {
-            int value = index == 0 ? 0 : 2;
+            int value = index == 0 ? Crusher.CONTRACTED_STATE : Crusher.EXTENDED_STATE;
             c.currentState.Value = value;
             c.currentState.MakeDefaultValue();
             c.UpdateCrusherPosition();
@@ -535,7 +535,7 @@ namespace AlriVex
         public void SetLength(int l)
         {
             c.length = l;
-            if (c.currentState.Value == 2) c.UpdateCrusherPosition();
+            if (c.currentState.Value == Crusher.EXTENDED_STATE) c.UpdateCrusherPosition();
         }
 
         public void SetDelay(int d)
