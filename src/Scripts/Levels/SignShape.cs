@@ -110,10 +110,10 @@ namespace AlriVex
           turn = this.Turn(x, y, d);
           if (turn != 0)
           {
-            Vector2 position = new Vector2((float)(x + LeftX(d + 3)), (float)(y + LeftY(d + 3)));
+            Vector2 position = new Vector2(x + LeftX(d + 3), y + LeftY(d + 3));
             if (turn > 0)
             {
-              position += new Vector2((float)dx[d], (float)dy[d]);
+              position += new Vector2(dx[d], dy[d]);
             }
             length -= (lastTurn < 0 ? 1 : 0) + (turn < 0 ? 1 : 0);
             if (length > 0)
