@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using ContentXMLRW;
 using Type = System.Type;
 
 namespace AlriVex
