@@ -66,7 +66,7 @@ namespace AlriVex
 
 		public void Update3DLevel()
 		{
-			if (!(bool)level3D)
+			if (!level3D)
 				return;
 
 			if (level2D.status == LevelImproved.Status.unloaded)
@@ -148,7 +148,7 @@ namespace AlriVex
 		{
 			transitioning = true;
 
-			if ((bool)level3D)
+			if (level3D)
 			{
 				level2D.SaveInto(sb, level3D.entityTypes);
 				level3D.LoadWith(sb.ToString());
@@ -242,7 +242,7 @@ namespace AlriVex
 				return;
 			}
 
-			if (!transitioning && (bool)level2D && level2D.IsCurrent && InputManager.GetButtonDown("Interact") && state == GameState.puzzleMode)
+			if (!transitioning && level2D && level2D.IsCurrent && InputManager.GetButtonDown("Interact") && state == GameState.puzzleMode)
 				StartCoroutine(TransferToGameboy());
 		}
 	}
