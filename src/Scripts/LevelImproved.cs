@@ -1104,7 +1104,7 @@ namespace AlriVex
 			}
 		}
 
-		public void SetPuzzleCamAchorPos(Vector3 pos)
+		public void SetPuzzleCamAnchorPos(Vector3 pos)
 		{
 			anchor.position = pos;
 		}

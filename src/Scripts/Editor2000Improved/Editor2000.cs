@@ -689,7 +689,7 @@ namespace AlriVex
 					if (GUI.Button(new Rect(scw * 0.5f + sch * 0.2f, 0f, sch * 0.2f, sch * 0.05f), "Set Anchor Pos"))
 					{
 						Debug.Log(EditorCameraMovement.GetCameraPosition());
-						level.SetPuzzleCamAchorPos(EditorCameraMovement.GetCameraPosition());
+						level.SetPuzzleCamAnchorPos(EditorCameraMovement.GetCameraPosition());
 						Console.DisplayConsoleMessage("Anchor pos set", 3);
 					}
 				}
