@@ -114,14 +114,14 @@ namespace AlriVex
 			}
 		}
 
-		const float NEW_DUDED_RANGE = 0.7f;
+		const float HANDS_RANGE = 0.7f;
 
 		public override void UpdateSim()
 		{
 			if (isActivated == false)
 				return;
 
-			bool grounded = myDynamicObject.groundPercentage > 0 ? true : false;
+			bool grounded = myDynamicObject.groundPercentage > 0;
 
 			if (!groundLast && grounded && myDynamicObject.velocity.y <= 0)
 			{
@@ -151,15 +151,15 @@ namespace AlriVex
 
 					if (myDynamicObject.groundPercentage <= 0.5f && PlayerMotorBest.instance.grounded && playerDirection == -Mathf.Sign(inputX))
 					{
-						hands = Mathf.MoveTowards(hands, NEW_DUDED_RANGE + 0.5f, Mathf.Abs(inputX) * 4 * 0.01f);
+						hands = Mathf.MoveTowards(hands, HANDS_RANGE + 0.5f, Mathf.Abs(inputX) * 4 * 0.01f);
 					}
 					else if (myDynamicObject.groundPercentage <= 0.5f && !PlayerMotorBest.instance.grounded)
 					{
-						hands = Mathf.MoveTowards(hands, NEW_DUDED_RANGE - 0.4f, Mathf.Abs(inputX) * 4 * 0.01f);
+						hands = Mathf.MoveTowards(hands, HANDS_RANGE - 0.4f, Mathf.Abs(inputX) * 4 * 0.01f);
 					}
 					else
 					{
-						hands = Mathf.MoveTowards(hands, NEW_DUDED_RANGE, Mathf.Abs(inputX) * 4 * 0.01f);
+						hands = Mathf.MoveTowards(hands, HANDS_RANGE, Mathf.Abs(inputX) * 4 * 0.01f);
 					}
 
 					playerBasis.x -= hands * PlayerMotorBest.instance.latchDir;
