@@ -43,7 +43,7 @@ namespace AlriVex
         static public float minWidth = 0.02f, maxWidth = 0.045f;
         static public float minWidthSafe = 0.025f, maxWidthSafe = 0.055f;
         static public float maxDistance = 2f, maxDistanceVisual = 1f;
-        static public float breakingDistanceThreshhold = 1f;
+        static public float breakingDistanceThreshold = 1f;
 
         static public List<LinkPuzzle> usedLinks = new List<LinkPuzzle>();
         static public List<LinkPuzzle> availLinks = new List<LinkPuzzle>();
