@@ -24,8 +24,8 @@ namespace AlriVex
         public void EnableGroup(bool value)
         {
             group.alpha = value ? 1 : 0;
-            group.blocksRaycasts = value ? true : false;
-            group.interactable = value ? true : false;
+            group.blocksRaycasts = value;
+            group.interactable = value;
         }
 
         public void PopulateList(List<string> list, EditorPedUI.Callback_String callback)
