@@ -57,8 +57,8 @@ namespace AlriVex
         public void CreateString(int index, string label, string value, int charLimit, EditorPedUI.Callback_String callback)
         {
             GameObject go = EditorPedUI.CreateTemplate(stringInputTemplate);
-            InputString ii = go.GetComponent<InputString>();
-            ii.Setup(this, index, label, value, charLimit, callback);
+            InputString inputString = go.GetComponent<InputString>();
+            inputString.Setup(this, index, label, value, charLimit, callback);
             UIElements.Add(go);
         }
 
@@ -94,15 +94,15 @@ namespace AlriVex
         public void CreateDropdown(int index, List<string> options, int selected, EditorPedUI.Callback_Int callback)
         {
             GameObject go = EditorPedUI.CreateTemplate(dropdownTempate);
-            Dropdown toggle = go.GetComponentInChildren<Dropdown>();
-            toggle.AddOptions(options);
-            toggle.value = selected;
+            Dropdown dropdown = go.GetComponentInChildren<Dropdown>();
+            dropdown.AddOptions(options);
+            dropdown.value = selected;
             //When a different option is selected, then this will activate the c# function that was given to the UI item
-            toggle.onValueChanged.AddListener(delegate
+            dropdown.onValueChanged.AddListener(delegate
             {
                 SetIndex(index);
             });
-            toggle.onValueChanged.AddListener(callback.Invoke);
+            dropdown.onValueChanged.AddListener(callback.Invoke);
             UIElements.Add(go);
         }
 
