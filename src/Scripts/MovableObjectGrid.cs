@@ -217,10 +217,10 @@ namespace AlriVex
             {
                 this.keys.Clear();
                 this.values.Clear();
-                foreach (KeyValuePair<TKey, TValue> current in this)
+                foreach (KeyValuePair<TKey, TValue> entry in this)
                 {
-                    this.keys.Add(current.Key);
-                    this.values.Add(current.Value);
+                    this.keys.Add(entry.Key);
+                    this.values.Add(entry.Value);
                 }
             }
 
