@@ -103,7 +103,7 @@ namespace AlriVex
 
 		public static LevelImproved current;
 		public static SignGroup currentSignGroup;
-		public static LevelImproved aproachingLevel;
+		public static LevelImproved approachingLevel;
 
 		static Dictionary<string, string> usedGUIDs = new Dictionary<string, string>();
 
@@ -1104,7 +1104,7 @@ namespace AlriVex
 			}
 		}
 
-		public void SetPuzzleCamAchorPos(Vector3 pos)
+		public void SetPuzzleCamAnchorPos(Vector3 pos)
 		{
 			anchor.position = pos;
 		}
