@@ -28,7 +28,7 @@ namespace AlriVex
 			none = -1
 		}
 
-		public struct RequestedInteration
+		public struct RequestedInteraction
 		{
 			public InteractType interactType;
 
@@ -63,19 +63,19 @@ namespace AlriVex
 
 		public static Transform hands = null;
 
-		private static RequestedInteration[] requestedInteractions;
+		private static RequestedInteraction[] requestedInteractions;
 
 		private static int requestCount;
 
-		public static bool IsEmpty => (Object)heldProp == (Object)null && (Object)latchedProp == (Object)null && (Object)attachedProp == (Object)null;
+		public static bool IsEmpty => heldProp == null && latchedProp == null && attachedProp == null;
 
 		private void Awake()
 		{
 			instance = this;
-			requestedInteractions = new RequestedInteration[5];
+			requestedInteractions = new RequestedInteraction[5];
 			for (int i = 0; i < requestedInteractions.Length; i++)
 			{
-				requestedInteractions[i] = default(RequestedInteration);
+				requestedInteractions[i] = default(RequestedInteraction);
 			}
 		}
 
@@ -95,30 +95,30 @@ namespace AlriVex
 
 		public static void CommitRequests()
 		{
-			int num = -1;
-			int num2 = -1;
+			int highestType = -1;
+			int chosenIndex = -1;
 			for (int i = 0; i < requestedInteractions.Length; i++)
 			{
-				if (((requestedInteractions[i].interactType == InteractType.keyPickup || requestedInteractions[i].interactType == InteractType.doorPickup || requestedInteractions[i].interactType == InteractType.wirePickup || requestedInteractions[i].interactType == InteractType.componentPickup) && (Object)heldProp != (Object)null) || ((requestedInteractions[i].interactType == InteractType.crateLatch || requestedInteractions[i].interactType == InteractType.wireAttach) && (Object)attachedProp != (Object)null))
+				if (((requestedInteractions[i].interactType == InteractType.keyPickup || requestedInteractions[i].interactType == InteractType.doorPickup || requestedInteractions[i].interactType == InteractType.wirePickup || requestedInteractions[i].interactType == InteractType.componentPickup) && heldProp != null) || ((requestedInteractions[i].interactType == InteractType.crateLatch || requestedInteractions[i].interactType == InteractType.wireAttach) && attachedProp != null))
 				{
 					continue;
 				}
 				if (requestedInteractions[i].callback != null)
 				{
-					if ((int)requestedInteractions[i].interactType > num)
+					if ((int)requestedInteractions[i].interactType > highestType)
 					{
-						num = (int)requestedInteractions[i].interactType;
-						num2 = i;
+						highestType = (int)requestedInteractions[i].interactType;
+						chosenIndex = i;
 					}
 				}
 			}
-			if (num2 != -1)
+			if (chosenIndex != -1)
 			{
-				RequestedInteration requestedInteration = requestedInteractions[num2];
-				requestedInteration.callback(requestedInteration.sound);
-				if ((Object)LevelImproved.current != (Object)null)
+				RequestedInteraction chosen = requestedInteractions[chosenIndex];
+				chosen.callback(chosen.sound);
+				if (LevelImproved.current != null)
 				{
-					LevelImproved.current.PropInteracted(requestedInteration.prop);
+					LevelImproved.current.PropInteracted(chosen.prop);
 				}
 			}
 			for (int j = 0; j < requestedInteractions.Length; j++)
@@ -130,7 +130,7 @@ namespace AlriVex
 
 		public static Transform GetTransform()
 		{
-			if ((Object)hands == (Object)null)
+			if (hands == null)
 			{
 				hands = PlayerMotorBest.GetAttachPoint();
 			}
@@ -139,7 +139,7 @@ namespace AlriVex
 
 		public static Vector2 HeldPosition()
 		{
-			if ((Object)hands == (Object)null)
+			if (hands == null)
 			{
 				hands = PlayerMotorBest.GetAttachPoint();
 			}
