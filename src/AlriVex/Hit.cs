@@ -49,7 +49,7 @@ namespace AlriVex
 		{
 			get
 			{
-				if ((UnityEngine.Object)dynamicObject[index] != (UnityEngine.Object)null)
+				if (dynamicObject[index] != null)
 				{
 					return dynamicObject[index].velocity.y;
 				}
@@ -61,7 +61,7 @@ namespace AlriVex
 		{
 			get
 			{
-				if ((UnityEngine.Object)dynamicObject[index] != (UnityEngine.Object)null)
+				if (dynamicObject[index] != null)
 				{
 					return dynamicObject[index].velocity.x;
 				}
@@ -71,19 +71,19 @@ namespace AlriVex
 
 		public float GetPointYUpcoming()
 		{
-			return this.hits[index].point.y + (((UnityEngine.Object)dynamicObject[index] != (UnityEngine.Object)null) ? dynamicObject[index].velocity.y : 0f);
+			return hits[index].point.y + ((dynamicObject[index] != null) ? dynamicObject[index].velocity.y : 0f);
 		}
 
 		public float GetPointXUpcoming()
 		{
-			return this.hits[index].point.x + (((UnityEngine.Object)dynamicObject[index] != (UnityEngine.Object)null) ? dynamicObject[index].velocity.x : 0f);
+			return hits[index].point.x + ((dynamicObject[index] != null) ? dynamicObject[index].velocity.x : 0f);
 		}
 
 		public bool pushable
 		{
 			get
 			{
-				return ((UnityEngine.Object)dynamicObject[index] != (UnityEngine.Object)null && dynamicObject[index].pushable) ? true : false;
+				return dynamicObject[index] != null && dynamicObject[index].pushable;
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace AlriVex
 		{
 			get
 			{
-				return ((UnityEngine.Object)staticObject[index] != (UnityEngine.Object)null && staticObject[index].ignoreHCollision) ? true : false;
+				return staticObject[index] != null && staticObject[index].ignoreHCollision;
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace AlriVex
 		{
 			get
 			{
-				return ((UnityEngine.Object)dynamicObject[index] != (UnityEngine.Object)null && dynamicObject[index].ignoreVCollision) ? true : false;
+				return dynamicObject[index] != null && dynamicObject[index].ignoreVCollision;
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace AlriVex
 		{
 			get
 			{
-				return ((double)hitCount > 0.0) ? true : false;
+				return hitCount > 0f;
 			}
 		}
 
@@ -115,7 +115,7 @@ namespace AlriVex
 		{
 			get
 			{
-				return (GetDeltaY != 0f) ? true : false;
+				return GetDeltaY != 0f;
 			}
 		}
 
@@ -123,7 +123,7 @@ namespace AlriVex
 		{
 			get
 			{
-				return (!(Mathf.Sign(dynamicObject[index].velocity.y) != -1f)) ? true : false;
+				return Mathf.Sign(dynamicObject[index].velocity.y) == -1f;
 			}
 		}
 

@@ -38,7 +38,7 @@ namespace AlriVex
 
 		private void Awake()
 		{
-			raycastMask = ~(int)((1 << LayerMask.NameToLayer("Player/Trigger")) | (1 << LayerMask.NameToLayer("IgnoreCollider")));
+			raycastMask = ~((1 << LayerMask.NameToLayer("Player/Trigger")) | (1 << LayerMask.NameToLayer("IgnoreCollider")));
 			upDefault = collisionUp;
 			downDefault = collisionDown;
 			leftDefault = collisionLeft;
