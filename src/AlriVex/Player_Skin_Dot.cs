@@ -103,12 +103,12 @@ namespace AlriVex
 			animator.SetFloat("velx", Mathf.Abs(playerMotor.velocity.x) / PlayerMotorBest.moveSpeed);
 			if (Mathf.Abs(playerMotor.velocity.x) > 0f)
 			{
-				float num = Mathf.Sign(playerMotor.velocity.x);
-				if (num == 1f && spriteRenderer.flipX)
+				float direction = Mathf.Sign(playerMotor.velocity.x);
+				if (direction == 1f && spriteRenderer.flipX)
 				{
 					spriteRenderer.flipX = false;
 				}
-				else if (num == -1f && !spriteRenderer.flipX)
+				else if (direction == -1f && !spriteRenderer.flipX)
 				{
 					spriteRenderer.flipX = true;
 				}

@@ -171,31 +171,31 @@ namespace AlriVex
 
 		public override void UpdateAudio()
 		{
-			float deltaTime = 0f;
+			float distance = 0f;
 			if (playerMotor.grounded)
 			{
-				deltaTime = Mathf.Abs(playerMotor.velocity.x * 0.01f);
+				distance = Mathf.Abs(playerMotor.velocity.x * 0.01f);
 			}
-			float num = Map(playerMotor.lastDirection.x, -1f * playerMotor.latchDir, 1f * playerMotor.latchDir, 0f, 1f);
-			float num2 = (!playerMotor.latched) ? stride : ((num == 1f) ? stride_Crate_Pull : stride_Crate_Push);
-			if (num2 != stride_Prev)
+			float pushPullDirection = Map(playerMotor.lastDirection.x, -1f * playerMotor.latchDir, 1f * playerMotor.latchDir, 0f, 1f);
+			float stride_Current = (!playerMotor.latched) ? stride : ((pushPullDirection == 1f) ? stride_Crate_Pull : stride_Crate_Push);
+			if (stride_Current != stride_Prev)
 			{
 				accumulatedDistance = 0f;
 				steps = 0f;
 			}
-			stride_Prev = num2;
-			if ((double)deltaTime != 0.0 && (double)accumulatedDistance == 0.0)
+			stride_Prev = stride_Current;
+			if (distance != 0f && accumulatedDistance == 0f)
 			{
 				ContentManager_Audio.SetEvent("Player_Step", true);
 			}
-			accumulatedDistance += deltaTime;
-			float num3 = Mathf.Floor(accumulatedDistance / num2);
-			if (num3 > steps)
+			accumulatedDistance += distance;
+			float next = Mathf.Floor(accumulatedDistance / stride_Current);
+			if (next > steps)
 			{
 				ContentManager_Audio.SetEvent("Player_Step", true);
 				steps += 1f;
 			}
-			if ((double)deltaTime == 0.0 && (double)accumulatedDistance != 0.0)
+			if (distance == 0f && accumulatedDistance != 0f)
 			{
 				steps = 0f;
 				accumulatedDistance = 0f;
@@ -220,17 +220,17 @@ namespace AlriVex
 
 		public override void UpdateAnimation()
 		{
-			float num = playerMotor.HorizontalAnim();
+			float horizontal = playerMotor.HorizontalAnim();
 			UpdateHatOrientation();
-			pushPull = Mathf.MoveTowards(pushPull, Map(playerMotor.lastDirection.x, -1f * playerMotor.latchDir, 1f * playerMotor.latchDir, 0f, 1f), 5f * Time.deltaTime);
+			pushPull = Mathf.MoveTowards(pushPull, Map(playerMotor.lastDirection.x, -1f * playerMotor.latchDir, 1f * playerMotor.latchDir, 0f, 1f), PUSHPULL_SMOOTH * Time.deltaTime);
 			animator.SetFloat("Direction", pushPull);
-			latched = Mathf.MoveTowards(latched, (float)(playerMotor.latched ? 1 : 0), 5f * Time.deltaTime);
+			latched = Mathf.MoveTowards(latched, playerMotor.latched ? 1f : 0f, LATCHED_SMOOTH * Time.deltaTime);
 			animator.SetLayerWeight(1, latched);
 			if (Input.GetKeyDown(KeyCode.Q))
 			{
 				animator.SetTrigger("Pickup");
 			}
-			animator.SetFloat("xVel", Mathf.Abs(num));
+			animator.SetFloat("xVel", Mathf.Abs(horizontal));
 			animator.SetFloat("yVel", playerMotor.velocity.y);
 			animator.SetBool("Grounded", playerMotor.grounded);
 			animator.SetBool("LastFrameGrounded", playerMotor.lastFrameGrounded);
@@ -241,14 +241,14 @@ namespace AlriVex
 			}
 			if (!playerMotor.latched)
 			{
-				if (Mathf.Abs(num) < 0.001f)
+				if (Mathf.Abs(horizontal) < 0.001f)
 				{
 					if (Hands.IsEmpty)
 					{
 						FaceForward();
 					}
 				}
-				else if (Mathf.Sign(num) == 1f)
+				else if (Mathf.Sign(horizontal) == 1f)
 				{
 					FaceRight();
 				}
@@ -272,7 +272,7 @@ namespace AlriVex
 			if (skinRoot.transform.eulerAngles.y != 0f)
 			{
 				rot = skinRoot.transform.eulerAngles;
-				rot.y = Mathf.MoveTowardsAngle(rot.y, 0f, 900f * Time.deltaTime);
+				rot.y = Mathf.MoveTowardsAngle(rot.y, 0f, ANGLE_PER_SECOND * Time.deltaTime);
 				skinRoot.transform.eulerAngles = rot;
 			}
 		}
@@ -282,7 +282,7 @@ namespace AlriVex
 			if (skinRoot.transform.eulerAngles.y != 90f)
 			{
 				rot = skinRoot.transform.eulerAngles;
-				rot.y = Mathf.MoveTowardsAngle(rot.y, 90f, 900f * Time.deltaTime);
+				rot.y = Mathf.MoveTowardsAngle(rot.y, 90f, ANGLE_PER_SECOND * Time.deltaTime);
 				skinRoot.transform.eulerAngles = rot;
 			}
 		}
@@ -292,7 +292,7 @@ namespace AlriVex
 			if (skinRoot.transform.eulerAngles.y != -90f)
 			{
 				rot = skinRoot.transform.eulerAngles;
-				rot.y = Mathf.MoveTowardsAngle(rot.y, -90f, 900f * Time.deltaTime);
+				rot.y = Mathf.MoveTowardsAngle(rot.y, -90f, ANGLE_PER_SECOND * Time.deltaTime);
 				skinRoot.transform.eulerAngles = rot;
 			}
 		}
