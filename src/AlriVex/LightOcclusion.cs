@@ -30,18 +30,18 @@ namespace AlriVex
 			if (target)
 			{
 				float distance = Vector3.Distance(transform.position + offset, target.position);
-				float num = (distance - innerRadius) / (outerRadius - innerRadius);
-				num = 1 - Mathf.Clamp01(num);
+				float intensityFactor = (distance - innerRadius) / (outerRadius - innerRadius);
+				intensityFactor = 1 - Mathf.Clamp01(intensityFactor);
 				if (invert)
 				{
-					num = 1 - Mathf.Clamp01(num);
+					intensityFactor = 1 - Mathf.Clamp01(intensityFactor);
 				}
-				myLight.intensity = Mathf.Lerp(0, startingIntensity, num);
-				if (num == 0)
+				myLight.intensity = Mathf.Lerp(0, startingIntensity, intensityFactor);
+				if (intensityFactor == 0)
 				{
 					myLight.enabled = false;
 				}
-				else if (num > 0)
+				else if (intensityFactor > 0)
 				{
 					myLight.enabled = true;
 				}
