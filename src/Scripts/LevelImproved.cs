@@ -255,7 +255,7 @@ namespace AlriVex
 					Player_SkinType skinType;
 
 					if (ContentManager.instance)
-						skinType = ContentManager.PlayeSkin;
+						skinType = ContentManager.PlayerSkin;
 					else
 						skinType = Player_SkinType.PlayerSkin_Male;
 

@@ -158,7 +158,7 @@ namespace AlriVex
         public static bool IsDemoMode { get { return demoMode; } }
 
         public static int CurrentCode { get { return instance.area; } }
-        public static Player_SkinType PlayeSkin { get { return (Player_SkinType)instance.playerSkin; } }
+        public static Player_SkinType PlayerSkin { get { return (Player_SkinType)instance.playerSkin; } }
         public static int HatCurrent { get { return instance.hatCurrent; } }
 
         public void Awake()
