@@ -75,39 +75,39 @@ namespace AlriVex
 				Debug.LogWarning("Uneven number of points for line connection list");
 				return;
 			}
-			List<LineVisual> list = new List<LineVisual>(lines);
+			List<LineVisual> spareLines = new List<LineVisual>(lines);
 			lines.Clear();
 			for (int i = 0; i < points.Length; i += 2)
 			{
 				LineVisual lineVisual;
-				if (list.Count > 0)
+				if (spareLines.Count > 0)
 				{
-					lineVisual = list[list.Count - 1];
-					list.RemoveAt(list.Count - 1);
+					lineVisual = spareLines[spareLines.Count - 1];
+					spareLines.RemoveAt(spareLines.Count - 1);
 				}
 				else
 				{
-					GameObject gameObject = new GameObject("Line");
-					gameObject.transform.SetParent(base.transform);
-					lineVisual = gameObject.AddComponent<LineVisual>();
+					GameObject lineObject = new GameObject("Line");
+					lineObject.transform.SetParent(base.transform);
+					lineVisual = lineObject.AddComponent<LineVisual>();
 				}
 				lineVisual.Set(points[i], points[i + 1], animateMat, lineWidth, lineColor);
 				lineVisual.VisualEnabled = enable;
 				lines.Add(lineVisual);
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < spareLines.Count; j++)
 			{
-				Object.Destroy(list[j].gameObject);
+				Object.Destroy(spareLines[j].gameObject);
 			}
 		}
 
 		private void AddLine(Transform A, Transform B, bool enable, Color lineColor)
 		{
-			if (!(A == null) && !(B == null))
+			if (A != null && B != null)
 			{
-				GameObject gameObject = new GameObject("Line");
-				gameObject.transform.SetParent(base.transform);
-				LineVisual lineVisual = gameObject.AddComponent<LineVisual>();
+				GameObject lineObject = new GameObject("Line");
+				lineObject.transform.SetParent(base.transform);
+				LineVisual lineVisual = lineObject.AddComponent<LineVisual>();
 				lineVisual.Set(A, B, animateMat, lineWidth, lineColor);
 				lineVisual.VisualEnabled = enable;
 				lines.Add(lineVisual);
