@@ -23,12 +23,12 @@ namespace AlriVex
 
 		public List<string> GetSpriteList()
 		{
-			List<string> list = new List<string>();
+			List<string> spriteNames = new List<string>();
 			for (int i = 0; i < sprites.Length; i++)
 			{
-				list.Add(sprites[i].name);
+				spriteNames.Add(sprites[i].name);
 			}
-			return list;
+			return spriteNames;
 		}
 
 		public override void EntityStart()

@@ -68,9 +68,9 @@ namespace AlriVex
 					spriteRenderer.size = new Vector2(hits[0].distance + laserLineOffset.x, 1f);
 					laserEnd.position = new Vector3(hits[0].point.x + laserEndOffset.x, hits[0].point.y, laserEnd.position.z);
 				}
-				int num = hitInstanceID;
+				int previousHitID = hitInstanceID;
 				hitInstanceID = hits[0].collider.GetInstanceID();
-				if (playSound && hitInstanceID != num)
+				if (playSound && hitInstanceID != previousHitID)
 				{
 					ContentManager_Audio.SetEvent("Laser_Break", true);
 				}

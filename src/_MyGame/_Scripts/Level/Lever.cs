@@ -34,7 +34,7 @@ namespace AlriVex
 			base.EntityStart();
 			if (linkPropGuids != null)
 			{
-				for (int i = 0; i < (int)linkPropGuids.Count; i++)
+				for (int i = 0; i < linkPropGuids.Count; i++)
 				{
 					LinkProps(this, (Actionable)levelImproved.GetProp(linkPropGuids[i]));
 				}
@@ -48,15 +48,15 @@ namespace AlriVex
 			base.EntityAfterStart();
 			if (linkProp.Count > 0)
 			{
-				Transform[] array = new Transform[linkProp.Count * 2];
-				int num = 0;
-				for (int i = 0; i < (int)linkProp.Count; i++)
+				Transform[] points = new Transform[linkProp.Count * 2];
+				int pointIndex = 0;
+				for (int i = 0; i < linkProp.Count; i++)
 				{
-					array[num++] = ConnectionPoint();
-					array[num++] = linkProp[i].ConnectionPoint(values[i]);
+					points[pointIndex++] = ConnectionPoint();
+					points[pointIndex++] = linkProp[i].ConnectionPoint(values[i]);
 				}
 				Color color = levelImproved.GetSignGroup(info.parent.Value).signGroupData.propColor_Default;
-				lineConnection.SetLines(array, false, color);
+				lineConnection.SetLines(points, false, color);
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace AlriVex
 
 		private void FlipOnOff(bool value)
 		{
-			for (int i = 0; i < (int)linkProp.Count; i++)
+			for (int i = 0; i < linkProp.Count; i++)
 			{
 				if (values[i] == -1)
 				{
