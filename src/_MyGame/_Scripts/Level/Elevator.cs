@@ -63,23 +63,23 @@ namespace AlriVex
 
 		public override void UpdateSim()
 		{
-			float num = 0f;
+			float delta = 0f;
 			if (isActivated && moveElevator && !AtTarget)
 			{
 				MoveElevator();
-				num = UpdateElevatorPosition();
+				delta = UpdateElevatorPosition();
 			}
 			if (isActivated)
 			{
-				if (prevDelta == 0f && num != 0f)
+				if (prevDelta == 0f && delta != 0f)
 				{
 					ContentManager_Audio.SetEvent("ElevatorProp_Start", true);
 				}
-				else if (prevDelta != 0f && num == 0f)
+				else if (prevDelta != 0f && delta == 0f)
 				{
 					ContentManager_Audio.SetEvent("ElevatorProp_End", true);
 				}
-				prevDelta = num;
+				prevDelta = delta;
 			}
 		}
 
@@ -122,24 +122,24 @@ namespace AlriVex
 
 		private void MoveElevator()
 		{
-			float num = (float)targetIndex.Value - currentState.Value;
-			int num2 = 0;
-			if (Mathf.Sign(num) == 1f)
+			float toTarget = targetIndex.Value - currentState.Value;
+			int spotDistance = 0;
+			if (Mathf.Sign(toTarget) == 1f)
 			{
-				int index = Mathf.FloorToInt(currentState.Value);
-				int index2 = index + 1;
-				num2 = landingSpots[index2] - landingSpots[index];
+				int fromIndex = Mathf.FloorToInt(currentState.Value);
+				int toIndex = fromIndex + 1;
+				spotDistance = landingSpots[toIndex] - landingSpots[fromIndex];
 			}
 			else
 			{
-				int index3 = Mathf.CeilToInt(currentState.Value);
-				int index4 = index3 - 1;
-				num2 = landingSpots[index4] - landingSpots[index3];
+				int fromIndex = Mathf.CeilToInt(currentState.Value);
+				int toIndex = fromIndex - 1;
+				spotDistance = landingSpots[toIndex] - landingSpots[fromIndex];
 			}
-			float num3 = (float)Mathf.Abs(num2) / moveSpeed;
-			step = 1f / (100f * num3);
-			step *= Mathf.Sign(num);
-			if ((Mathf.Sign(num) == 1f && currentState.Value + step >= (float)targetIndex.Value) || (Mathf.Sign(num) == -1f && currentState.Value + step <= (float)targetIndex.Value))
+			float duration = Mathf.Abs(spotDistance) / moveSpeed;
+			step = 1f / (100f * duration);
+			step *= Mathf.Sign(toTarget);
+			if ((Mathf.Sign(toTarget) == 1f && currentState.Value + step >= targetIndex.Value) || (Mathf.Sign(toTarget) == -1f && currentState.Value + step <= targetIndex.Value))
 			{
 				currentState.Value = targetIndex.Value;
 				UpdateElevatorPosition();
@@ -152,31 +152,31 @@ namespace AlriVex
 
 		public float UpdateElevatorPosition()
 		{
-			int v;
-			int v2;
-			float num3;
-			currentState.Value = UnityEngine.Mathf.Clamp(currentState.Value, 0f, landingSpots.Count - 1);
-			int index = UnityEngine.Mathf.FloorToInt(currentState.Value);
-			num3 = currentState.Value - (float)index;
-			if (currentState.Value >= (float)(landingSpots.Count - 1))
+			int fromHeight;
+			int toHeight;
+			float t;
+			currentState.Value = Mathf.Clamp(currentState.Value, 0f, landingSpots.Count - 1);
+			int index = Mathf.FloorToInt(currentState.Value);
+			t = currentState.Value - index;
+			if (currentState.Value >= landingSpots.Count - 1)
 			{
-				v = landingSpots[index-1];
-				v2 = landingSpots[index];
-				num3 = 1f;
+				fromHeight = landingSpots[index-1];
+				toHeight = landingSpots[index];
+				t = 1f;
 			}
 			else
 			{
-				v = landingSpots[index];
-				v2 = landingSpots[index + 1];
+				fromHeight = landingSpots[index];
+				toHeight = landingSpots[index + 1];
 			}
-			num3 = animCurve.Evaluate(num3);
-			float num = UnityEngine.Mathf.Lerp(v, v2, num3) - craddle.localPosition.y;
-			if (num != 0f)
+			t = animCurve.Evaluate(t);
+			float delta = Mathf.Lerp(fromHeight, toHeight, t) - craddle.localPosition.y;
+			if (delta != 0f)
 			{
 				dirtyTime = 1f;
-				myDynamicObject.Translate(myDynamicObject.transform.TransformDirection(new Vector3(0f, num, 0f)));
+				myDynamicObject.Translate(myDynamicObject.transform.TransformDirection(new Vector3(0f, delta, 0f)));
 			}
-			return num;
+			return delta;
 		}
 
 		public override void EntityStart()
@@ -209,13 +209,13 @@ namespace AlriVex
 			for (int k = 0; k < landingSpots.Count; k++)
 			{
 				landingZones[k].enabled = true;
-				landingZones[k].transform.localPosition = new Vector3(landingZones[k].transform.localPosition.x, (float)landingSpots[k] + 1.5f, 0f);
+				landingZones[k].transform.localPosition = new Vector3(landingZones[k].transform.localPosition.x, landingSpots[k] + 1.5f, 0f);
 				connectionPoints[k].position = landingZones[k].transform.position;
 				if (k != 0)
 				{
 					SpriteRenderer spriteRenderer = lines[k - 1];
 					spriteRenderer.transform.position = landingZones[k - 1].transform.position + Vector3.up * 0.3f;
-					spriteRenderer.transform.localScale = new Vector3(spriteRenderer.transform.localScale.x, (float)(landingSpots[k] - landingSpots[k - 1]) - 0.6f);
+					spriteRenderer.transform.localScale = new Vector3(spriteRenderer.transform.localScale.x, (landingSpots[k] - landingSpots[k - 1]) - 0.6f);
 					spriteRenderer.enabled = true;
 				}
 			}
