@@ -70,9 +70,9 @@ namespace AlriVex
         public void UpdateMesh()
         {
             meshFilter.mesh = isPump ? pumpMesh : socketMesh;
-            paint.enabled = isPump ? true : false;
-            bottle.enabled = isPump ? true : false;
-            particles.gameObject.SetActive(isPump ? false : true);
+            paint.enabled = isPump;
+            bottle.enabled = isPump;
+            particles.gameObject.SetActive(!isPump);
         }
 
 
