@@ -180,8 +180,8 @@ namespace AlriVex {
                 // Translate velocity into local scene
                 Vector3 moveVelocity = transform.TransformDirection(moveInput);
 
-                Vector3 expermientalUp90 = Vector3.Cross(surfaceNormal, moveVelocity);
-                moveVelocity = Vector3.Cross(expermientalUp90, surfaceNormal);
+                Vector3 experimentalUp90 = Vector3.Cross(surfaceNormal, moveVelocity);
+                moveVelocity = Vector3.Cross(experimentalUp90, surfaceNormal);
 
                 moveVelocity *= moveSpeed * dt * moveInput.magnitude;
 
