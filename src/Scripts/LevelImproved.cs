@@ -103,7 +103,7 @@ namespace AlriVex
 
 		public static LevelImproved current;
 		public static SignGroup currentSignGroup;
-		public static LevelImproved aproachingLevel;
+		public static LevelImproved approachingLevel;
 
 		static Dictionary<string, string> usedGUIDs = new Dictionary<string, string>();
 

@@ -222,7 +222,7 @@ namespace AlriVex
 
             inTransit = true;
             
-            LevelImproved.aproachingLevel = otherDoor.levelImproved;
+            LevelImproved.approachingLevel = otherDoor.levelImproved;
             LevelImproved.ApproachingLevel(otherDoor.levelImproved);
 
             PlayerMotorBest.EnterPortal(this, otherDoor); //do the player things
