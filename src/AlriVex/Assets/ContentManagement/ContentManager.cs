@@ -487,20 +487,20 @@ namespace AlriVex
         [ConsoleCommand("LoadWithData")]
         public static string LoadArea(string area, string level, int data)
         {
-            ContentSceneGroup tContentSceneGroup = GetAreaGroup(area);
-            if (tContentSceneGroup == null)
+            ContentSceneGroup areaGroup = GetAreaGroup(area);
+            if (areaGroup == null)
             {
                 return "Area \"" + area + "\" could not be found";
             }
 
-            level = tContentSceneGroup.GetProperLevelname(level);
+            level = areaGroup.GetProperLevelname(level);
 
             if (string.IsNullOrEmpty(level))
             {
-                level = tContentSceneGroup.GetFirstLevelname();
+                level = areaGroup.GetFirstLevelname();
             }
 
-            reloadArea = tContentSceneGroup.myCode;
+            reloadArea = areaGroup.myCode;
             reloadLevel = level;
             reloadAreaData = data;
 
@@ -521,9 +521,9 @@ namespace AlriVex
             for (int i = 0; i < instance.areas.Count; i++)
             {
                 ContentSceneGroup areaGroup = instance.areas[i];
-                for (int d2 = 0; d2 < areaGroup.areaNames.Count; d2++)
+                for (int j = 0; j < areaGroup.areaNames.Count; j++)
                 {
-                    if (areaGroup.areaNames[d2] == area.ToLower())
+                    if (areaGroup.areaNames[j] == area.ToLower())
                     {
                         return areaGroup;
                     }
