@@ -2,8 +2,7 @@ using UnityEngine;
 
 namespace AlriVex
 {
-	[RequireComponent(typeof(Animator))]
-	public class Player_Skin_Dot : Player_Skin
+	public class Player_Skin_FemaleMarker : Player_Skin
 	{
 		private PlayerMotorBest playerMotor;
 
@@ -23,7 +22,7 @@ namespace AlriVex
 		{
 			get
 			{
-				return 4f;
+				return 2f;
 			}
 		}
 
@@ -54,14 +53,6 @@ namespace AlriVex
 			playerMotor = player;
 		}
 
-		public override void SetDepth(float value)
-		{
-		}
-
-		public override void SetColorLayer(float r)
-		{
-		}
-
 		public override void WearHat(int index)
 		{
 		}
@@ -71,21 +62,25 @@ namespace AlriVex
 			return null;
 		}
 
-		public override void HideVisual(bool value)
-		{
-			spriteRenderer.enabled = !value;
-		}
-
 		public override void PauseAnimation(bool pause)
 		{
 		}
 
 		public override void ClearAnimation()
 		{
-			if ((bool)animator && animator.isActiveAndEnabled)
-			{
-				animator.SetFloat("velx", 0f);
-			}
+		}
+
+		public override void HideVisual(bool value)
+		{
+			spriteRenderer.enabled = !value;
+		}
+
+		public override void SetDepth(float value)
+		{
+		}
+
+		public override void SetColorLayer(float r)
+		{
 		}
 
 		public override void SetSkinEnabled(bool value)
@@ -103,12 +98,12 @@ namespace AlriVex
 			animator.SetFloat("velx", Mathf.Abs(playerMotor.velocity.x) / PlayerMotorBest.moveSpeed);
 			if (Mathf.Abs(playerMotor.velocity.x) > 0f)
 			{
-				float num = Mathf.Sign(playerMotor.velocity.x);
-				if (num == 1f && spriteRenderer.flipX)
+				float direction = Mathf.Sign(playerMotor.velocity.x);
+				if (direction == 1f && spriteRenderer.flipX)
 				{
 					spriteRenderer.flipX = false;
 				}
-				else if (num == -1f && !spriteRenderer.flipX)
+				else if (direction == -1f && !spriteRenderer.flipX)
 				{
 					spriteRenderer.flipX = true;
 				}

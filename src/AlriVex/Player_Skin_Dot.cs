@@ -2,7 +2,8 @@ using UnityEngine;
 
 namespace AlriVex
 {
-	public class Player_Skin_FemaleMarker : Player_Skin
+	[RequireComponent(typeof(Animator))]
+	public class Player_Skin_Dot : Player_Skin
 	{
 		private PlayerMotorBest playerMotor;
 
@@ -22,7 +23,7 @@ namespace AlriVex
 		{
 			get
 			{
-				return 2f;
+				return 4f;
 			}
 		}
 
@@ -53,6 +54,14 @@ namespace AlriVex
 			playerMotor = player;
 		}
 
+		public override void SetDepth(float value)
+		{
+		}
+
+		public override void SetColorLayer(float r)
+		{
+		}
+
 		public override void WearHat(int index)
 		{
 		}
@@ -62,25 +71,21 @@ namespace AlriVex
 			return null;
 		}
 
+		public override void HideVisual(bool value)
+		{
+			spriteRenderer.enabled = !value;
+		}
+
 		public override void PauseAnimation(bool pause)
 		{
 		}
 
 		public override void ClearAnimation()
 		{
-		}
-
-		public override void HideVisual(bool value)
-		{
-			spriteRenderer.enabled = !value;
-		}
-
-		public override void SetDepth(float value)
-		{
-		}
-
-		public override void SetColorLayer(float r)
-		{
+			if ((bool)animator && animator.isActiveAndEnabled)
+			{
+				animator.SetFloat("velx", 0f);
+			}
 		}
 
 		public override void SetSkinEnabled(bool value)
@@ -98,12 +103,12 @@ namespace AlriVex
 			animator.SetFloat("velx", Mathf.Abs(playerMotor.velocity.x) / PlayerMotorBest.moveSpeed);
 			if (Mathf.Abs(playerMotor.velocity.x) > 0f)
 			{
-				float num = Mathf.Sign(playerMotor.velocity.x);
-				if (num == 1f && spriteRenderer.flipX)
+				float direction = Mathf.Sign(playerMotor.velocity.x);
+				if (direction == 1f && spriteRenderer.flipX)
 				{
 					spriteRenderer.flipX = false;
 				}
-				else if (num == -1f && !spriteRenderer.flipX)
+				else if (direction == -1f && !spriteRenderer.flipX)
 				{
 					spriteRenderer.flipX = true;
 				}
