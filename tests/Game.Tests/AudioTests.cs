@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J35: ContentManager_Audio in Play_Internals holds a group for the lobby (129) and one for another
+    // ContentManager_Audio in Play_Internals holds a group for the lobby (129) and one for another
     // area (7); each has a bank, events "Lever_On" and "Counted" (not single-use), a parameter event
     // "Progress" ramping its AudioEventMemory, and area music reading that memory.
     public class AudioTests

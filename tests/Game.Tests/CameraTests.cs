@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J30: CameraFollow from the start, and the camera volumes, Cursor3D and ScreenUtility in the start's scene.
+    // CameraFollow from the start, and the camera volumes, Cursor3D and ScreenUtility in the start's scene.
     public class CameraTests
     {
         static Vector3 Target { get { return CameraFollow.GetTargetPosition(); } }

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J40-J42: the in-game level editors, in an editor scene built the way the start builds its scenes.
+    // The in-game level editors, in an editor scene built the way the start builds its scenes.
     public class EditorTests
     {
         EditorPed ped;
@@ -584,7 +584,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J42: the older editor beside the game's internals, with a level set (loaded and named).
+        // The older editor beside the game's internals, with a level set (loaded and named).
         Editor2000 old;
 
         void Editor2000Scene(string level)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J27 first-person walk and look, J28 first-person interaction, J29 the 2D<->3D transfer, in an apartment
+    // First-person walk and look, first-person interaction, the 2D<->3D transfer, in an apartment
     // built the way the start builds its scenes, with the game booted into Fpc_Gameboy (the level the player
     // sits in while in first person). Fpc_Room: the sign mirrored in 3D (crate, key, door, and two facing portals
     // with the guids of the links LevelTransferer adds on its first mirroring).
@@ -316,7 +316,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J28: the button powers the machine; Interact on the computer with the floppy the movable last in sight seats
+        // The button powers the machine; Interact on the computer with the floppy the movable last in sight seats
         // the player and the floppy goes in; Interact again stands up.
         [Fact]
         public void TheButtonPowersTheMachineAndTheComputerTakesTheFloppy()
@@ -422,7 +422,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J28: a carried box is put down on the empty cell looked at, snapped to the cell's corner; the cell is in use.
+        // A carried box is put down on the empty cell looked at, snapped to the cell's corner; the cell is in use.
         [Fact]
         public void AMovableIsCarriedAndPutDownSnappedOnAnEmptyCell()
         {
@@ -445,7 +445,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J28: in reach is what the view is on, straight after another; nothing once the view is off it; with a box
+        // In reach is what the view is on, straight after another; nothing once the view is off it; with a box
         // in the hands the view still finds an interactable over the ground.
         [Fact]
         public void TheViewPutsInReachWhatItIsOnAndNothingElse()
@@ -516,7 +516,7 @@ namespace Game.Tests
             Assert.False(box.CanDrop);
         }
 
-        // J29: through the room's door the mirror is built from the sign; the bridge walked marks its link used; at the
+        // Through the room's door the mirror is built from the sign; the bridge walked marks its link used; at the
         // transferer the sign is rebuilt from the mirror; Interact goes into the sign level and, from puzzle mode, back.
         [Fact]
         public void TheMirrorCarriesTheSignBetweenItsLevelAndFirstPerson()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J36: light managers and render helpers.
+    // Light managers and render helpers.
     public class LightTests
     {
         static string F(float r, float g, float b, float a) { return string.Format(CultureInfo.InvariantCulture, "{0:0.000} {1:0.000} {2:0.000} {3:0.000}", r, g, b, a); }

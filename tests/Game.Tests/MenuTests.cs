@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    // Options menu (J37), graphics commands (J38), menu widgets and pop-ups (J39).
+    // Options menu, graphics commands, menu widgets and pop-ups.
     public class MenuTests
     {
         static T Add<T>(string name, Transform parent = null) where T : Component

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J7 player motor, J8 skins and hats, J9 hands, J10 moving props, on the game's fixed-step physics.
+    // Player motor, skins and hats, hands, moving props, on the game's fixed-step physics.
     // Player_Motor: a ledge two cells above the floor to its right; Player_Lift: a crusher lifting the spawn
     // towards the ceiling; Player_Crates: crates on the floor, on a one-way platform and over a jump pad.
     public class PlayerTests

@@ -7,7 +7,7 @@ using static Game.Tests.WorldTests;
 
 namespace Game.Tests
 {
-    // J25-J26 electricity and components. Signs from level files (Data/Levels2000/Power_*.dat): Wire: a wire, two
+    // Electricity and components. Signs from level files (Data/Levels2000/Power_*.dat): Wire: a wire, two
     // outlets, an electric button, an electric barrier. Saved: a wire saved plugged at its A end only. Gameboy: a loose
     // piece 6, seven component portals, a gameboy portal, pieces 0-5. The area scene's parts (PowerSystem, generator,
     // cables, switch, loads, Gameboy, Hub) are built in the test the way the start builds its scenes.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J11-J19 props on signs, each level file a sign of one row of props on a floor (Data/Levels2000/Props_*.dat):
+    // Props on signs, each level file a sign of one row of props on a floor (Data/Levels2000/Props_*.dat):
     // Key: key, door, lever with its door. Crate: crate, one-way platform. Switch: lever and button with their props.
     // Piston: lever with a piston, button with a crusher. Elevator: the player in its cradle, a button for landing 1.
     // JumpPad: the player and a crate over pads. Laser: laser, crate in its beam, the player, saw. Exit: exit wanting

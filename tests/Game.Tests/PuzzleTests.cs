@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J20-J24 puzzle mode on signs side by side (Data/Levels2000/Puzzle_*.dat). Doors: a door on the first sign's right
+    // Puzzle mode on signs side by side (Data/Levels2000/Puzzle_*.dat). Doors: a door on the first sign's right
     // edge, one on the second's left edge, a hatch, a loose small sign in a non-reset zone. Linked: the doors joined by
     // a saved link, a spare door, a key. Vertical: a floor hatch (in a gap of the floor, the player on it) linked to a
     // ceiling hatch of the sign below, a safe portal there linked to a pump. Depth: a small sign with a depth portal (the
@@ -67,7 +67,7 @@ namespace Game.Tests
 
         static Vector2 Center(SignGroup sg) { return sg.GetBoundingBox_Quad().center; }
 
-        // J20: enter, drag a sign to the top of the stack, leave; refused while a sign is held or the level disables it.
+        // Enter, drag a sign to the top of the stack, leave; refused while a sign is held or the level disables it.
         [Fact]
         public void PuzzleModeDragsASignToTheTopAndReturnsToPlaying()
         {
@@ -99,7 +99,7 @@ namespace Game.Tests
             Assert.Equal(GameState.playing, State);
         }
 
-        // J20: a sign dropped with its electric portal over another sign's snaps so both portals meet.
+        // A sign dropped with its electric portal over another sign's snaps so both portals meet.
         [Fact]
         public void ADroppedSignSnapsItsElectricPortalOntoAnother()
         {
@@ -114,7 +114,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J20: a level loaded again offers each of its portals once
+        // A level loaded again offers each of its portals once
         [Fact]
         public void AReloadedLevelOffersEachPortalOnce()
         {
@@ -126,7 +126,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J21: a node dragged onto a matching node links both doors; onto a hatch or an empty place it frees the link.
+        // A node dragged onto a matching node links both doors; onto a hatch or an empty place it frees the link.
         [Fact]
         public void DraggingANodeToAMatchingNodeLinksTheDoors()
         {
@@ -156,7 +156,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J21: a saved link joins its doors on load and is written back with the level.
+        // A saved link joins its doors on load and is written back with the level.
         [Fact]
         public void ASavedLinkIsRestoredAndSavedAgain()
         {
@@ -175,7 +175,7 @@ namespace Game.Tests
             Assert.Contains("U\r\nTrue", text);
         }
 
-        // J22: the player walks through the unlocked door with a key in hand and comes out of the linked one on the other sign.
+        // The player walks through the unlocked door with a key in hand and comes out of the linked one on the other sign.
         [Fact]
         public void WalkingIntoALinkedDoorComesOutOfTheOtherSign()
         {
@@ -195,7 +195,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J22: standing on the floor hatch and pressing down drops the player through the linked hatch of the sign below.
+        // Standing on the floor hatch and pressing down drops the player through the linked hatch of the sign below.
         [Fact]
         public void DroppingThroughALinkedHatchComesOutOfTheSignBelow()
         {
@@ -211,7 +211,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J22: a link freed while the player drops still lands him on the sign below and frees the hatch.
+        // A link freed while the player drops still lands him on the sign below and frees the hatch.
         [Fact]
         public void AHatchLinkFreedDuringTheDropStillLandsThePlayerBelow()
         {
@@ -229,7 +229,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J23: a safe portal linked to a pump makes its sign safe: a reset skips it.
+        // A safe portal linked to a pump makes its sign safe: a reset skips it.
         [Fact]
         public void ASafePortalLinkedToAPumpMakesItsSignSafe()
         {
@@ -240,7 +240,7 @@ namespace Game.Tests
             Assert.False(LevelImproved.currentSignGroup.IsSafe);
         }
 
-        // J23: the depth portal moves the player into the sign behind once its sign lies above it.
+        // The depth portal moves the player into the sign behind once its sign lies above it.
         [Fact]
         public void ADepthPortalMovesThePlayerIntoTheSignBehind()
         {
@@ -275,7 +275,7 @@ namespace Game.Tests
             Assert.Null(LevelImproved.current.GetArea(Sign(2), r));
         }
 
-        // J24: breaking a used link resets the props and respawns the player.
+        // Breaking a used link resets the props and respawns the player.
         [Fact]
         public void BreakingAUsedLinkResetsAndRespawns()
         {
@@ -317,7 +317,7 @@ namespace Game.Tests
             Assert.False(PuzzleMode.instance.changesMade);
         }
 
-        // J24: a sign moved inside its non-reset zone keeps the puzzle's state; moved out of it, the puzzle resets.
+        // A sign moved inside its non-reset zone keeps the puzzle's state; moved out of it, the puzzle resets.
         [Fact]
         public void ANonResetZoneHoldsItsSign()
         {
@@ -343,7 +343,7 @@ namespace Game.Tests
             Assert.Equal(spawn, PlayerMotorBest.GetPosition3().x, 2);
         }
 
-        // J20/J24: a sign left inside its zone but over another sign keeps puzzle mode on until it is moved off.
+        // A sign left inside its zone but over another sign keeps puzzle mode on until it is moved off.
         [Fact]
         public void ASignInAZoneOverAnotherSignKeepsPuzzleMode()
         {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J32: SequenceObject keyframes, labels and modes; the savables' completion bits through the area data.
+    // SequenceObject keyframes, labels and modes; the savables' completion bits through the area data.
     public class SequenceTests
     {
         // Two keys: `move` apart and a quarter turn about y.
@@ -152,7 +152,7 @@ namespace Game.Tests
             Assert.Equal(1.5f, path.transform.localPosition.y, 4);
         }
 
-        // J32: the area data's bits restore each savable's completion at load; a change is saved back.
+        // The area data's bits restore each savable's completion at load; a change is saved back.
         [Fact]
         public void SavablesRestoreAndSaveTheirBitsThroughTheAreaData()
         {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J34: a TimelineManager drives its director (Manual update) through a timeline built in code.
+    // A TimelineManager drives its director (Manual update) through a timeline built in code.
     public class TimelineTests
     {
         static ExposedReference<T> Ref<T>(T value) where T : Object { return new ExposedReference<T> { defaultValue = value }; }

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J31 world events and J33 the areas' set pieces, in scenes built the way the start builds them.
+    // World events and the areas' set pieces, in scenes built the way the start builds them.
     public class WorldTests
     {
         // A scene object as Unity makes it: inspector fields set before Awake.
@@ -108,7 +108,7 @@ namespace Game.Tests
             Boot.Start(level, Player_SkinType.PlayerSkin_Male);
         }
 
-        // J31: a Detector's events on start, on the camera's enter and exit, and by its listener's key.
+        // A Detector's events on start, on the camera's enter and exit, and by its listener's key.
         [Fact]
         public void DetectorRunsItsEventsOnStartEnterExitAndItsListenersKey()
         {
@@ -354,7 +354,7 @@ namespace Game.Tests
             });
         }
 
-        // J33: the lobby intro's character choice by the held direction.
+        // The lobby intro's character choice by the held direction.
         [Theory]
         [InlineData(-1f, Player_SkinType.PlayerSkin_MaleMarker)]
         [InlineData(1f, Player_SkinType.PlayerSkin_FemaleMarker)]
