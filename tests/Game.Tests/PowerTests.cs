@@ -1,8 +1,8 @@
-using System;
 using System.Linq;
 using AlriVex;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PropsTests;
 using static Game.Tests.WorldTests;
 
 namespace Game.Tests
@@ -13,32 +13,6 @@ namespace Game.Tests
     // cables, switch, loads, Gameboy, Hub) are built in the test the way the start builds its scenes.
     public class PowerTests
     {
-        static Vector3 Pos { get { return PlayerMotorBest.GetPosition3(); } }
-
-        static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
-
-        static T[] All<T>() where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().OrderBy(c => c.transform.position.x).ToArray(); }
-
-        static void Until(Func<bool> done, int max = 400)
-        {
-            for (int n = 0; !done() && n < max; n++) Host.Frame();
-            Assert.True(done(), "timed out");
-        }
-
-        static void Walk(int direction, Func<bool> until)
-        {
-            Boot.Run("hold Move Horizontal " + direction);
-            Until(until);
-            Boot.Run("release Move Horizontal");
-            Boot.Run("run 1");
-        }
-
-        static void Press(string action)
-        {
-            Boot.Run("press " + action);
-            Boot.Run("run 1");
-        }
-
         static BoxCollider Trigger(Component c)
         {
             BoxCollider box = c.gameObject.AddComponent<BoxCollider>();

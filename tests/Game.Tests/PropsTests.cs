@@ -15,21 +15,21 @@ namespace Game.Tests
     // a key, the key. Sign: an L-shaped sign with a wall, an icon, a decorator and a barrier.
     public class PropsTests
     {
-        static Vector3 Pos { get { return PlayerMotorBest.GetPosition3(); } }
+        internal static Vector3 Pos { get { return PlayerMotorBest.GetPosition3(); } }
 
-        static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+        internal static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 
-        static T[] All<T>() where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().OrderBy(c => c.transform.position.x).ToArray(); }
+        internal static T[] All<T>() where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().OrderBy(c => c.transform.position.x).ToArray(); }
 
         static void Start(string level) { Boot.Start(level, Player_SkinType.PlayerSkin_Male); }
 
-        static void Until(Func<bool> done, int max = 400)
+        internal static void Until(Func<bool> done, int max = 400)
         {
             for (int n = 0; !done() && n < max; n++) Host.Frame();
             Assert.True(done(), "timed out");
         }
 
-        static void Walk(int direction, Func<bool> until)
+        internal static void Walk(int direction, Func<bool> until)
         {
             Boot.Run("hold Move Horizontal " + direction);
             Until(until);
@@ -37,7 +37,7 @@ namespace Game.Tests
             Boot.Run("run 1");
         }
 
-        static void Press(string action)
+        internal static void Press(string action)
         {
             Boot.Run("press " + action);
             Boot.Run("run 1");
