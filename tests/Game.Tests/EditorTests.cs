@@ -130,7 +130,7 @@ namespace Game.Tests
             Host.SetMouse(view.WorldToScreenPoint(new Vector3(x, y, 0)));
         }
 
-        static void Press(KeyCode key, params KeyCode[] held)
+        internal static void Press(KeyCode key, params KeyCode[] held)
         {
             foreach (KeyCode k in held) Host.SetKey(k, true);
             Host.SetKey(key, true);

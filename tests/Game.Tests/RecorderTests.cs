@@ -5,21 +5,12 @@ using Example;
 using InputRecord;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.EditorTests;
 
 namespace Game.Tests
 {
     public class RecorderTests
     {
-        static void Press(KeyCode key, params KeyCode[] held)
-        {
-            foreach (KeyCode k in held) Host.SetKey(k, true);
-            Host.SetKey(key, true);
-            Host.Frame();
-            Host.SetKey(key, false);
-            foreach (KeyCode k in held) Host.SetKey(k, false);
-            Host.Frame();
-        }
-
         static void Hold(string action, int frames)
         {
             Host.SetAction(action, 1f);
