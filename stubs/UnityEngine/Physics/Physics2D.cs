@@ -157,7 +157,7 @@ namespace UnityEngine
             {
                 if (!Live) return new Bounds(Vector3.zero, Vector3.zero);
                 Shape2 s = Shape();
-                return new Bounds(new Vector3((s.min.x + s.max.x) / 2f, (s.min.y + s.max.y) / 2f, s.z), (Vector3)(s.max - s.min));
+                return new Bounds(new Vector3((s.min.x + s.max.x) / 2f, (s.min.y + s.max.y) / 2f, s.z), s.max - s.min);
             }
         }
     }
