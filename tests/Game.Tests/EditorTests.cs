@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J40-J42: the in-game level editors, in an editor scene built the way the start builds its scenes.
+    // The in-game level editors, in an editor scene built the way the start builds its scenes.
     public class EditorTests
     {
         EditorPed ped;
@@ -130,7 +130,7 @@ namespace Game.Tests
             Host.SetMouse(view.WorldToScreenPoint(new Vector3(x, y, 0)));
         }
 
-        static void Press(KeyCode key, params KeyCode[] held)
+        internal static void Press(KeyCode key, params KeyCode[] held)
         {
             foreach (KeyCode k in held) Host.SetKey(k, true);
             Host.SetKey(key, true);
@@ -584,7 +584,7 @@ namespace Game.Tests
             Assert.Empty(Host.Exceptions);
         }
 
-        // J42: the older editor beside the game's internals, with a level set (loaded and named).
+        // The older editor beside the game's internals, with a level set (loaded and named).
         Editor2000 old;
 
         void Editor2000Scene(string level)

@@ -1,44 +1,18 @@
-using System;
 using System.Linq;
 using AlriVex;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PropsTests;
 using static Game.Tests.WorldTests;
 
 namespace Game.Tests
 {
-    // J25-J26 electricity and components. Signs from level files (Data/Levels2000/Power_*.dat): Wire: a wire, two
+    // Electricity and components. Signs from level files (Data/Levels2000/Power_*.dat): Wire: a wire, two
     // outlets, an electric button, an electric barrier. Saved: a wire saved plugged at its A end only. Gameboy: a loose
     // piece 6, seven component portals, a gameboy portal, pieces 0-5. The area scene's parts (PowerSystem, generator,
     // cables, switch, loads, Gameboy, Hub) are built in the test the way the start builds its scenes.
     public class PowerTests
     {
-        static Vector3 Pos { get { return PlayerMotorBest.GetPosition3(); } }
-
-        static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
-
-        static T[] All<T>() where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().OrderBy(c => c.transform.position.x).ToArray(); }
-
-        static void Until(Func<bool> done, int max = 400)
-        {
-            for (int n = 0; !done() && n < max; n++) Host.Frame();
-            Assert.True(done(), "timed out");
-        }
-
-        static void Walk(int direction, Func<bool> until)
-        {
-            Boot.Run("hold Move Horizontal " + direction);
-            Until(until);
-            Boot.Run("release Move Horizontal");
-            Boot.Run("run 1");
-        }
-
-        static void Press(string action)
-        {
-            Boot.Run("press " + action);
-            Boot.Run("run 1");
-        }
-
         static BoxCollider Trigger(Component c)
         {
             BoxCollider box = c.gameObject.AddComponent<BoxCollider>();

@@ -8,28 +8,28 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J11-J19 props on signs, each level file a sign of one row of props on a floor (Data/Levels2000/Props_*.dat):
+    // Props on signs, each level file a sign of one row of props on a floor (Data/Levels2000/Props_*.dat):
     // Key: key, door, lever with its door. Crate: crate, one-way platform. Switch: lever and button with their props.
     // Piston: lever with a piston, button with a crusher. Elevator: the player in its cradle, a button for landing 1.
     // JumpPad: the player and a crate over pads. Laser: laser, crate in its beam, the player, saw. Exit: exit wanting
     // a key, the key. Sign: an L-shaped sign with a wall, an icon, a decorator and a barrier.
     public class PropsTests
     {
-        static Vector3 Pos { get { return PlayerMotorBest.GetPosition3(); } }
+        internal static Vector3 Pos { get { return PlayerMotorBest.GetPosition3(); } }
 
-        static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+        internal static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 
-        static T[] All<T>() where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().OrderBy(c => c.transform.position.x).ToArray(); }
+        internal static T[] All<T>() where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().OrderBy(c => c.transform.position.x).ToArray(); }
 
         static void Start(string level) { Boot.Start(level, Player_SkinType.PlayerSkin_Male); }
 
-        static void Until(Func<bool> done, int max = 400)
+        internal static void Until(Func<bool> done, int max = 400)
         {
             for (int n = 0; !done() && n < max; n++) Host.Frame();
             Assert.True(done(), "timed out");
         }
 
-        static void Walk(int direction, Func<bool> until)
+        internal static void Walk(int direction, Func<bool> until)
         {
             Boot.Run("hold Move Horizontal " + direction);
             Until(until);
@@ -37,7 +37,7 @@ namespace Game.Tests
             Boot.Run("run 1");
         }
 
-        static void Press(string action)
+        internal static void Press(string action)
         {
             Boot.Run("press " + action);
             Boot.Run("run 1");
