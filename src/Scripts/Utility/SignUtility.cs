@@ -332,7 +332,7 @@ namespace AlriVex
 			SignUtility.pixels = pixels;
 			for(int i = 0; i < pixels.Length; i++)
 			{
-				if(pixels[i].b == 1f && !AmSurronded(i))
+				if(pixels[i].b == 1f && !AmSurrounded(i))
 				{
 					pixelsToSet[i].b = 1f;
 				}
@@ -341,7 +341,7 @@ namespace AlriVex
 		}
 		
 		
-		static bool AmSurronded(int index)
+		static bool AmSurrounded(int index)
 		{
 			if(N(index) && S(index) && E(index) && W(index) && NE(index) && NW(index) && SE(index) && SW(index))
 			{
