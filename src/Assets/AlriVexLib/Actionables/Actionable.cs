@@ -16,8 +16,11 @@ namespace AlriVex
 
         public static void LinkProps(Actionable propA, Actionable propB)
         {
-            if (propA && propB) propA.linkProp.Add(propB);
-            if (propB && propA) propB.linkProp.Add(propA);
+            if (propA && propB)
+            {
+                propA.linkProp.Add(propB);
+                propB.linkProp.Add(propA);
+            }
         }
 
         public virtual void ClearLink(Actionable link)
