@@ -1067,45 +1067,13 @@ namespace AlriVex
     {
       int length = data.Length;
       data[index] = value;
-      int neighbor = this.N_I(index, length);
-      if (neighbor != -1)
+      int[] neighbors = { this.N_I(index, length), this.S_I(index, length), this.E_I(index, length), this.W_I(index, length), this.NE_I(index, length), this.NW_I(index, length), this.SE_I(index, length), this.SW_I(index, length) };
+      foreach (int neighbor in neighbors)
       {
-        data[neighbor] = value;
-      }
-      neighbor = this.S_I(index, length);
-      if (neighbor != -1)
-      {
-        data[neighbor] = value;
-      }
-      neighbor = this.E_I(index, length);
-      if (neighbor != -1)
-      {
-        data[neighbor] = value;
-      }
-      neighbor = this.W_I(index, length);
-      if (neighbor != -1)
-      {
-        data[neighbor] = value;
-      }
-      neighbor = this.NE_I(index, length);
-      if (neighbor != -1)
-      {
-        data[neighbor] = value;
-      }
-      neighbor = this.NW_I(index, length);
-      if (neighbor != -1)
-      {
-        data[neighbor] = value;
-      }
-      neighbor = this.SE_I(index, length);
-      if (neighbor != -1)
-      {
-        data[neighbor] = value;
-      }
-      neighbor = this.SW_I(index, length);
-      if (neighbor != -1)
-      {
-        data[neighbor] = value;
+        if (neighbor != -1)
+        {
+          data[neighbor] = value;
+        }
       }
     }
 
